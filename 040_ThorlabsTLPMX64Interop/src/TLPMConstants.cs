@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace Thorlabs.TLPMX_64.Interop
+namespace Thorlabs.TLPMX_32.Interop
 {
 	public class TLPMConstants
 	{

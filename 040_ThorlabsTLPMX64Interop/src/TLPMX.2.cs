@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-namespace Thorlabs.TLPMX_64.Interop
+namespace Thorlabs.TLPMX_32.Interop
 {
 	/// <summary>
 	/// .NET wrapper class for NET_TLPM.dll
@@ -20,7 +20,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             // Checked before any native call, so with the older driver loaded the device is never
             // touched and the caller gets an exception instead of a status code.
-            if (!isTLPMdriver) throw new Exception("setAnalogOutputSlope is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("setAnalogOutputSlope is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -45,7 +45,7 @@ namespace Thorlabs.TLPMX_64.Interop
         public int getAnalogOutputSlope(Int16 Attribute, out double Slope, UInt16 Channel)
         {
             // Attribute selects which value the driver reports; it is forwarded as given.
-            if (!isTLPMdriver) throw new Exception("getAnalogOutputSlope is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getAnalogOutputSlope is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -67,7 +67,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int getAnalogOutputVoltageRange(out double Min_Voltage, out double Max_Voltage, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("getAnalogOutputVoltageRange is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getAnalogOutputVoltageRange is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -89,7 +89,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int getAnalogOutputVoltage(Int16 Attribute, out double Voltage, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("getAnalogOutputVoltage is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getAnalogOutputVoltage is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -108,7 +108,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int getAnalogOutputConfig(out Int16 Voltage_Range_Index, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("getAnalogOutputConfig is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getAnalogOutputConfig is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -130,7 +130,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int setAnalogOutputConfig(Int16 Voltage_Range_Index, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("setAnalogOutputConfig is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("setAnalogOutputConfig is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -152,7 +152,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int setAnalogLogConf(double Maximum, double Dynamic_Range, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("setAnalogLogConf is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("setAnalogLogConf is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -174,7 +174,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int getAnalogLogConf(out double Maximum, out double Dynamic_Range, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("getAnalogLogConf is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getAnalogLogConf is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -194,7 +194,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int getAnalogOutputRoute(StringBuilder Route_Name, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("getAnalogOutputRoute is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getAnalogOutputRoute is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -215,7 +215,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int setAnalogOutputRoute(UInt16 Route_Strategy, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("setAnalogOutputRoute is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("setAnalogOutputRoute is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -235,7 +235,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int getPositionAnalogOutputSlopeRange(out double Min_Slope, out double Max_Slope, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("getPositionAnalogOutputSlopeRange is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getPositionAnalogOutputSlopeRange is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -257,7 +257,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int setPositionAnalogOutputSlope(double Slope, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("setPositionAnalogOutputSlope is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("setPositionAnalogOutputSlope is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -279,7 +279,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int getPositionAnalogOutputSlope(Int16 Attribute, out double Slope, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("getPositionAnalogOutputSlope is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getPositionAnalogOutputSlope is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -299,7 +299,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int getPositionAnalogOutputVoltageRange(out double Min_Voltage, out double Max_Voltage, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("getPositionAnalogOutputVoltageRange is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getPositionAnalogOutputVoltageRange is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -320,7 +320,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int getPositionAnalogOutputVoltage(Int16 Attribute, out double Voltage_X, out double Voltage_Y, UInt16 Channel)
         {            
-            if (!isTLPMdriver) throw new Exception("getPositionAnalogOutputVoltage is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getPositionAnalogOutputVoltage is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -339,7 +339,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int getPassFailState(out bool State, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("getPassFailState is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getPassFailState is not supported by PM100D_32.dll");
 
             UInt16 stateint;
 			int ret = PInvokeTLPM.getPassFailState(_handle, out stateint, Channel);
@@ -361,7 +361,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int getPassFailPowerWindow(out double Lower_Power_Limit, out double Upper_Power_Limit, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("getPassFailPowerWindow is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getPassFailPowerWindow is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -382,7 +382,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int setPassFailPowerWindow(double Lower_Power_Limit, double Upper_Power_Limit, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("setPassFailPowerWindow is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("setPassFailPowerWindow is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -404,7 +404,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int getPassFailEnergyWindow(out double Lower_Energy_Limit, out double Upper_Energy_Limit, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("getPassFailEnergyWindow is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getPassFailEnergyWindow is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -425,7 +425,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int setPassFailEnergyWindow(double Lower_Energy_Limit, double Upper_Energy_Limit, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("setPassFailEnergyWindow is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("setPassFailEnergyWindow is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -593,7 +593,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Result_Channel_2">The measured power in W</param>
 		public int measDualChannelSimultaneous(UInt16 Measurement, out double Result_Channel_1, out double Result_Channel_2)
         {
-            if (!isTLPMdriver) throw new Exception("measDualChannelSimultaneous is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("measDualChannelSimultaneous is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -738,7 +738,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
 		public int measHeadResistance(out double Resistance, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("measHeadResistance is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("measHeadResistance is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -758,7 +758,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
 		public int measHeadTemperature(out double Temperature, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("measHeadTemperature is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("measHeadTemperature is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -778,7 +778,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
 		public int meas4QPositions(out double X_Position, out double Y_Position, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("meas4QPositions is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("meas4QPositions is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -801,7 +801,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
 		public int meas4QVoltages(out double Voltage_1, out double Voltage_2, out double Voltage_3, out double Voltage_4, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("meas4QVoltages is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("meas4QVoltages is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -821,7 +821,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
 		public int measNegPulseWidth(out double Negative_Pulse_Width, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("measNegPulseWidth is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("measNegPulseWidth is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -840,7 +840,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
 		public int measPosPulseWidth(out double Positive_Pulse_Width, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("measPosPulseWidth is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("measPosPulseWidth is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -859,7 +859,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
 		public int measNegDutyCycle(out double Negative_Duty_Cycle, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("measNegDutyCycle is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("measNegDutyCycle is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -878,7 +878,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
 		public int measPosDutyCycle(out double Positive_Duty_Cycle, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("measPosDutyCycle is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("measPosDutyCycle is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -897,7 +897,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
 		public int getFetchState(out bool State, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("getFetchState is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getFetchState is not supported by PM100D_32.dll");
 
             UInt16 stateint;
 			int ret = PInvokeTLPM.getFetchState(_handle, out stateint, Channel);
@@ -917,7 +917,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>		
         public int resetFastArrayMeasurement(UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("resetFastArrayMeasurement is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("resetFastArrayMeasurement is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -940,7 +940,7 @@ namespace Thorlabs.TLPMX_64.Interop
 		/// <param name="Channel">Channel to be set</param>
 		public int confFastArrayMeasurement(UInt16 Measurement, UInt16 Channel)
 		{
-            if (!isTLPMdriver) throw new Exception("resetFastArrayMeasurement is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("resetFastArrayMeasurement is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -960,7 +960,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
         public int confPowerFastArrayMeasurement(UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("confPowerFastArrayMeasurement is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("confPowerFastArrayMeasurement is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -981,7 +981,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
         public int confCurrentFastArrayMeasurement(UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("confCurrentFastArrayMeasurement is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("confCurrentFastArrayMeasurement is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1002,7 +1002,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
         public int confVoltageFastArrayMeasurement(UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("confVoltageFastArrayMeasurement is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("confVoltageFastArrayMeasurement is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1023,7 +1023,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
         public int confPDensityFastArrayMeasurement(UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("confPDensityFastArrayMeasurement is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("confPDensityFastArrayMeasurement is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1044,7 +1044,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
         public int confEnergyFastArrayMeasurement(UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("confEnergyFastArrayMeasurement is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("confEnergyFastArrayMeasurement is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1065,7 +1065,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
         public int confEDensityFastArrayMeasurement(UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("confEDensityFastArrayMeasurement is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("confEDensityFastArrayMeasurement is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1089,7 +1089,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
         public int getNextFastArrayMeasurement(out UInt32 Count, UInt32[] Timestamps, float[] Meas_Data, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("getNextFastArrayMeasurement is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getNextFastArrayMeasurement is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1115,7 +1115,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
         public int getNextFastArrayMeasurementRelativeTime(out UInt32 Count, UInt32[] Timestamps, float[] Meas_Data, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("getNextFastArrayMeasurementRelativeTime is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getNextFastArrayMeasurementRelativeTime is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1136,7 +1136,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
         public int getFastMaxSamplerate(out UInt32 Max_Samplerate, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("getFastMaxSamplerate is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getFastMaxSamplerate is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1162,7 +1162,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
         public int measPowerMeasurementSequence(UInt32 Averaging, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("measPowerMeasurementSequence is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("measPowerMeasurementSequence is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1189,7 +1189,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Trigger_Source">Refer "TLPM_TRIGGER_SOURCE" constants</param>							       
         public int measPowerMeasurementSequenceHWTrigger(UInt32 Averaging, UInt32 Trigger_Horizontal_Position, UInt16 Trigger_Source)
         {
-            if (!isTLPMdriver) throw new Exception("measPowerMeasurementSequenceHWTrigger is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("measPowerMeasurementSequenceHWTrigger is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1215,7 +1215,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
         public int measureCurrentMeasurementSequence(UInt32 Averaging, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("measureCurrentMeasurementSequence is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("measureCurrentMeasurementSequence is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1241,7 +1241,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Trigger_Source">Refer "TLPM_TRIGGER_SOURCE" constants</param>							       
         public int measureCurrentMeasurementSequenceHWTrigger(UInt32 Averaging, UInt32 Trigger_Horizontal_Position, UInt16 Trigger_Source)
         {
-            if (!isTLPMdriver) throw new Exception("measureCurrentMeasurementSequenceHWTrigger is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("measureCurrentMeasurementSequenceHWTrigger is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1267,7 +1267,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
         public int measureVoltageMeasurementSequence(UInt32 Averaging, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("measureVoltageMeasurementSequence is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("measureVoltageMeasurementSequence is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1293,7 +1293,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Trigger_Source">Refer "TLPM_TRIGGER_SOURCE" constants</param>							       
         public int measureVoltageMeasurementSequenceHWTrigger(UInt32 Averaging, UInt32 Trigger_Horizontal_Position, UInt16 Trigger_Source)
         {
-            if (!isTLPMdriver) throw new Exception("measureVoltageMeasurementSequenceHWTrigger is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("measureVoltageMeasurementSequenceHWTrigger is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1316,7 +1316,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
         public int confPowerMeasurementSequence(UInt32 Averaging, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("confPowerMeasurementSequence is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("confPowerMeasurementSequence is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1340,7 +1340,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>					
         public int confPowerMeasurementSequenceHWTrigger(UInt16 Trigger_Source, UInt32 Averaging, UInt32 Trigger_Horizontal_Position, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("confPowerMeasurementSequenceHWTrigger is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("confPowerMeasurementSequenceHWTrigger is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1363,7 +1363,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>					
         public int confCurrentMeasurementSequence(UInt32 Averaging, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("confCurrentMeasurementSequence is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("confCurrentMeasurementSequence is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1387,7 +1387,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>					
         public int confCurrentMeasurementSequenceHWTrigger(UInt16 Trigger_Source, UInt32 Averaging, UInt32 Trigger_Horizontal_Position, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("confCurrentMeasurementSequenceHWTrigger is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("confCurrentMeasurementSequenceHWTrigger is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1410,7 +1410,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>					
         public int confVoltageMeasurementSequence(UInt32 Averaging, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("confVoltageMeasurementSequence is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("confVoltageMeasurementSequence is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1434,7 +1434,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>					
         public int confVoltageMeasurementSequenceHWTrigger(UInt16 Trigger_Source, UInt32 Averaging, UInt32 Trigger_Horizontal_Position, UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("confVoltageMeasurementSequenceHWTrigger is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("confVoltageMeasurementSequenceHWTrigger is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1457,7 +1457,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
 		public int confPDENMeasurementSequence(UInt32 Averaging, UInt16 Channel)
 		{
-            if (!isTLPMdriver) throw new Exception("confPDENMeasurementSequence is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("confPDENMeasurementSequence is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1477,7 +1477,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="TriggerForced">A value of true indicates that the operation was initiated artificially and not by an actual trigger event. This will be the case after the AutoTrigger timeout has finished, once the user has issued a software trigger, or if a trigger setting is used that cannot be met</param>
 		public int startMeasurementSequence(UInt32 AutoTriggerDelay, out bool TriggerForced)
         {
-            if (!isTLPMdriver) throw new Exception("startMeasurementSequence is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("startMeasurementSequence is not supported by PM100D_32.dll");
 
             UInt16 triggerforcedint;
 			// AutoTriggerDelay only matters for auto-trigger setups; after it runs out the driver
@@ -1506,7 +1506,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Values_2">Data array value  channel 2</param>
 		public int getMeasurementSequence(UInt32 Base_Time, float[] Time_Stamps, float[] Values, float[] Values_2)
         {
-            if (!isTLPMdriver) throw new Exception("getMeasurementSequence is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getMeasurementSequence is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1528,7 +1528,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
         public int confBurstArrayMeasPowerChannel(UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("confBurstArrayMeasPowerChannel is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("confBurstArrayMeasPowerChannel is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1549,7 +1549,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>
         public int confBurstArrayMeasCurrentChannel(UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("confBurstArrayMeasCurrentChannel is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("confBurstArrayMeasCurrentChannel is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1568,7 +1568,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int confBurstArrayMeasVoltageChannel(UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("confBurstArrayMeasVoltageChannel is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("confBurstArrayMeasVoltageChannel is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1589,7 +1589,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Averaging">The average is calculated by: result =  sum(sample_n) / N, note: The applied average amount defines the final burst array sample rate, the rate is increased by a factor of N</param>
 		public int confBurstArrayMeasTrigger(UInt32 Trigger_Source, UInt32 Init_Delay, UInt32 Burst_Count, UInt32 Averaging)
         {
-            if (!isTLPMdriver) throw new Exception("confBurstArrayMeasPowerTrigger is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("confBurstArrayMeasPowerTrigger is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1608,7 +1608,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// </summary>
 		public int startBurstArrayMeasurement()
         {
-            if (!isTLPMdriver) throw new Exception("startBurstArrayMeasurement is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("startBurstArrayMeasurement is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1628,7 +1628,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Samples_Count">The number of valid samples</param>
 		public int getBurstArraySamplesCount(out UInt32 Samples_Count)
         {
-            if (!isTLPMdriver) throw new Exception("getBurstArraySamplesCount is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getBurstArraySamplesCount is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1648,7 +1648,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Burst_Buffer_Size">Array size</param>
         public int getBurstArraySize(out UInt32 Burst_Buffer_Size)
         {
-            if (!isTLPMdriver) throw new Exception("getBurstArraySize is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getBurstArraySize is not supported by PM100D_32.dll");
 
             // Use this size as the chunk length for getBurstArraySamples and for sizing its
             // arrays.
@@ -1671,7 +1671,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel_2">Holds the measurement result channel 2</param>
 		public int getBurstArraySamples(UInt32 Start_Index, UInt32 Sample_Count, UInt32[] Timestamps, float[] Channel_1, float[] Channel_2)
         {
-            if (!isTLPMdriver) throw new Exception("getBurstArraySamples is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("getBurstArraySamples is not supported by PM100D_32.dll");
 
             int ret;
 
@@ -1691,7 +1691,7 @@ namespace Thorlabs.TLPMX_64.Interop
         /// <param name="Channel">Channel to be set</param>							       
         public int disableArrayMeasurementChannel(UInt16 Channel)
         {
-            if (!isTLPMdriver) throw new Exception("disableArrayMeasurementChannel is not supported by PM100D_64.dll");
+            if (!isTLPMdriver) throw new Exception("disableArrayMeasurementChannel is not supported by PM100D_32.dll");
 
             int ret;
 

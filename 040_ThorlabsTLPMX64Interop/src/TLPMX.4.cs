@@ -2,10 +2,10 @@ using System;
 using System.Runtime.InteropServices;
 using System.Text;
 
-namespace Thorlabs.TLPMX_64.Interop
+namespace Thorlabs.TLPMX_32.Interop
 {
 	// Wrapper Class PM100D
-	// Version for 64-Bit Systems
+	// Version for 32-Bit Systems
 
 	public partial class TLPMX : IDisposable
 	{

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-namespace Thorlabs.TLPMX_64.Interop
+namespace Thorlabs.TLPMX_32.Interop
 {
 /// <summary>
 /// Main class for TLPMX (IVI) Instrument Driver
@@ -62,7 +62,7 @@ public partial class TLPMX : IDisposable
 		}
 		// On the older driver this throws a plain Exception and makes no native call. Callers that
 		// may run on either driver must catch Exception, because no result code comes back.
-		throw new Exception("setDarkOffset is not supported by PM100D_64.dll");       
+		throw new Exception("setDarkOffset is not supported by PM100D_32.dll");       
 	}
 
 	public int getDarkOffset(out double Dark_Offset, UInt16 Channel)
@@ -84,7 +84,7 @@ public partial class TLPMX : IDisposable
 			TestForError(_handle, result);
 			return result;
 		}
-		throw new Exception("startZeroPos is not supported by PM100D_64.dll");       
+		throw new Exception("startZeroPos is not supported by PM100D_32.dll");       
 	}
 
 	public int cancelZeroPos(UInt16 Channel)
@@ -95,7 +95,7 @@ public partial class TLPMX : IDisposable
 			TestForError(_handle, result);
 			return result;
 		}
-		throw new Exception("cancelZeroPos is not supported by PM100D_64.dll");       
+		throw new Exception("cancelZeroPos is not supported by PM100D_32.dll");       
 	}
 
 	public int setZeroPos(double Zero_X, double Zero_Y, UInt16 Channel)
@@ -106,7 +106,7 @@ public partial class TLPMX : IDisposable
 			TestForError(_handle, result);
 			return result;
 		}
-		throw new Exception("setZeroPos is not supported by PM100D_64.dll");       
+		throw new Exception("setZeroPos is not supported by PM100D_32.dll");       
 	}
 
 	/// <summary>
@@ -121,7 +121,7 @@ public partial class TLPMX : IDisposable
 			TestForError(_handle, result);
 			return result;    
 		}
-		throw new Exception("getZeroPos is not supported by PM100D_64.dll");
+		throw new Exception("getZeroPos is not supported by PM100D_32.dll");
 	}
 
 	public int setBeamDia(double Beam_Diameter, UInt16 Channel)
@@ -247,7 +247,7 @@ public partial class TLPMX : IDisposable
 			return result;
 		}
 
-		throw new Exception("getCurrentRanges is not supported by PM100D_64.dll");
+		throw new Exception("getCurrentRanges is not supported by PM100D_32.dll");
 	}
 
 	public int setCurrentRangeSearch(UInt16 Channel)
@@ -259,7 +259,7 @@ public partial class TLPMX : IDisposable
 			return result;
 		}
 
-		throw new Exception("setCurrentRangeSearch is not supported by PM100D_64.dll");
+		throw new Exception("setCurrentRangeSearch is not supported by PM100D_32.dll");
 	}
 
 	public int setCurrentRef(double Current_Reference_Value, UInt16 Channel)
@@ -304,7 +304,7 @@ public partial class TLPMX : IDisposable
 			TestForError(_handle, result);
 			return result;
 		}
-		throw new Exception("setEnergyAutoRange is not supported by PM100D_64.dll");
+		throw new Exception("setEnergyAutoRange is not supported by PM100D_32.dll");
 	}
 
 	public int getEnergyAutorange(out bool Energy_Autorange_Mode, UInt16 Channel)
@@ -319,7 +319,7 @@ public partial class TLPMX : IDisposable
 			return result;
 		}
 
-		throw new Exception("getEnergyAutorange is not supported by PM100D_64.dll");
+		throw new Exception("getEnergyAutorange is not supported by PM100D_32.dll");
 
 	}
 
@@ -386,7 +386,7 @@ public partial class TLPMX : IDisposable
 			TestForError(_handle, result);
 			return result;
 		}
-		throw new Exception("setFreqMode is not supported by PM100D_64.dll");
+		throw new Exception("setFreqMode is not supported by PM100D_32.dll");
 	}
 
 	public int getFreqMode(out UInt16 Frequency_Mode, UInt16 Channel)
@@ -397,7 +397,7 @@ public partial class TLPMX : IDisposable
 			TestForError(_handle, result);
 			return result;
 		}
-		throw new Exception("getFreqMode is not supported by PM100D_64.dll");
+		throw new Exception("getFreqMode is not supported by PM100D_32.dll");
 	}
 
 	public int setPowerAutoRange(bool Power_Autorange_Mode, UInt16 Channel)
@@ -443,7 +443,7 @@ public partial class TLPMX : IDisposable
 			return result;
 		}
 
-		throw new Exception("setPowerRangeSearch is not supported by PM100D_64.dll");
+		throw new Exception("setPowerRangeSearch is not supported by PM100D_32.dll");
 	}
 
 	public int setPowerRef(double Power_Reference_Value, UInt16 Channel)
@@ -506,7 +506,7 @@ public partial class TLPMX : IDisposable
 			return result;
 		}
 		
-		throw new Exception("getPowerCalibrationPointsInformation is not supported by PM100D_64.dll");	
+		throw new Exception("getPowerCalibrationPointsInformation is not supported by PM100D_32.dll");	
 	}
 
 	/// <summary>
@@ -525,7 +525,7 @@ public partial class TLPMX : IDisposable
 			return result;
 		}
 		
-		throw new Exception("getPowerCalibrationPointsState is not supported by PM100D_64.dll");
+		throw new Exception("getPowerCalibrationPointsState is not supported by PM100D_32.dll");
 		
 	}
 
@@ -538,7 +538,7 @@ public partial class TLPMX : IDisposable
 			TestForError(_handle, result);
 			return result;
 		}
-		throw new Exception("setPowerCalibrationPointsState is not supported by PM100D_64.dll");      
+		throw new Exception("setPowerCalibrationPointsState is not supported by PM100D_32.dll");      
 	}
 
 	public int getPowerCalibrationPoints(UInt16 Index, UInt16 Point_Counts, double[] Wavelengths, double[] Power_Correction_Factors, UInt16 Channel)
@@ -551,7 +551,7 @@ public partial class TLPMX : IDisposable
 			TestForError(_handle, result);
 			return result;
 		}
-		throw new Exception("getPowerCalibrationPoints is not supported by PM100D_64.dll");
+		throw new Exception("getPowerCalibrationPoints is not supported by PM100D_32.dll");
 	}
 
 	public int setPowerCalibrationPoints(UInt16 Index, UInt16 Point_Counts, double[] Wavelengths, double[] Powers_Correction_Factors, string Author, UInt16 Sensor_Position, UInt16 Channel)
@@ -566,7 +566,7 @@ public partial class TLPMX : IDisposable
 			return result;
 		}
 
-		throw new Exception("setPowerCalibrationPoints is not supported by PM100D_64.dll");
+		throw new Exception("setPowerCalibrationPoints is not supported by PM100D_32.dll");
 	}
 
 	/// <summary>
@@ -580,7 +580,7 @@ public partial class TLPMX : IDisposable
 			TestForError(_handle, result);
 			return result;
 		}
-		throw new Exception("reinitSensor is not supported by PM100D_64.dll");
+		throw new Exception("reinitSensor is not supported by PM100D_32.dll");
 	}
 
 	public int setVoltageAutoRange(bool Voltage_Autorange_Mode, UInt16 Channel)
@@ -624,7 +624,7 @@ public partial class TLPMX : IDisposable
 			return result;
 		}
 
-		throw new Exception("getVoltageRanges is not supported by PM100D_64.dll");
+		throw new Exception("getVoltageRanges is not supported by PM100D_32.dll");
 	}
 
 	/// <summary>
@@ -640,7 +640,7 @@ public partial class TLPMX : IDisposable
 			return result;
 		}
 
-		throw new Exception("setVoltageRangeSearch is not supported by PM100D_64.dll");
+		throw new Exception("setVoltageRangeSearch is not supported by PM100D_32.dll");
 	}
 
 	public int setVoltageRef(double Voltage_Reference_Value, UInt16 Channel)
@@ -700,7 +700,7 @@ public partial class TLPMX : IDisposable
 			return result;
 		}
 
-		throw new Exception("startPeakDetector is not supported by PM100D_64.dll");
+		throw new Exception("startPeakDetector is not supported by PM100D_32.dll");
 	}
 
 	public int isPeakDetectorRunning(out bool Is_Running, UInt16 Channel)
@@ -714,7 +714,7 @@ public partial class TLPMX : IDisposable
 			TestForError(_handle, result);
 			return result;
 		}
-		throw new Exception("isPeakDetectorRunning is not supported by PM100D_64.dll");
+		throw new Exception("isPeakDetectorRunning is not supported by PM100D_32.dll");
 	}
 
 	public int setPeakFilter(Int16 Filter, UInt16 Channel)
@@ -727,7 +727,7 @@ public partial class TLPMX : IDisposable
 			PInvokeTLPM.TestForError(_handle, result);
 			return result;
 		}
-		throw new Exception("setPeakFilter is not supported by PM100D_64.dll");
+		throw new Exception("setPeakFilter is not supported by PM100D_32.dll");
 	}
 
 	public int getPeakFilter(out Int16 Filter, UInt16 Channel)
@@ -738,7 +738,7 @@ public partial class TLPMX : IDisposable
 			PInvokeTLPM.TestForError(_handle, result);
 			return result;
 		}
-		throw new Exception("getPeakFilter is not supported by PM100D_64.dll");
+		throw new Exception("getPeakFilter is not supported by PM100D_32.dll");
 	}
 
 	/// <summary>
@@ -772,7 +772,7 @@ public partial class TLPMX : IDisposable
 			return result;
 		}
 
-		throw new Exception("setFilterPosition is not supported by PM100D_64.dll");
+		throw new Exception("setFilterPosition is not supported by PM100D_32.dll");
 	}
 
 	public int getFilterPosition(out bool Filter_Position)
@@ -785,7 +785,7 @@ public partial class TLPMX : IDisposable
 			TestForError(_handle, result);
 			return result;
 		}
-		throw new Exception("getFilterPosition is not supported by PM100D_64.dll");
+		throw new Exception("getFilterPosition is not supported by PM100D_32.dll");
 
 	}
 
@@ -797,7 +797,7 @@ public partial class TLPMX : IDisposable
 			TestForError(_handle, result);
 			return result;
 		}
-		throw new Exception("setFilterAutoMode is not supported by PM100D_64.dll");
+		throw new Exception("setFilterAutoMode is not supported by PM100D_32.dll");
 	}
 
 	public int getFilterAutoMode(out bool Filter_Auto_Position_Detection)
@@ -810,7 +810,7 @@ public partial class TLPMX : IDisposable
 			TestForError(_handle, result);
 			return result;
 		}
-		throw new Exception("getFilterAutoMode is not supported by PM100D_64.dll");
+		throw new Exception("getFilterAutoMode is not supported by PM100D_32.dll");
 
 	}
 
@@ -826,7 +826,7 @@ public partial class TLPMX : IDisposable
 			TestForError(_handle, result);
 			return result;
 		}
-		throw new Exception("getAnalogOutputSlopeRange is not supported by PM100D_64.dll");
+		throw new Exception("getAnalogOutputSlopeRange is not supported by PM100D_32.dll");
 	}
 
 }

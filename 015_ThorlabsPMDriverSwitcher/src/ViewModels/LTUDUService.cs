@@ -93,8 +93,8 @@ namespace Thorlabs.PMDriverSwitcher.ViewModels
             // an earlier search no longer applies. Both are freed only when both are non-zero.
             if (pDevSrchCrit != IntPtr.Zero && pDevList != IntPtr.Zero)
             {
-                PInvoke.libtuduCloseTblDevSrchCrit(ref pDevSrchCrit);
-                PInvoke.libtuduDisposeListOfUSBDevices(ref pDevList);
+                PInvoke.libtuduCloseTblDevSrchCrit(out pDevSrchCrit);
+                PInvoke.libtuduDisposeListOfUSBDevices(out pDevList);
             }
 
             List<Tuple<string, string,DriverType, int>> PMstaff = new List<Tuple<string, string, DriverType, int> >();
@@ -102,30 +102,30 @@ namespace Thorlabs.PMDriverSwitcher.ViewModels
             // placeholder name and is not dropped as a duplicate.
             int indexForUnknownDevices = 1;
 
-            PInvoke.libtuduInitTblDevSrchCrit(ref pDevSrchCrit, 1);
+            PInvoke.libtuduInitTblDevSrchCrit(out pDevSrchCrit, 1);
             pDevSrchCritHandle = new HandleRef(this, pDevSrchCrit);
 
             // Restricts the search to vendor ID 0x1313; the product ID check below then picks out
             // known models.
             PInvoke.libtuduSetDevSrchCrit(pDevSrchCritHandle, 0, 0x1313, -1, -1, 0xFE, 3, -1, null);
-            PInvoke.libtuduGetListOfUSBDevices(ref pDevList, pDevSrchCritHandle);
+            PInvoke.libtuduGetListOfUSBDevices(out pDevList, pDevSrchCritHandle);
             pDevListHandle = new HandleRef(this, pDevList);
 
             int numFoundDevices = 0;
-            PInvoke.libtuduGetNumFoundDevices(pDevListHandle, ref numFoundDevices);
+            PInvoke.libtuduGetNumFoundDevices(pDevListHandle, out numFoundDevices);
             logger.Log($"libtuduGetNumFoundDevices {numFoundDevices}", Category.Debug, Priority.None);
 
             for (int nodeIdx = 0; nodeIdx < numFoundDevices; nodeIdx++)
             {
                 IntPtr pDevNode = IntPtr.Zero;
-                PInvoke.libtuduGetDevNode(pDevListHandle, nodeIdx, ref pDevNode);
+                PInvoke.libtuduGetDevNode(pDevListHandle, nodeIdx, out pDevNode);
                 HandleRef devNodeHandle = new HandleRef(this, pDevNode);
 
                 int vendorId = 0;
                 int productId = 0;
                 int deviceRev = 0;
 
-                PInvoke.libtuduDevNodeGetVidPidRev(devNodeHandle, ref vendorId, ref productId, ref deviceRev);
+                PInvoke.libtuduDevNodeGetVidPidRev(devNodeHandle, out vendorId, out productId, out deviceRev);
 
 
                 bool isDeviceFound = false;
@@ -172,7 +172,7 @@ namespace Thorlabs.PMDriverSwitcher.ViewModels
                         int actDrv = 0;
                         int numDrvs = 0;
 
-                        PInvoke.libtuduDevNodeNumDriver(devNodeHandle, ref numDrvs, ref actDrv);
+                        PInvoke.libtuduDevNodeNumDriver(devNodeHandle, out numDrvs, out actDrv);
                         logger.Log($"Driver actDrv: {actDrv}", Category.Debug, Priority.None);
 
 
@@ -190,7 +190,7 @@ namespace Thorlabs.PMDriverSwitcher.ViewModels
                                 StringBuilder descriprionDrvStr = new StringBuilder(1024);
 
                                 System.Runtime.InteropServices.ComTypes.FILETIME drvDate = new System.Runtime.InteropServices.ComTypes.FILETIME();
-                                PInvoke.libtuduDevNodeDetDrvInfo(devNodeHandle, i, executableDrvStr, versionDrvStr, descriprionDrvStr, ref drvDate);
+                                PInvoke.libtuduDevNodeDetDrvInfo(devNodeHandle, i, executableDrvStr, versionDrvStr, descriprionDrvStr, out drvDate);
 
                                 logger.Log($"Driver: {descriprionDrvStr?.ToString()} : {i}:{manufNameString}", Category.Debug, Priority.None);
 
@@ -257,7 +257,7 @@ namespace Thorlabs.PMDriverSwitcher.ViewModels
             try
             {
                 IntPtr pDevNode = IntPtr.Zero;
-                PInvoke.libtuduGetDevNode(pDevListHandle, index, ref pDevNode);
+                PInvoke.libtuduGetDevNode(pDevListHandle, index, out pDevNode);
                 HandleRef devNodeHandle = new HandleRef(this, pDevNode);
 
                 PInvoke.libtuduInstallDriver(devNodeHandle, "VISA");
@@ -275,7 +275,7 @@ namespace Thorlabs.PMDriverSwitcher.ViewModels
             try
             {
                 IntPtr pDevNode = IntPtr.Zero;
-                PInvoke.libtuduGetDevNode(pDevListHandle, index, ref pDevNode);
+                PInvoke.libtuduGetDevNode(pDevListHandle, index, out pDevNode);
                 HandleRef devNodeHandle = new HandleRef(this, pDevNode);
 
                 PInvoke.libtuduInstallDriver(devNodeHandle, "libusb");
@@ -302,7 +302,7 @@ namespace Thorlabs.PMDriverSwitcher.ViewModels
                 int actionStatus = 0;
 
                 IntPtr pDevNode = IntPtr.Zero;
-                actionStatus = PInvoke.libtuduGetDevNode(pDevListHandle, index, ref pDevNode);
+                actionStatus = PInvoke.libtuduGetDevNode(pDevListHandle, index, out pDevNode);
                 HandleRef devNodeHandle = new HandleRef(this, pDevNode);
 
                 if (driver == DriverType.MultiPowerMeter)
@@ -333,8 +333,8 @@ namespace Thorlabs.PMDriverSwitcher.ViewModels
         {
             if (pDevSrchCrit != IntPtr.Zero && pDevList != IntPtr.Zero)
             {
-                PInvoke.libtuduCloseTblDevSrchCrit(ref pDevSrchCrit);
-                PInvoke.libtuduDisposeListOfUSBDevices(ref pDevList);
+                PInvoke.libtuduCloseTblDevSrchCrit(out pDevSrchCrit);
+                PInvoke.libtuduDisposeListOfUSBDevices(out pDevList);
             }
         }
 

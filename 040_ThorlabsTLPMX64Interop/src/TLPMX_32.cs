@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Text;
 
-namespace Thorlabs.TLPMX_64.Interop
+namespace Thorlabs.TLPMX_32.Interop
 {
     /// <summary>
     /// Summary description for TLPM.
@@ -27,8 +27,8 @@ namespace Thorlabs.TLPMX_64.Interop
 		/// </summary>
 		private HandleRef _handlePM100D;
 
-        internal const string dllTLPM = "TLPMX_64.dll";
-		internal const string dllPM100D = "PM100D_64.dll";
+        internal const string dllTLPM = "TLPMX_32.dll";
+		internal const string dllPM100D = "PM100D_32.dll";
 
 		/// <summary>
 		/// These are the instrument counts from the last findRsrc call, one per driver. Both stay 0
@@ -117,7 +117,7 @@ namespace Thorlabs.TLPMX_64.Interop
 				HandleRef dummy = new HandleRef();
 
 				// TLPM is tried first. If its init or the error check throws, the catch retries
-				// the same resource with PM100D_64.dll. An exception from the retry is not caught
+				// the same resource with PM100D_32.dll. An exception from the retry is not caught
 				// and leaves the constructor.
 				try
 				{
@@ -216,7 +216,7 @@ namespace Thorlabs.TLPMX_64.Interop
 			catch
 			{
 				isTLPMdriver = false;
-				throw new Exception("init with password is not supported by PM100D_64.dll");
+				throw new Exception("init with password is not supported by PM100D_32.dll");
 			}
 		}
 
@@ -461,7 +461,7 @@ namespace Thorlabs.TLPMX_64.Interop
 		}
 
 		/// <summary>
-		/// Sends an NTP request. Not supported by PM100D_64.dll.
+		/// Sends an NTP request. Not supported by PM100D_32.dll.
 		/// </summary>
 		public int sendNTPRequest(
 			bool Time_Mode, 
@@ -471,7 +471,7 @@ namespace Thorlabs.TLPMX_64.Interop
 			// This is a TLPM-only feature. After a PM100D fallback the call throws before the
 			// handle is used.
 			if (!isTLPMdriver)
-				throw new Exception("sendNTPRequest is not supported by PM100D_64.dll");
+				throw new Exception("sendNTPRequest is not supported by PM100D_32.dll");
 
             // Time_Mode reaches the driver as 0 or 1, and IP_Address is passed as given.
             int status = PInvokeTLPM.sendNTPRequest(_handle, Convert.ToUInt16(Time_Mode), Time_Zone, IP_Address);
@@ -518,7 +518,7 @@ namespace Thorlabs.TLPMX_64.Interop
 			bool Time_Mode)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("setSummertime is not supported by PM100D_64.dll");
+				throw new Exception("setSummertime is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.setSummertime(_handle, Convert.ToUInt16(Time_Mode));
             TestForError(_handle, status);
@@ -532,7 +532,7 @@ namespace Thorlabs.TLPMX_64.Interop
 			bool Summertime)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("setSummertime is not supported by PM100D_64.dll");
+				throw new Exception("setSummertime is not supported by PM100D_32.dll");
 
             ushort stPtr;
             int status = PInvokeTLPM.getSummertime(_handle, out stPtr);
@@ -624,7 +624,7 @@ namespace Thorlabs.TLPMX_64.Interop
 		public int beep()
 		{
 			if (!isTLPMdriver)
-				throw new Exception("beep is not supported by PM100D_64.dll");
+				throw new Exception("beep is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.beep(_handle);
             TestForError(_handle, status);
@@ -637,7 +637,7 @@ namespace Thorlabs.TLPMX_64.Interop
 		public int setIPAddress(string IP_Address)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("setIPAddress is not supported by PM100D_64.dll");
+				throw new Exception("setIPAddress is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.setIPAddress(_handle, IP_Address);
             TestForError(_handle, status);
@@ -650,7 +650,7 @@ namespace Thorlabs.TLPMX_64.Interop
 		public int getIPAddress(StringBuilder IP_Address)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("getIPAddress is not supported by PM100D_64.dll");
+				throw new Exception("getIPAddress is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.getIPAddress(_handle, IP_Address);
             TestForError(_handle, status);
@@ -663,7 +663,7 @@ namespace Thorlabs.TLPMX_64.Interop
 		public int setIPMask(string IP_Mask)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("setIPMask is not supported by PM100D_64.dll");
+				throw new Exception("setIPMask is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.setIPMask(_handle, IP_Mask);
             TestForError(_handle, status);
@@ -677,7 +677,7 @@ namespace Thorlabs.TLPMX_64.Interop
 		public int getIPMask(StringBuilder IP_Mask)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("getIPMask is not supported by PM100D_64.dll");
+				throw new Exception("getIPMask is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.getIPMask(_handle, IP_Mask);
             TestForError(_handle, status);
@@ -690,7 +690,7 @@ namespace Thorlabs.TLPMX_64.Interop
 		public int getMACAddress(StringBuilder MAC_Address)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("getMACAddress is not supported by PM100D_64.dll");
+				throw new Exception("getMACAddress is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.getMACAddress(_handle, MAC_Address);
             TestForError(_handle, status);
@@ -703,7 +703,7 @@ namespace Thorlabs.TLPMX_64.Interop
 		public int setGateway(string Gateway)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("setGateway is not supported by PM100D_64.dll");
+				throw new Exception("setGateway is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.setGateway(_handle, Gateway);
 			TestForError(_handle, status);
@@ -715,7 +715,7 @@ namespace Thorlabs.TLPMX_64.Interop
         public int getGateway(StringBuilder Gateway)
         {
 			if (!isTLPMdriver)
-				throw new Exception("getGateway is not supported by PM100D_64.dll");
+				throw new Exception("getGateway is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.getGateway(_handle, Gateway);
 			TestForError(_handle, status);
@@ -728,7 +728,7 @@ namespace Thorlabs.TLPMX_64.Interop
 		public int setDHCP(bool enable)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("setDHCP is not supported by PM100D_64.dll");
+				throw new Exception("setDHCP is not supported by PM100D_32.dll");
 
 			int status = PInvokeTLPM.setDHCP(_handle, Convert.ToUInt16(enable));
 			TestForError(_handle, status);
@@ -743,7 +743,7 @@ namespace Thorlabs.TLPMX_64.Interop
 			ushort enable_ushort = 0;
 
 			if (!isTLPMdriver)
-				throw new Exception("getDHCP is not supported by PM100D_64.dll");
+				throw new Exception("getDHCP is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.getDHCP(_handle, out enable_ushort);
             enable = Convert.ToBoolean(enable_ushort);
@@ -757,7 +757,7 @@ namespace Thorlabs.TLPMX_64.Interop
         public int setHostname(string Hostname)
         {
 			if (!isTLPMdriver)
-				throw new Exception("setHostname is not supported by PM100D_64.dll");
+				throw new Exception("setHostname is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.setHostname(_handle, Hostname);
 			TestForError(_handle, status);
@@ -770,7 +770,7 @@ namespace Thorlabs.TLPMX_64.Interop
 		public int getHostname(StringBuilder Hostname)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("getHostname is not supported by PM100D_64.dll");
+				throw new Exception("getHostname is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.getHostname(_handle, Hostname);
             TestForError(_handle, status);
@@ -785,7 +785,7 @@ namespace Thorlabs.TLPMX_64.Interop
 		public int setWebPort(UInt32 Port)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("setWebPort is not supported by PM100D_64.dll");
+				throw new Exception("setWebPort is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.setWebPort(_handle, Port);
 			TestForError(_handle, status);
@@ -798,7 +798,7 @@ namespace Thorlabs.TLPMX_64.Interop
 		public int getWebPort(out UInt32 Port)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("getWebPort is not supported by PM100D_64.dll");
+				throw new Exception("getWebPort is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.getWebPort(_handle, out Port);
             TestForError(_handle, status);
@@ -814,7 +814,7 @@ namespace Thorlabs.TLPMX_64.Interop
            bool Encryption)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("setEncryption is not supported by PM100D_64.dll");
+				throw new Exception("setEncryption is not supported by PM100D_32.dll");
 
 			int status = PInvokeTLPM.setEncryption(_handle, Old_Password, New_Password, Convert.ToUInt16(Encryption));
 			TestForError(_handle, status);
@@ -833,7 +833,7 @@ namespace Thorlabs.TLPMX_64.Interop
 			ushort enable_ushort = 0;
 
 			if (!isTLPMdriver)
-				throw new Exception("getEncryption is not supported by PM100D_64.dll");
+				throw new Exception("getEncryption is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.getEncryption(_handle, Password, out enable_ushort);
             Encryption = Convert.ToBoolean(enable_ushort);
@@ -849,7 +849,7 @@ namespace Thorlabs.TLPMX_64.Interop
 		public int setSCPIPort(UInt32 Port)
         {
 			if (!isTLPMdriver)
-				throw new Exception("setSCPIPort is not supported by PM100D_64.dll");
+				throw new Exception("setSCPIPort is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.setSCPIPort(_handle, Port);
             TestForError(_handle, status);
@@ -862,7 +862,7 @@ namespace Thorlabs.TLPMX_64.Interop
 		public int getSCPIPort(out UInt32 Port)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("getSCPIPort is not supported by PM100D_64.dll");
+				throw new Exception("getSCPIPort is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.getSCPIPort(_handle, out Port);
             TestForError(_handle, status);
@@ -878,7 +878,7 @@ namespace Thorlabs.TLPMX_64.Interop
 		public int setDFUPort(UInt32 Port)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("setDFUPort is not supported by PM100D_64.dll");
+				throw new Exception("setDFUPort is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.setDFUPort(_handle, Port);
             TestForError(_handle, status);
@@ -892,7 +892,7 @@ namespace Thorlabs.TLPMX_64.Interop
 		public int getDFUPort(out UInt32 Port)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("getDFUPort is not supported by PM100D_64.dll");
+				throw new Exception("getDFUPort is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.getDFUPort(_handle, out Port);
             TestForError(_handle, status);
@@ -907,7 +907,7 @@ namespace Thorlabs.TLPMX_64.Interop
 			bool enable)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("setLANPropagation is not supported by PM100D_64.dll");
+				throw new Exception("setLANPropagation is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.setLANPropagation(_handle, Convert.ToUInt16(enable));
             TestForError(_handle, status);
@@ -923,7 +923,7 @@ namespace Thorlabs.TLPMX_64.Interop
 			ushort enable_ushort = 0;
 
 			if (!isTLPMdriver)
-				throw new Exception("getLANPropagation is not supported by PM100D_64.dll");
+				throw new Exception("getLANPropagation is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.getLANPropagation(_handle, out enable_ushort);
             enable = Convert.ToBoolean(enable_ushort);
@@ -938,7 +938,7 @@ namespace Thorlabs.TLPMX_64.Interop
 			bool enable)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("setEnableNetSearch is not supported by PM100D_64.dll");
+				throw new Exception("setEnableNetSearch is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.setEnableNetSearch(_handle, Convert.ToUInt16(enable));
             TestForError(_handle, status);
@@ -954,7 +954,7 @@ namespace Thorlabs.TLPMX_64.Interop
 			ushort enable_ushort = 0;
 
 			if (!isTLPMdriver)
-				throw new Exception("disableNetSearch is not supported by PM100D_64.dll");
+				throw new Exception("disableNetSearch is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.getEnableNetSearch(_handle, out enable_ushort);
             enable = Convert.ToBoolean(enable_ushort);
@@ -970,7 +970,7 @@ namespace Thorlabs.TLPMX_64.Interop
 			string NetMask)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("setNetSearchMask is not supported by PM100D_64.dll");
+				throw new Exception("setNetSearchMask is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.setNetSearchMask(_handle, NetMask);
 		    TestForError(_handle, status);
@@ -984,7 +984,7 @@ namespace Thorlabs.TLPMX_64.Interop
 			bool enable)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("setEnableBthSearch is not supported by PM100D_64.dll");
+				throw new Exception("setEnableBthSearch is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.setEnableBthSearch(_handle, Convert.ToUInt16(enable));
             TestForError(_handle, status);
@@ -1000,7 +1000,7 @@ namespace Thorlabs.TLPMX_64.Interop
 			ushort enable_ushort = 0;
 
 			if (!isTLPMdriver)
-				throw new Exception("disableBthSearch is not supported by PM100D_64.dll");
+				throw new Exception("disableBthSearch is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.getEnableBthSearch(_handle, out enable_ushort);
             enable = Convert.ToBoolean(enable_ushort);
@@ -1017,7 +1017,7 @@ namespace Thorlabs.TLPMX_64.Interop
 			UInt32 Baudrate)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("setDeviceBaudrate is not supported by PM100D_64.dll");
+				throw new Exception("setDeviceBaudrate is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.setDeviceBaudrate(_handle, Baudrate);
             TestForError(_handle, status);
@@ -1030,7 +1030,7 @@ namespace Thorlabs.TLPMX_64.Interop
 		public int getDeviceBaudrate(out UInt32 Baudrate)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("getDeviceBaudrate is not supported by PM100D_64.dll");
+				throw new Exception("getDeviceBaudrate is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.getDeviceBaudrate(_handle, out Baudrate);
             TestForError(_handle, status);
@@ -1045,7 +1045,7 @@ namespace Thorlabs.TLPMX_64.Interop
 			UInt32 Baudrate)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("setDriverBaudrate is not supported by PM100D_64.dll");
+				throw new Exception("setDriverBaudrate is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.setDriverBaudrate(_handle, Baudrate);
             TestForError(_handle, status);
@@ -1061,7 +1061,7 @@ namespace Thorlabs.TLPMX_64.Interop
 			UInt32 Baudrate)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("getDriverBaudrate is not supported by PM100D_64.dll");
+				throw new Exception("getDriverBaudrate is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.getDriverBaudrate(_handle, out Baudrate);
             TestForError(_handle, status);
@@ -1215,7 +1215,7 @@ namespace Thorlabs.TLPMX_64.Interop
            ushort Channel)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("setThermopilePulseIntegrator is not supported by PM100D_64.dll");
+				throw new Exception("setThermopilePulseIntegrator is not supported by PM100D_32.dll");
 
             int status = PInvokeTLPM.setThermopilePulseIntegrator(_handle, Convert.ToUInt16(Enable), Channel);
             TestForError(_handle, status);
@@ -1232,7 +1232,7 @@ namespace Thorlabs.TLPMX_64.Interop
            ushort Channel)
 		{
 			if (!isTLPMdriver)
-				throw new Exception("getThermopilePulseIntegrator is not supported by PM100D_64.dll");
+				throw new Exception("getThermopilePulseIntegrator is not supported by PM100D_32.dll");
 
             ushort stPtr;
             int status = PInvokeTLPM.getThermopilePulseIntegrator(_handle, out stPtr, Channel);

@@ -1,4 +1,4 @@
-namespace Thorlabs.TLPMX_64.Interop
+namespace Thorlabs.TLPMX_32.Interop
 {
     using System;
     using System.IO;
@@ -105,7 +105,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("setDigIoPinMode is not supported by PM100D_64.dll");
+                throw new System.Exception("setDigIoPinMode is not supported by PM100D_32.dll");
             }
 
             int status = PInvokeTLPM.setDigIoPinMode(_handle, Pin_Number, Pin_Mode);
@@ -119,7 +119,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("getDigIoPinMode is not supported by PM100D_64.dll");
+                throw new System.Exception("getDigIoPinMode is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.getDigIoPinMode(_handle, Pin_Number, out Pin_Mode);
             PInvokeTLPM.TestForError(_handle, status);
@@ -130,7 +130,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("setDigIoPinOutput is not supported by PM100D_64.dll");
+                throw new System.Exception("setDigIoPinOutput is not supported by PM100D_32.dll");
             }
 
             int status = PInvokeTLPM.setDigIoPinOutput(_handle, System.Convert.ToUInt16(IO_0), System.Convert.ToUInt16(IO_1), System.Convert.ToUInt16(IO_2), System.Convert.ToUInt16(IO_3));
@@ -142,7 +142,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("getDigIoPinOutput is not supported by PM100D_64.dll");
+                throw new System.Exception("getDigIoPinOutput is not supported by PM100D_32.dll");
             }
             ushort returnIO_0;
             ushort returnIO_1;
@@ -161,7 +161,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("getDigIoPinInput is not supported by PM100D_64.dll");
+                throw new System.Exception("getDigIoPinInput is not supported by PM100D_32.dll");
             }
             ushort returnIO_0;
             ushort returnIO_1;
@@ -180,7 +180,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("getShutterInterlock is not supported by PM100D_64.dll");
+                throw new System.Exception("getShutterInterlock is not supported by PM100D_32.dll");
             }
             ushort returnInterlock_State;
             int status = PInvokeTLPM.getShutterInterlock(_handle, out returnInterlock_State);
@@ -193,7 +193,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("setShutterPosition is not supported by PM100D_64.dll");
+                throw new System.Exception("setShutterPosition is not supported by PM100D_32.dll");
             }
 
             int status = PInvokeTLPM.setShutterPosition(_handle, System.Convert.ToUInt16(Position));
@@ -205,7 +205,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("getShutterPosition is not supported by PM100D_64.dll");
+                throw new System.Exception("getShutterPosition is not supported by PM100D_32.dll");
             }
             ushort returnPosition;
             int status = PInvokeTLPM.getShutterPosition(_handle, out returnPosition);
@@ -218,7 +218,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("setI2CMode is not supported by PM100D_64.dll");
+                throw new System.Exception("setI2CMode is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.setI2CMode(_handle, Mode);
             TestForError(_handle, status);
@@ -229,7 +229,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("getI2CMode is not supported by PM100D_64.dll");
+                throw new System.Exception("getI2CMode is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.getI2CMode(_handle, out Mode);
             PInvokeTLPM.TestForError(_handle, status);
@@ -243,7 +243,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("I2CRead is not supported by PM100D_64.dll");
+                throw new System.Exception("I2CRead is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.I2CRead(_handle, Address, Count, out Data);
             PInvokeTLPM.TestForError(_handle, status);
@@ -257,7 +257,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("I2CWrite is not supported by PM100D_64.dll");
+                throw new System.Exception("I2CWrite is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.I2CWrite(_handle, Address, HexData);
             PInvokeTLPM.TestForError(_handle, status);
@@ -268,7 +268,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("I2CWriteReverse is not supported by PM100D_64.dll");
+                throw new System.Exception("I2CWriteReverse is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.I2CWriteRead(_handle, Address, HexSendData, Count, out RecvData);
             PInvokeTLPM.TestForError(_handle, status);
@@ -283,7 +283,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("getFanState is not supported by PM100D_64.dll");
+                throw new System.Exception("getFanState is not supported by PM100D_32.dll");
             }
             ushort returnIs_Running;
             int status = PInvokeTLPM.getFanState(_handle, out returnIs_Running, Channel);
@@ -296,7 +296,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("setFanMode is not supported by PM100D_64.dll");
+                throw new System.Exception("setFanMode is not supported by PM100D_32.dll");
             }
 
             int status = PInvokeTLPM.setFanMode(_handle, Mode, Channel);
@@ -308,7 +308,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("getFanMode is not supported by PM100D_64.dll");
+                throw new System.Exception("getFanMode is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.getFanMode(_handle, out Mode, Channel);
             TestForError(_handle, status);
@@ -319,7 +319,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("setFanVoltage is not supported by PM100D_64.dll");
+                throw new System.Exception("setFanVoltage is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.setFanVoltage(_handle, Voltage, Channel);
             TestForError(_handle, status);
@@ -330,7 +330,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("getFanVoltage is not supported by PM100D_64.dll");
+                throw new System.Exception("getFanVoltage is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.getFanVoltage(_handle, out Voltage, Channel);
             TestForError(_handle, status);
@@ -341,7 +341,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("setFanRpm is not supported by PM100D_64.dll");
+                throw new System.Exception("setFanRpm is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.setFanRpm(_handle, Max_RPM, Target_RPM, Channel);
             TestForError(_handle, status);
@@ -352,7 +352,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("getFanRpm is not supported by PM100D_64.dll");
+                throw new System.Exception("getFanRpm is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.getFanRpm(_handle, out Max_RPM, out Target_RPM, Channel);
             TestForError(_handle, status);
@@ -363,7 +363,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("getActFanRpm is not supported by PM100D_64.dll");
+                throw new System.Exception("getActFanRpm is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.getActFanRpm(_handle, out RPM, Channel);
             TestForError(_handle, status);
@@ -374,7 +374,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("setFanTemperatureSource is not supported by PM100D_64.dll");
+                throw new System.Exception("setFanTemperatureSource is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.setFanTemperatureSource(_handle, Source, Channel);
             TestForError(_handle, status);
@@ -385,7 +385,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("getFanTemperatureSource is not supported by PM100D_64.dll");
+                throw new System.Exception("getFanTemperatureSource is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.getFanTemperatureSource(_handle, out Source, Channel);
             TestForError(_handle, status);
@@ -396,7 +396,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("setFanAdjustParameters is not supported by PM100D_64.dll");
+                throw new System.Exception("setFanAdjustParameters is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.setFanAdjustParameters(_handle, Voltage_Min, Voltage_Max, Temperature_Min, Temperature_Max, Channel);
             TestForError(_handle, status);
@@ -407,7 +407,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("getFanAdjustParameters is not supported by PM100D_64.dll");
+                throw new System.Exception("getFanAdjustParameters is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.getFanAdjustParameters(_handle, out Voltage_Min, out Voltage_Max, out Temperature_Min, out Temperature_Max, Channel);
             TestForError(_handle, status);
@@ -421,7 +421,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("setLaserState is not supported by PM100D_64.dll");
+                throw new System.Exception("setLaserState is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.setLaserState(_handle, System.Convert.ToUInt16(state), frequency, duration);
             TestForError(_handle, status);
@@ -432,7 +432,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("getLaserState is not supported by PM100D_64.dll");
+                throw new System.Exception("getLaserState is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.getLaserState(_handle, out state);
             TestForError(_handle, status);
@@ -464,7 +464,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("errorCount is not supported by PM100D_64.dll");
+                throw new System.Exception("errorCount is not supported by PM100D_32.dll");
             }
 
             int status = PInvokeTLPM.errorCount(_handle, out Count);
@@ -521,7 +521,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("getChannels is not supported by PM100D_64.dll");
+                throw new System.Exception("getChannels is not supported by PM100D_32.dll");
             }
 
             int status = PInvokeTLPM.getChannels(_handle, out Channel);
@@ -533,7 +533,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("isSensorConnected is not supported by PM100D_64.dll");
+                throw new System.Exception("isSensorConnected is not supported by PM100D_32.dll");
             }
             ushort returnConnection_Flag;
             int status = PInvokeTLPM.isSensorConnected(_handle, out returnConnection_Flag, Channel);
@@ -546,7 +546,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("isEmmConnected is not supported by PM100D_64.dll");
+                throw new System.Exception("isEmmConnected is not supported by PM100D_32.dll");
             }
             ushort returnConnection_Flag;
             int status = PInvokeTLPM.isEmmConnected(_handle, out returnConnection_Flag);
@@ -559,7 +559,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("isExtNtcConnected is not supported by PM100D_64.dll");
+                throw new System.Exception("isExtNtcConnected is not supported by PM100D_32.dll");
             }
             ushort returnConnection_Flag;
             int status = PInvokeTLPM.isExtNtcConnected(_handle, out returnConnection_Flag, Channel);
@@ -585,7 +585,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("getSensorInfoExt is not supported by PM100D_64.dll");
+                throw new System.Exception("getSensorInfoExt is not supported by PM100D_32.dll");
             }
             // The status is returned directly to the caller.
             return PInvokeTLPM.getSensorInfoExt(_handle, Sensor_Name, Sensor_Serial_Number, Sensor_Calibration_Message, out Sensor_Type, out Sensor_Subtype, out Sensor_Flags, Channel);
@@ -598,7 +598,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("importSettingsFromJson is not supported by PM100D_64.dll");
+                throw new System.Exception("importSettingsFromJson is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.importSettingsFromJson(_handle, System.Convert.ToUInt16(Adapt), Settings);
             TestForError(_handle, status);
@@ -613,7 +613,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("exportSettingsAsJson is not supported by PM100D_64.dll");
+                throw new System.Exception("exportSettingsAsJson is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.exportSettingsAsJson(_handle, Settings, SettingsSize);
             TestForError(_handle, status);
@@ -624,7 +624,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("setLookForInfoOnSearch is not supported by PM100D_64.dll");
+                throw new System.Exception("setLookForInfoOnSearch is not supported by PM100D_32.dll");
             }
 
             int status = PInvokeTLPM.setLookForInfoOnSearch(_handle, System.Convert.ToUInt16(Enable));
@@ -639,7 +639,7 @@ namespace Thorlabs.TLPMX_64.Interop
             ushort returnEnable = 0;
             if (!isTLPMdriver)
             {
-                throw new System.Exception("getLookForInfoOnSearch is not supported by PM100D_64.dll");
+                throw new System.Exception("getLookForInfoOnSearch is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.getLookForInfoOnSearch(_handle, out returnEnable);
             Enable = System.Convert.ToBoolean(returnEnable);
@@ -676,7 +676,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("readRaw is not supported by PM100D_64.dll");
+                throw new System.Exception("readRaw is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.readRaw(_handle, Buffer, Size, out Return_Count);
             TestForError(_handle, status);
@@ -704,7 +704,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("setDisplayName is not supported by PM100D_64.dll");
+                throw new System.Exception("setDisplayName is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.setDisplayName(_handle, Name);
             TestForError(_handle, status);
@@ -718,7 +718,7 @@ namespace Thorlabs.TLPMX_64.Interop
         {
             if (!isTLPMdriver)
             {
-                throw new System.Exception("getDisplayName is not supported by PM100D_64.dll");
+                throw new System.Exception("getDisplayName is not supported by PM100D_32.dll");
             }
             int status = PInvokeTLPM.getDisplayName(_handle, Name);
             TestForError(_handle, status);
