@@ -13,7 +13,7 @@ namespace Thorlabs.PMGUI.BaseDevice
         /// Runs the action synchronously on the UI dispatcher, or inline on the calling thread when
         /// the GUI is disabled.
         /// </summary>
-        public static void FireActionOnUI(Action action, DispatcherPriority priority)
+        public static void FireActionOnUI(Action action, DispatcherPriority priority = DispatcherPriority.Normal)
         {
             if (GUIDisabled)
             {
@@ -33,7 +33,7 @@ namespace Thorlabs.PMGUI.BaseDevice
         /// Queues the action on the UI dispatcher without waiting; when the GUI is disabled it runs
         /// inline and synchronously instead.
         /// </summary>
-        public static void FireAsyncActionOnUI(Action action, DispatcherPriority priority)
+        public static void FireAsyncActionOnUI(Action action, DispatcherPriority priority = DispatcherPriority.Normal)
         {
             if (GUIDisabled)
             {
