@@ -208,13 +208,13 @@ namespace TemperatureSensor
             double temp_offset_tmp, min_temp_offset_tmp, max_temp_offset_tmp, hum_offset_tmp, min_hum_offset_tmp, max_hum_offset_tmp;
             // Channel 11 is also the channel SetTemperatureOffset writes to, so both read and
             // write use the same offset.
-            device.getTempSensOffset(11, (short)PropertyValues.ValueIsCurrent, out temp_offset_tmp);
-            device.getTempSensOffset(11, (short)PropertyValues.ValueIsMinimum, out min_temp_offset_tmp);
-            device.getTempSensOffset(11, (short)PropertyValues.ValueIsMaximum, out max_temp_offset_tmp);
+            device.getTempSensOffset(11, (short)TLTSPBConstants.TltspAttrSetVal, out temp_offset_tmp);
+            device.getTempSensOffset(11, (short)TLTSPBConstants.TltspAttrMinVal, out min_temp_offset_tmp);
+            device.getTempSensOffset(11, (short)TLTSPBConstants.TltspAttrMaxVal, out max_temp_offset_tmp);
 
-            device.getHumSensOffset((short)PropertyValues.ValueIsCurrent, out hum_offset_tmp);
-            device.getHumSensOffset((short)PropertyValues.ValueIsMinimum, out min_hum_offset_tmp);
-            device.getHumSensOffset((short)PropertyValues.ValueIsMaximum, out max_hum_offset_tmp);
+            device.getHumSensOffset((short)TLTSPBConstants.TltspAttrSetVal, out hum_offset_tmp);
+            device.getHumSensOffset((short)TLTSPBConstants.TltspAttrMinVal, out min_hum_offset_tmp);
+            device.getHumSensOffset((short)TLTSPBConstants.TltspAttrMaxVal, out max_hum_offset_tmp);
 
 
             Common.FireActionOnUI(new Action(() => {
@@ -265,7 +265,7 @@ namespace TemperatureSensor
                 {
                     // A nonzero status and a thrown exception are both treated as a failed read.
                     // tmpTempVal then keeps 0 and is still published below.
-                    if (device.getTemperatureData((ushort)AChannel.ChannelCh1, (short)PropertyValues.ValueIsCurrent, out tmpTempVal) != 0)
+                    if (device.getTemperatureData((ushort)TLTSPBConstants.TltspTemperChannel1, (short)TLTSPBConstants.TltspAttrSetVal, out tmpTempVal) != 0)
                     {
                         tempFailed = true;
                     }
@@ -278,7 +278,7 @@ namespace TemperatureSensor
                 double tmpHumidity = 0;
                 try
                 {
-                    if (device.getHumidityData((short)PropertyValues.ValueIsCurrent, out tmpHumidity) != 0)
+                    if (device.getHumidityData((short)TLTSPBConstants.TltspAttrSetVal, out tmpHumidity) != 0)
                     {
                         humFailed = true;
                     }
@@ -294,7 +294,7 @@ namespace TemperatureSensor
                 {
                     // A negative status or an infinite value means no probe is on this channel. A
                     // probe that was present is disposed, and the UI is told to reload.
-                    if (device.getTemperatureData((ushort)AChannel.ChannelCh2, (short)PropertyValues.ValueIsCurrent, out tmpTempCh1Val) < 0 || double.IsInfinity(tmpTempCh1Val))
+                    if (device.getTemperatureData((ushort)TLTSPBConstants.TltspTemperChannel2, (short)TLTSPBConstants.TltspAttrSetVal, out tmpTempCh1Val) < 0 || double.IsInfinity(tmpTempCh1Val))
                     {
                         if (extThermistor1 != null)
                         {
@@ -313,7 +313,7 @@ namespace TemperatureSensor
                             try
                             {
                                 extThermistor1 = new ExtThermistor1(this, actionQueue);
-                                InitializeThermistor(extThermistor1, (ushort)AChannel.ChannelCh2);
+                                InitializeThermistor(extThermistor1, (ushort)TLTSPBConstants.TltspTemperChannel2);
                                 Common.FireActionOnUI(new Action(() => { Reload?.Invoke(this, EventArgs.Empty); }), DispatcherPriority.Normal);
                             }
                             catch
@@ -346,7 +346,7 @@ namespace TemperatureSensor
 
                 try
                 {
-                    if (device.getTemperatureData((ushort)AChannel.ChannelCh3, (short)PropertyValues.ValueIsCurrent, out tmpTempCh2Val) < 0 || double.IsInfinity(tmpTempCh2Val))
+                    if (device.getTemperatureData((ushort)TLTSPBConstants.TltspTemperChannel3, (short)TLTSPBConstants.TltspAttrSetVal, out tmpTempCh2Val) < 0 || double.IsInfinity(tmpTempCh2Val))
                     {
                         if (extThermistor2 != null)
                         {
@@ -362,7 +362,7 @@ namespace TemperatureSensor
                             try
                             {
                                 extThermistor2 = new ExtThermistor2(this, actionQueue);
-                                InitializeThermistor(extThermistor2, (ushort)AChannel.ChannelCh3);
+                                InitializeThermistor(extThermistor2, (ushort)TLTSPBConstants.TltspTemperChannel3);
                                 Common.FireActionOnUI(new Action(() => { Reload?.Invoke(this, EventArgs.Empty); }), DispatcherPriority.Normal);
                             }
                             catch
@@ -517,14 +517,14 @@ namespace TemperatureSensor
             double r_0Coeff, bwin, tref;
             // Reads the current parameters so that the values not being changed are written back
             // as they are.
-            device.getThermistorExpParams(channel, (short)PropertyValues.ValueIsCurrent, out r_0Coeff, out bwin, out tref);
+            device.getThermistorExpParams(channel, (short)TLTSPBConstants.TltspAttrSetVal, out r_0Coeff, out bwin, out tref);
             device?.setThermistorExpParams(channel, r0coefficient, bwin, tref);
         }
 
         public override void SetBeateCoefficient(ushort channel, double betacoefficient)
         {
             double r_0Coeff, bwin, tref;
-            device.getThermistorExpParams(channel, (short)PropertyValues.ValueIsCurrent, out r_0Coeff, out bwin, out tref);
+            device.getThermistorExpParams(channel, (short)TLTSPBConstants.TltspAttrSetVal, out r_0Coeff, out bwin, out tref);
             device?.setThermistorExpParams(channel, r_0Coeff, bwin, betacoefficient);
         }
 
@@ -533,30 +533,30 @@ namespace TemperatureSensor
         private void InitializeThermistor(ExtThermistor1 thermistor, ushort channel)
         {
             double r_0Coeff, bwin, tref;
-            device.getThermistorExpParams(channel, (short)PropertyValues.ValueIsCurrent, out r_0Coeff, out bwin, out tref);
+            device.getThermistorExpParams(channel, (short)TLTSPBConstants.TltspAttrSetVal, out r_0Coeff, out bwin, out tref);
             thermistor.R0Coefficient.Value = r_0Coeff;
             thermistor.BetaCoefficient.Value = tref;
 
-            device.getThermistorExpParams(channel, (short)PropertyValues.ValueIsMinimum, out r_0Coeff, out bwin, out tref);
+            device.getThermistorExpParams(channel, (short)TLTSPBConstants.TltspAttrMinVal, out r_0Coeff, out bwin, out tref);
             thermistor.R0Coefficient.LowerBound = r_0Coeff;
             thermistor.BetaCoefficient.LowerBound = tref;
 
-            device.getThermistorExpParams(channel, (short)PropertyValues.ValueIsMaximum, out r_0Coeff, out bwin, out tref);
+            device.getThermistorExpParams(channel, (short)TLTSPBConstants.TltspAttrMaxVal, out r_0Coeff, out bwin, out tref);
             thermistor.R0Coefficient.UpperBound = r_0Coeff;
             thermistor.BetaCoefficient.UpperBound = tref;
 
             double offsetTemp;
-            device.getTempSensOffset(channel, (short)PropertyValues.ValueIsCurrent, out offsetTemp);
+            device.getTempSensOffset(channel, (short)TLTSPBConstants.TltspAttrSetVal, out offsetTemp);
             thermistor.TemperatureOffsetC.Value = offsetTemp;
             // Offsets are differences, so the Fahrenheit value has no +32. For example, 1 °C gives
             // 1.8 °F.
             thermistor.TemperatureOffsetF.Value = offsetTemp * 9d / 5d;
 
-            device.getTempSensOffset(channel, (short)PropertyValues.ValueIsMinimum, out offsetTemp);
+            device.getTempSensOffset(channel, (short)TLTSPBConstants.TltspAttrMinVal, out offsetTemp);
             thermistor.TemperatureOffsetC.LowerBound = offsetTemp;
             thermistor.TemperatureOffsetF.LowerBound = offsetTemp * 9d / 5d;
 
-            device.getTempSensOffset(channel, (short)PropertyValues.ValueIsMaximum, out offsetTemp);
+            device.getTempSensOffset(channel, (short)TLTSPBConstants.TltspAttrMaxVal, out offsetTemp);
             thermistor.TemperatureOffsetC.UpperBound = offsetTemp;
             thermistor.TemperatureOffsetF.UpperBound = offsetTemp * 9d / 5d;
         }

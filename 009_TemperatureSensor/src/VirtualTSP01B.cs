@@ -175,7 +175,7 @@ namespace TemperatureSensor
                 double tmpHumidity = HumidityOffset.Value + humRandom.Next(40, 43) + humRandom.NextDouble();
                 // Next(1, 3) returns 1 or 2. With an offset of 5, probe 1 reads in [6, 8).
                 double tmpTempCh1Val = ch1TempOffset + ch1Random.Next(1, 3) + ch1Random.NextDouble();
-                double tmpTempCh2Val = ch2TempOffset + ch2Random.Next(1, 3) + ch1Random.NextDouble();
+                double tmpTempCh2Val = ch2TempOffset + ch2Random.Next(1, 3) + ch2Random.NextDouble();
 
 
                 if (hasCH1)

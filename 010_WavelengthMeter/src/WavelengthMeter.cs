@@ -1130,7 +1130,7 @@ namespace WavelengthMeter
             try
             {
                 string DirectoryPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-                FileVersionInfo versionInfo3 = FileVersionInfo.GetVersionInfo(DirectoryPath + "\\Northwind Optical Parameter Monitor.exe");
+                FileVersionInfo versionInfo3 = FileVersionInfo.GetVersionInfo(DirectoryPath + "\\Thorlabs Optical Parameter Monitor.exe");
                 string ProdName = versionInfo3.ProductName;
                 string VersionNumber = versionInfo3.FileVersion;
                 fileRecord.WriteLine(ProdName + " " + VersionNumber);
@@ -1878,7 +1878,7 @@ namespace WavelengthMeter
         // The range is 400 to 1600 nm (vacuum). This is kept only locally and is sent when a
         // calibration starts.
         private LimitedDouble calibrationwavelengthNM = new LimitedDouble() {LowerBound = 400, Value = 1500, UpperBound = 1600 };
-        [Settings(Index = 12, Name = "Calibrationwavelengthnm_vac", Node = "WavelengthCalibration", Binding = "calibrationwavelengthNM", Saved = true, MethodToCall = nameof(SetCalibrationwavelengthNM), Mask = "nnnnnn.nnnnnn", ControlType = "NumericInput")]
+        [Settings(Index = 12, Name = "Calibrationwavelengthnm_vac", Node = "WavelengthCalibration", Binding = "CalibrationwavelengthNM", Saved = true, MethodToCall = nameof(SetCalibrationwavelengthNM), Mask = "nnnnnn.nnnnnn", ControlType = "NumericInput")]
         public LimitedDouble CalibrationwavelengthNM
         {
             get
