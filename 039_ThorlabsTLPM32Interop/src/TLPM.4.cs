@@ -7,6 +7,29 @@ namespace Thorlabs.TLPM_32.Interop
 {
 	public partial class TLPM : IDisposable
 	{
+		#region PInvokeTLPM
+
+		private partial class PInvokeTLPM
+		{
+			public static int TestForError(HandleRef handle, int status)
+			{
+				if (status < 0)
+				{
+					ThrowError(handle, status);
+				}
+				return status;
+			}
+
+			public static int ThrowError(HandleRef handle, int code)
+			{
+				StringBuilder message = new StringBuilder(256);
+				errorMessage(handle, code, message);
+				throw new ExternalException(message.ToString(), code);
+			}
+		}
+
+		#endregion
+
 		#region PInvokePM100D
 
 		private partial class PInvokePM100D

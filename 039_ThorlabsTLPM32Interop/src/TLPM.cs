@@ -27,7 +27,7 @@ namespace Thorlabs.TLPM_32.Interop
             Resource_Count += mlpmDevCount;
             // PM100D_32.dll is searched only when GetPM100DriverSupport reports it usable.
             // Otherwise pm100DDevsCount stays 0 and every index maps to TLPM_32.dll.
-            if (this.GetPM100DriverSupport())
+            if (GetPM100DriverSupport())
             {
                 uint pm100DDevCount = 0;
                 // This replaces the TLPM_32.dll status, so only the later search's status is kept.
@@ -59,7 +59,7 @@ namespace Thorlabs.TLPM_32.Interop
             {
                 // Only PM100D devices were found, so Index is used unchanged; there is no TLPM
                 // range to skip.
-                if (this.GetPM100DriverSupport())
+                if (GetPM100DriverSupport())
                 {
                     PInvokePM100D.getRsrcName(this._handlePM100D, Index, Resource_Name);
                     String name = Resource_Name.ToString();
@@ -83,7 +83,7 @@ namespace Thorlabs.TLPM_32.Interop
                     PInvokeTLPM.getRsrcName(this._handle, Index, Resource_Name);
                     PInvokeTLPM.TestForError(this._handle, error_Check);
                 }
-                else if (this.GetPM100DriverSupport())
+                else if (GetPM100DriverSupport())
                 {
                     // Subtracting the TLPM range gives the PM100D index. Example: tlPMDevsCount 2
                     // and Index 3 give PM100D index 1. If PM100D support is not reported, these
@@ -122,7 +122,7 @@ namespace Thorlabs.TLPM_32.Interop
             }
             else if (tlPMDevsCount == 0 && pm100DDevsCount > 0)
             {
-                if (this.GetPM100DriverSupport())
+                if (GetPM100DriverSupport())
                 {
                     PInvokePM100D.getRsrcInfo(this._handlePM100D, Index, Model_Name, Serial_Number,Manufacturer, out m_Device_Available);
                     Device_Available = Convert.ToBoolean(m_Device_Available);
@@ -139,7 +139,7 @@ namespace Thorlabs.TLPM_32.Interop
                     Device_Available = Convert.ToBoolean(m_Device_Available);
                     PInvokeTLPM.TestForError(this._handle, error_Check);
                 }
-                else if (this.GetPM100DriverSupport()) 
+                else if (GetPM100DriverSupport()) 
                 {
                     Index = Index - tlPMDevsCount;
                     PInvokePM100D.getRsrcInfo(this._handlePM100D, Index, Model_Name, Serial_Number, Manufacturer, out m_Device_Available);

@@ -41,10 +41,9 @@ namespace Thorlabs.TLPM_32.Interop
 		private Boolean isTLPMdriver = true;
         private UInt32 tlPMDevsCount;
         private UInt32 pm100DDevsCount;
-        private static int isPM100DDriverSupported = 0;
         public TLPM(IntPtr Instrument_Handle)
         {
-            this.ValidatePM100DDriverSupport();
+            ValidatePM100DDriverSupport();
             // Only an explicit NotSupported result skips PM100D; a value of 0 or 1 takes the else
             // branch.
             if(isPM100DDriverSupported == PM100DDriverNotSupported)
@@ -68,7 +67,7 @@ namespace Thorlabs.TLPM_32.Interop
         {
             IntPtr _local_Handle;
             Int32 error_Check = 0;
-            this.ValidatePM100DDriverSupport();
+            ValidatePM100DDriverSupport();
             if(isPM100DDriverSupported == PM100DDriverNotSupported)
             {
                 isTLPMdriver = true;

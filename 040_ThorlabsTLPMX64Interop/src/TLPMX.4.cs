@@ -11,6 +11,24 @@ namespace Thorlabs.TLPMX_32.Interop
 	{
 		#region Wrapper class for native functions
 
+		private partial class PInvokeTLPM
+		{
+			// TLPM Functions
+
+			public static int TestForError(HandleRef handle, int status)
+			{
+				if (status < 0) ThrowError(handle, status);
+				return status;
+			}
+
+			public static int ThrowError(HandleRef handle, int code)
+			{
+				StringBuilder description = new StringBuilder(256);
+				errorMessage(handle, code, description);
+				throw new ExternalException(description.ToString(), code);
+			}
+		}
+
 		private partial class PInvokePM100D
 		{
 			// pm100D Functions

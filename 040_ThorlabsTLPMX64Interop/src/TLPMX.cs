@@ -9,6 +9,39 @@ namespace Thorlabs.TLPMX_32.Interop
 public partial class TLPMX : IDisposable
 {
 	/// <summary>
+	/// Attribute values of getPyrosensorResponsivity (TLPMConstants.AttrSetVal, AttrMinVal, AttrMaxVal)
+	/// </summary>
+	public enum ResponsivitySetting : short
+	{
+		Typical = TLPMConstants.AttrSetVal,
+		Minimum = TLPMConstants.AttrMinVal,
+		Maximum = TLPMConstants.AttrMaxVal
+	}
+
+	public enum PyrosensorResponsivityUnits : short
+	{
+		ResponsivityIsJ = TLPMConstants.AttrSetVal,
+		MinResponsivity = TLPMConstants.AttrMinVal,
+		MaxResponsivity = TLPMConstants.AttrMaxVal
+	}
+
+	/// <summary>
+	/// Attribute values of getPeakThreshold
+	/// </summary>
+	public enum TriggerSetting : short
+	{
+		Typical = TLPMConstants.AttrSetVal
+	}
+
+	/// <summary>
+	/// Attribute values of getVoltageRange
+	/// </summary>
+	public enum VoltageRanges : short
+	{
+		Typical = TLPMConstants.AttrSetVal
+	}
+
+	/// <summary>
 	/// returns the current attenuation of the connected device
 	/// </summary>
 	/// <param name="Attribute">selects an attribut that is to be returned value</param>
