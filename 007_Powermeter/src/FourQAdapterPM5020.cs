@@ -129,7 +129,7 @@ namespace Powermeter
         }
         if (this.averagingVoltageHelperList.Count == this.Averaging.Value)
         {
-          double averaging = this.averagingVoltageHelperList.Sum<double>() / (double) this.Averaging.Value;
+          double averaging = this.averagingVoltageHelperList.Sum() / (double) this.Averaging.Value;
           this.VoltageMeasurementValue.Value = averaging;
           this.determineAdditionalMeasurementValuesGivenLastBaseValue(averaging);
           double sum1 = this.averaging4QVoltagesHelperList.Sum<Tuple<double, double, double, double>>((Func<Tuple<double, double, double, double>, double>) (item => item.Item1)) / ((double) this.Averaging.Value);

@@ -130,7 +130,7 @@ namespace Powermeter
         // pause for that many samples.
         if (this.averagingVoltageHelperList.Count == this.Averaging.Value)
         {
-          double averaging = this.averagingVoltageHelperList.Sum<double>() / (double) this.Averaging.Value;
+          double averaging = this.averagingVoltageHelperList.Sum() / (double) this.Averaging.Value;
           this.VoltageMeasurementValue.Value = averaging;
           this.determineAdditionalMeasurementValuesGivenLastBaseValue(averaging);
           // Positions were stored as float, so the averaged value carries float precision.

@@ -2,7 +2,6 @@ namespace Powermeter
 {
     using Microsoft.Win32;
     using Prism.Events;
-    using Prism.Services;
     using System.Management;
     using System.Runtime.CompilerServices;
     using System.Windows;

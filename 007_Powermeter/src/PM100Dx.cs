@@ -422,7 +422,7 @@ namespace Powermeter
                     if (this.IsSerialDevice || this.IsBluetoothDevice)
                     {
                         this.device?.setFreqMode(0, channel);
-                        Common.FireActionOnUI(() => ((this.Sensor as PhotoPM103).PulseModeAvalaible = false), DispatcherPriority.Normal);
+                        Common.FireActionOnUI(() => (this.Sensor as PhotoPM103).PulseModeAvalaible = false, DispatcherPriority.Normal);
                     }
 
                     ushort localMode = 0;
@@ -505,7 +505,7 @@ namespace Powermeter
                     // Elapsed time here is in milliseconds while secondsForLogging is in seconds;
                     // the product with tempSensorConnectionToWait is the bound this branch checks
                     // against.
-                    if ((useSecondsForRecord && currentTime <= (secondsForLogging * this.tempSensorConnectionToWait)) ||
+                    if ((useSecondsForRecord && currentTime <= (secondsForLogging * tempSensorConnectionToWait)) ||
                         (!useSecondsForRecord && (counterRecord <= this.samplesForRecord)))
                     {
                         this.helperListRecord.Append(data);
@@ -585,7 +585,7 @@ namespace Powermeter
                                 // The same limit test as the four-quadrant branch, but here
                                 // currentTime is in seconds from the device stamps rather than
                                 // stopwatch milliseconds.
-                                if ((useSecondsForRecord && currentTime <= (secondsForLogging * this.tempSensorConnectionToWait)) ||
+                                if ((useSecondsForRecord && currentTime <= (secondsForLogging * tempSensorConnectionToWait)) ||
                                     (!useSecondsForRecord && (counterRecord <= this.samplesForRecord)))
                                 {
                                     this.helperListRecord.Append(data);

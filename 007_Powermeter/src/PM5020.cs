@@ -1,13 +1,6 @@
 namespace Powermeter;
 
-using RuntimeData;
-using Dialoghelper;
-using Logging;
-using _SC = Sensors.SensorCommand;
-using _CP = Sensors.CommandProcessor;
 using _PMD = Powermeter.PMDevice;
-using Fandy;
-using MathControl;
 
 using System;
 using System.IO.Ports;
@@ -20,9 +13,7 @@ using System.Windows.Threading;
 using System.Collections.Concurrent;
 using System.Runtime.InteropServices;
 
-using Thorlabs.TLPMX;
 using Thorlabs.PMGUI.BaseDevice;
-using Thorlabs.TL.USBCommonNative_32;
 
 [Device(Name = "0x80BB&PM5020")]
 public class PM5020 : PMAnalog, ICustomName

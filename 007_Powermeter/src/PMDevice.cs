@@ -22,7 +22,7 @@ namespace Powermeter
         DeviceClass = "Powermeter",
         HasSensor = true,
         ValidTypes = new Type[] { typeof(Sensor), typeof(ExtNTCTemperatureSensor), typeof(ExtNTCTemperatureSensor1), typeof(ExtNTCTemperatureSensor2), typeof(I2CEnviromentSensor), typeof(UserCalibration) },
-        SupportedUnits = new string[] { "V;Voltage", "A;Current", "W;Power", "dBm;Power", "%;Percent", "mm;Position", "a.u.;Position", "W/cm²;Irradiance", "J/cm²;Fluence", "J;Energy", "°C;Temperature", "°F, Temperature", "K, Temperature" },
+        SupportedUnits = new string[] { "V;Voltage", "A;Current", "W;Power", "dBm;Power", "%;Percent", "mm;Position", "a.u.;Position", "W/cm²;Irradiance", "J/cm²;Fluence", "J;Energy", "°C;Temperature", "°F;Temperature", "K;Temperature" },
         Region = "DevicesTabViewsRegion")]
     public class PMDevice : RecordData, IBaseDevice
     {

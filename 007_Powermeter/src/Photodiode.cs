@@ -564,9 +564,9 @@ namespace Powermeter
             bool autoOn = false;
             double autoLowerBound = double.NaN;
             double autoUpperBound = double.NaN;
-            base.device.getCurrentAutorange(out autoOn, base.ChannelIndex);
-            base.device.getCurrentRange(1, out autoLowerBound, base.ChannelIndex);
-            base.device.getCurrentRange(2, out autoUpperBound, base.ChannelIndex);
+            base.device?.getCurrentAutorange(out autoOn, base.ChannelIndex);
+            base.device?.getCurrentRange(1, out autoLowerBound, base.ChannelIndex);
+            base.device?.getCurrentRange(2, out autoUpperBound, base.ChannelIndex);
             // Both autorange limits must be known; otherwise three fixed ranges a factor of 100
             // apart are used.
             if (!double.IsNaN(autoLowerBound) && !double.IsNaN(autoUpperBound))

@@ -8,6 +8,26 @@ namespace Powermeter
 {
 	internal class PowermeterFunctionLibrary
 	{
+		#region Enums
+		/// <summary>
+		/// Attribute values of the TLPMX wavelength, beam diameter and attenuation queries.
+		/// </summary>
+		public enum wavelengthIdentifier : short
+		{
+			TLPM_ATTR_SET_VAL = Thorlabs.TLPMX_32.Interop.TLPMConstants.AttrSetVal,
+			TLPM_ATTR_MIN_VAL = Thorlabs.TLPMX_32.Interop.TLPMConstants.AttrMinVal,
+			TLPM_ATTR_MAX_VAL = Thorlabs.TLPMX_32.Interop.TLPMConstants.AttrMaxVal,
+		}
+
+		/// <summary>
+		/// Attribute values of TLPMX.getAnalogOutputSlope.
+		/// </summary>
+		public enum analogRespIdentifiers : short
+		{
+			TLPM_ATTR_SET_VAL = Thorlabs.TLPMX_32.Interop.TLPMConstants.AttrSetVal,
+		}
+		#endregion
+
 		#region Methodes
 		/// <summary>
 		/// Converts a string value, for example forwarded from TL API functions and containing

@@ -587,7 +587,7 @@ namespace Powermeter
             else
             {
                 short status = 0;
-                device.readRegister((short)TLPMX_MEMORY_TYPES.TLPMX_MEMORY_STATUS_CONDITION_CHANNELx, out status);
+                device?.readRegister((short)TLPMX_MEMORY_TYPES.TLPMX_MEMORY_STATUS_CONDITION_CHANNELx, out status);
                 // Bit 9 of the channel status condition register signals that pulse data is ready.
                 if ((status & 0B0000001000000000 /* 512 */) != 0) dataHasArrived = true;
             }
@@ -946,8 +946,8 @@ namespace Powermeter
                 Thread.Sleep(15);
             }
 
-            double getResponsivity;
-            device.getPyrosensorResponsivity((short)TLPMX_RESPONSIVITY_TYPES.TLPMX_RESPONSIVITY_TYPE_CURRENT, out getResponsivity, ChannelIndex);
+            double getResponsivity = 0;
+            device?.getPyrosensorResponsivity((short)TLPMX_RESPONSIVITY_TYPES.TLPMX_RESPONSIVITY_TYPE_CURRENT, out getResponsivity, ChannelIndex);
             // Coerced before comparing, so float noise does not count as a change.
             getResponsivity = CoerceFloat(getResponsivity);
 

@@ -243,15 +243,15 @@ namespace Powermeter
                     }
 
                     logger.DisplayOnStatusBar("", Prism.Logging.Category.Info, "");
-                    minDelayPulseInvalidTimer.Restart();
+                    jn.Restart();
                 }
             }
             else
             {
-                if (minDelayPulseInvalidTimer.Elapsed.TotalSeconds >= 5)
+                if (jn.Elapsed.TotalSeconds >= 5)
                 {
                     logger.DisplayOnStatusBar("PulseDataInvalid", Prism.Logging.Category.Warn, PowerMeter.CustomName);
-                    minDelayPulseInvalidTimer.Restart();
+                    jn.Restart();
                 }
             }
             // Above both the voltage limit and the largest measurable value, the reading is shown

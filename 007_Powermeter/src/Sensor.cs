@@ -744,12 +744,12 @@ namespace Powermeter
             {
                 Thread.Sleep(15);
             }
-            double wavelength;
-            device.getWavelength((short)PowermeterFunctionLibrary.wavelengthIdentifier.TLPM_ATTR_SET_VAL, out wavelength, ChannelIndex);
-            double wavelengthLowerBound;
-            device.getWavelength((short)PowermeterFunctionLibrary.wavelengthIdentifier.TLPM_ATTR_MIN_VAL, out wavelengthLowerBound, ChannelIndex);
-            double wavelengthUpperBound;
-            device.getWavelength((short)PowermeterFunctionLibrary.wavelengthIdentifier.TLPM_ATTR_MAX_VAL, out wavelengthUpperBound, ChannelIndex);
+            double wavelength = 0;
+            device?.getWavelength((short)PowermeterFunctionLibrary.wavelengthIdentifier.TLPM_ATTR_SET_VAL, out wavelength, ChannelIndex);
+            double wavelengthLowerBound = 0;
+            device?.getWavelength((short)PowermeterFunctionLibrary.wavelengthIdentifier.TLPM_ATTR_MIN_VAL, out wavelengthLowerBound, ChannelIndex);
+            double wavelengthUpperBound = 0;
+            device?.getWavelength((short)PowermeterFunctionLibrary.wavelengthIdentifier.TLPM_ATTR_MAX_VAL, out wavelengthUpperBound, ChannelIndex);
 
             // A set value outside the bounds, or NaN, is pushed back to the lower bound on the
             // device first, so the cached value always lies within the bounds.
@@ -1523,10 +1523,10 @@ namespace Powermeter
                 Thread.Sleep(60);
 
             }
-            device.writeRaw(valueString);
+            device?.writeRaw(valueString);
             var source = new System.Text.StringBuilder(252);
             uint responseLength;
-            device.readRaw(source, (uint)252, out responseLength);
+            device?.readRaw(source, (uint)252, out responseLength);
             var valStr = source.ToString();
             return PowermeterFunctionLibrary.getMeasurementFromResponse(valStr);
         }
@@ -1740,7 +1740,7 @@ namespace Powermeter
             {
                 logger.DisplayOnStatusBar("BeamDiameterNaN", Prism.Logging.Category.Info);
                 logger.SaveOnLogfile(PowerMeter.CustomName + " : beam diameter is not valid, set to 1.0." + beamDiameter.ToString());
-                device.setBeamDia((double)1.0, ChannelIndex);
+                device?.setBeamDia((double)1.0, ChannelIndex);
                 beamDiameter = GetBeamDiameterFromDevice((short)PowermeterFunctionLibrary.wavelengthIdentifier.TLPM_ATTR_SET_VAL);
             }
             BeamArea = Math.Pow(beamDiameter / 2, 2) * Math.PI;
@@ -2216,8 +2216,8 @@ namespace Powermeter
         }
         public virtual double GetBeamDiameterFromDevice(short parameterIdentifier)
         {
-            double beamDiameter;
-            device.getBeamDia(parameterIdentifier, out beamDiameter, ChannelIndex);
+            double beamDiameter = 0;
+            device?.getBeamDia(parameterIdentifier, out beamDiameter, ChannelIndex);
             return beamDiameter;
         }
         public double DetermineBeamDiameterWithoutTypeConsideration(double beamDiameterWithTypeConsideration, BeamType type)
@@ -2271,9 +2271,9 @@ namespace Powermeter
                 Thread.Sleep(15);
 
             }
-            device.getAttenuation((short)PowermeterFunctionLibrary.wavelengthIdentifier.TLPM_ATTR_SET_VAL, out attenuation, ChannelIndex);
-            device.getAttenuation((short)PowermeterFunctionLibrary.wavelengthIdentifier.TLPM_ATTR_MIN_VAL, out attenuationLowerBound, ChannelIndex);
-            device.getAttenuation((short)PowermeterFunctionLibrary.wavelengthIdentifier.TLPM_ATTR_MAX_VAL, out attenuationUpperBound, ChannelIndex);
+            device?.getAttenuation((short)PowermeterFunctionLibrary.wavelengthIdentifier.TLPM_ATTR_SET_VAL, out attenuation, ChannelIndex);
+            device?.getAttenuation((short)PowermeterFunctionLibrary.wavelengthIdentifier.TLPM_ATTR_MIN_VAL, out attenuationLowerBound, ChannelIndex);
+            device?.getAttenuation((short)PowermeterFunctionLibrary.wavelengthIdentifier.TLPM_ATTR_MAX_VAL, out attenuationUpperBound, ChannelIndex);
 
             Common.FireActionOnUI(() =>
             {

@@ -141,8 +141,8 @@ namespace Powermeter
         {
             bool returnVal = false;
             // get offset
-            double val;
-            device.getDarkOffset(out val, ChannelIndex);
+            double val = 0;
+            device?.getDarkOffset(out val, ChannelIndex);
 
             // An unchanged offset returns false, so repeated polling does not flood the UI thread.
             if (this.zeroOffsetValue == val)

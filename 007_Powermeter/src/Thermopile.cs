@@ -231,7 +231,7 @@ namespace Powermeter
             else
             {
                 short status = 0;
-                device.readRegister(4, out status);
+                device?.readRegister(4, out status);
                 // Bit 9 (mask 512) of register 4 marks that a new reading can be fetched. With it
                 // clear, nothing is read this cycle.
                 dataAvailable = ((512 & status) != 0);
@@ -868,7 +868,8 @@ namespace Powermeter
                 Thread.Sleep(15);
             }
 
-            device.getThermopileResponsivity(0, out double value, ChannelIndex);
+            double value = 0;
+            device?.getThermopileResponsivity(0, out value, ChannelIndex);
             value = CoerceFloat(value);
 
             // The responsivity counts as changed only when the coerced value differs exactly.

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using Thorlabs.PMGUI.BaseDevice;
 using Thorlabs.TLPMX_32.Interop;
-using TLPMX_32;
 
 namespace Powermeter
 {

@@ -551,7 +551,7 @@ namespace Powermeter
         /// </summary>
         public override void AquireRecord()
         {
-            this.device.writeRaw("ABORt");
+            this.device?.writeRaw("ABORt");
 
             if (this.Sensor.MeasurementType.Equals("Power"))
             {

@@ -152,7 +152,7 @@ namespace Powermeter
             // The simulated filter state is fixed at 1, so the bandwidth always resolves to Low.
             int filterState = 1;
             bool edited = false;
-            Bandwidth bandwidth = filterState != 0 ? Bandwidth.Low : Bandwidth.High;
+            Bandwidth bandwidth = filterState != 0 ? Bandwidth.low : Bandwidth.high;
             if (this.InputFilterState == bandwidth)
             {
                 return edited;
@@ -701,7 +701,7 @@ namespace Powermeter
 
             if ((this.PowerMeter is PMAnalog) || ((this.PowerMeter is PM400) && (this.CalibrationData != null)))
             {
-                if (this.device.IsUsingTLPMDriver())
+                if (this.device?.IsUsingTLPMDriver() == true)
                 {
                     this.CurrentRange = Thorlabs.PMGUI.BaseDevice.MathRanges.FindRespectiveListElement(this.CurrentRanges, this.CurrentMeasurementValue.UpperBound).Item1;
                     this.PowerRange = Thorlabs.PMGUI.BaseDevice.MathRanges.FindRespectiveListElement(this.PowerRanges, this.PowerMeasurementValue.UpperBound).Item1;

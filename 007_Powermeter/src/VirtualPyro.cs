@@ -50,11 +50,11 @@ namespace Powermeter
         /// </summary>
         public override bool updateMeasurementRanges(bool sendSettingsToGUI = true)
         {
-            double voltageRange;
+            double voltageRange = 0;
             bool rangesChanged = false;
 
             // Index 0 asks for the voltage range maximum and index 1 for the offset voltage.
-            device.getVoltageRange(0, out voltageRange);
+            device?.getVoltageRange(0, out voltageRange, ChannelIndex);
             if (VoltageMeasurementValue.UpperBound != voltageRange)
             {
                 rangesChanged = true;
@@ -68,7 +68,7 @@ namespace Powermeter
             }
 
             double offsetVoltage = 0;
-            device.getVoltageRange(1, out offsetVoltage);
+            device?.getVoltageRange(1, out offsetVoltage, ChannelIndex);
 
             // Voltage needs no conversion, so its factor stays at 1.
             double factorVoltage = 1;
@@ -141,7 +141,7 @@ namespace Powermeter
                 if ((PowerMeter is PM103) ||
                     ((PowerMeter is PM400) && (CalibrationData != null)))
                 {   //stuff fixed
-                    if (device.IsUsingTLPMDriver())
+                    if (device?.IsUsingTLPMDriver() == true)
                     {
                         EnergyRanges.Clear();
                         VoltageRanges.Clear();
@@ -150,7 +150,7 @@ namespace Powermeter
                         // numberOfVoltageRanges entries are read.
                         double[] voltageRanges = new double[20];
                         UInt16 numberOfVoltageRanges;
-                        device.getVoltageRanges(voltageRanges, out numberOfVoltageRanges);
+                        device.getVoltageRanges(voltageRanges, out numberOfVoltageRanges, ChannelIndex);
                         // Walks the device ranges from the last index to the first, so every list
                         // is filled in that reversed order.
                         for (int i = numberOfVoltageRanges - 1; i >= 0; i--)
@@ -253,7 +253,7 @@ namespace Powermeter
             if ((PowerMeter is PM103) ||
                 ((PowerMeter is PM400) && (CalibrationData != null)))
             {
-                if (device.IsUsingTLPMDriver())
+                if (device?.IsUsingTLPMDriver() == true)
                 {
                     VoltageRange = MathRanges.FindRespectiveListElement(VoltageRanges, VoltageMeasurementValue.UpperBound).Item1;
                     EnergyRange = MathRanges.FindRespectiveListElement(EnergyRanges, EnergyMeasurementValue.UpperBound).Item1;
@@ -437,7 +437,7 @@ namespace Powermeter
                     //trigger reading and frequency measurement not exactly the same
                     //what might lead to "AB1" error
                     double freq = 0.0;
-                    device.measFreq(out freq);
+                    device.measFreq(out freq, ChannelIndex);
                     MeasFrequency = freq;
                     RestartMeasurement("Voltage");
                     watchFrequencyUpdate.Restart();
@@ -472,8 +472,8 @@ namespace Powermeter
                 return rangesChanged;
             }
 
-            double response;
-            device.getPyrosensorResponsivity(0, out response);
+            double response = 0;
+            device?.getPyrosensorResponsivity(0, out response, ChannelIndex);
             response = CoerceFloat(response);
 
             // The value is passed through CoerceFloat before the exact comparison.
@@ -496,9 +496,9 @@ namespace Powermeter
         public override bool updateTriggerLevel(bool sendSettingsToGUI = true)
         {
             double setting = 0.0; double lower = 0.0; double upper = 0.0;
-            device.getPeakThreshold(0, out setting);
-            device.getPeakThreshold(1, out lower);
-            device.getPeakThreshold(2, out upper);
+            device?.getPeakThreshold(0, out setting, ChannelIndex);
+            device?.getPeakThreshold(1, out lower, ChannelIndex);
+            device?.getPeakThreshold(2, out upper, ChannelIndex);
             //set upper to the maximum of supported value
             if (upper > 99.0)
             {

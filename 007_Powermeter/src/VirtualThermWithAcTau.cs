@@ -31,12 +31,12 @@ namespace Powermeter
         /// </summary>
         public override bool updateMeasurementRanges(bool sendSettingsToGUI = true)
         {
-            bool voltageAutoRange;
+            bool voltageAutoRange = false;
             bool rangesChanged = false;
 
-            device.getVoltageAutorange(out voltageAutoRange);
-            double voltageRange;
-            device.getVoltageRange(0, out voltageRange);
+            device?.getVoltageAutorange(out voltageAutoRange, ChannelIndex);
+            double voltageRange = 0;
+            device?.getVoltageRange(0, out voltageRange, ChannelIndex);
 
             if ((this.AutoRange != voltageAutoRange) || 
                 (this.VoltageMeasurementValue.UpperBound != voltageRange))
@@ -54,7 +54,7 @@ namespace Powermeter
             double factor = localRangeFactor.Item2;
 
             double offsetVoltage = 0;
-            device.getVoltageRange(1, out offsetVoltage);
+            device?.getVoltageRange(1, out offsetVoltage, ChannelIndex);
 
             //for PM16-121 the measurement value has a tenth of the resolution
             if ( this.PowerMeter is PM16X)
@@ -77,7 +77,7 @@ namespace Powermeter
                 {
                     double inputCurrent = 0; //required for calculation of range values - TLPM returns no value for it
                     // Index 2 reads the input current that the PM16X range setup needs.
-                    device.getVoltageRange(2, out inputCurrent);
+                    device?.getVoltageRange(2, out inputCurrent, ChannelIndex);
                     SetupRangesForPM16X(voltageAutoRange, localRange, factor, offsetVoltage, inputCurrent);
                 }
                 else
@@ -127,7 +127,7 @@ namespace Powermeter
             if ((this.PowerMeter is PMAnalog) ||
                 ((PowerMeter is PM400) && (CalibrationData != null)))
             {
-                if (device.IsUsingTLPMDriver())
+                if (device?.IsUsingTLPMDriver() == true)
                 {
                     VoltageRange = MathRanges.FindRespectiveListElement(VoltageRanges, VoltageMeasurementValue.UpperBound).Item1;
                     PowerRange = MathRanges.FindRespectiveListElement(PowerRanges, PowerMeasurementValue.UpperBound).Item1;
@@ -360,8 +360,8 @@ namespace Powermeter
                 return rangesChanged;
             }
 
-            double response;
-            device.getThermopileResponsivity(0, out response);
+            double response = 0;
+            device?.getThermopileResponsivity(0, out response, ChannelIndex);
             response = CoerceFloat(response);
 
             if (currentlySetResponsivity == response)
@@ -385,7 +385,7 @@ namespace Powermeter
             PowerMeter.actionQueue.Enqueue(() =>
             {
                 logger.SaveOnLogfile(PowerMeter.UniqueIdentifier + " : set voltage auto range to " + auto.ToString());
-                device?.setVoltageAutoRange(auto);
+                device?.setVoltageAutoRange(auto, ChannelIndex);
                 System.Threading.Thread.Sleep(500);
                 this.updateSettings();
             });
@@ -403,8 +403,8 @@ namespace Powermeter
                 return;
             }
 
-            double newRange;
-            device.getVoltageRange(0, out newRange);
+            double newRange = 0;
+            device?.getVoltageRange(0, out newRange, ChannelIndex);
             if (newRange != voltageRangeLocal)
             {
                 //calculate range and factor from voltage range, which we get from device
@@ -412,7 +412,7 @@ namespace Powermeter
                 double localRange = localRangeFactor.Item1;
 
                 double offsetVoltage = 0;
-                device.getVoltageRange(1, out offsetVoltage);
+                device?.getVoltageRange(1, out offsetVoltage, ChannelIndex);
 
                 // Here the lower bound is always 1% of the offset, whatever the meter type.
                 VoltageMeasurementValue.LowerBound = (offsetVoltage / 100) * (-1);
@@ -420,7 +420,7 @@ namespace Powermeter
                 if ((this.PowerMeter is PMAnalog) ||
                     ((PowerMeter is PM400) && (CalibrationData != null)))
                 {
-                    if (device.IsUsingTLPMDriver())
+                    if (device?.IsUsingTLPMDriver() == true)
                     {
                         VoltageRange = MathRanges.FindRespectiveListElement(VoltageRanges, VoltageMeasurementValue.UpperBound).Item1;
                         PowerRange = MathRanges.FindRespectiveListElement(PowerRanges, PowerMeasurementValue.UpperBound).Item1;
@@ -470,6 +470,11 @@ namespace Powermeter
                 this.AccelerationMode = newAccelerationMode;
                 this.updateSettings();
             });
+        }
+
+        protected override void ProofSensorConnection()
+        {
+            //virtual does not need to check a connection
         }
     }
 }

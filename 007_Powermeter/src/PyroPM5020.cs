@@ -252,7 +252,7 @@ namespace Powermeter
                 this.device?.setEnergyAutoRange(auto, this.ChannelIndex);
                 // The pause lets the device apply the new auto-range state before the settings are
                 // read back.
-                Thread.Sleep(this.millisecondstoWait);
+                Thread.Sleep(millisecondstoWait);
                 this.updateSettings(true);
             });
         }
@@ -387,17 +387,17 @@ namespace Powermeter
                     }
 
                     this.logger.DisplayOnStatusBar(string.Empty, Prism.Logging.Category.Info, new string[] { string.Empty });
-                    this.wdTimerForOutputOfValueDoesNotMakeSense.Restart();
+                    this.jn.Restart();
                 }
             }
             else
             {
                 // If no pulse arrives for 5 s a warning is shown, and it is repeated at most every
                 // 5 s.
-                if (this.wdTimerForOutputOfValueDoesNotMakeSense.Elapsed.TotalSeconds >= 5)
+                if (this.jn.Elapsed.TotalSeconds >= 5)
                 {
                     this.logger.DisplayOnStatusBar("PulseDataInvalid", Prism.Logging.Category.Warn, new string[] { this.PowerMeter.CustomName });
-                    this.wdTimerForOutputOfValueDoesNotMakeSense.Restart();
+                    this.jn.Restart();
                 }
             }
 
