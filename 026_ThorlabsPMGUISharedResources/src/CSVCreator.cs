@@ -81,7 +81,7 @@ namespace Thorlabs.PMGUI.SharedResources
 
             // Only the PM103 photodiode writes a mode line, either PEAK or CW.
             if (powerMeter.Sensor is PhotoPM103)
-                outStream.WriteLine("Mode" + separator + ((powerMeter.Sensor as PhotoPM103).PulsedMode == PM103PhotoState.Peak ? "PEAK" : "CW"));
+                outStream.WriteLine("Mode" + separator + ((powerMeter.Sensor as PhotoPM103).PulsedMode == PM103PhotoState.PEAK ? "PEAK" : "CW"));
 
             if (powerMeter.Sensor.MeasurementValueRange != null)
             {
@@ -91,7 +91,7 @@ namespace Thorlabs.PMGUI.SharedResources
                 {
                     outStream.WriteLine("Range" + separator + "Auto" + separator + "range changed during the measurement.");
                 }
-                else if (manager.RangeChangeInLiveMode && (manager.SelectedChartMode == ChartViewer.ViewMode.Live))
+                else if (manager.RangeChangeInLiveMode && (manager.SelectedChartMode == (int)StatisticsScopeManager.StatisticsScopeChartMode.Scope))
                 {
                     outStream.WriteLine("Range" + separator + powerMeter.Sensor.MeasurementValueRange.Key);
 
@@ -347,7 +347,7 @@ namespace Thorlabs.PMGUI.SharedResources
                     w.WriteLine("Time (ms)" + separator + powerMeter.Sensor.MeasurementType + " (" + powerMeter.Sensor.MeasurementUnit + ")");
                     // For pyro sensors, and for a PM103 photodiode in peak mode, NaN readings are
                     // left out of the graph data. Every other sensor writes NaN rows unchanged.
-                    if ((powerMeter.Sensor is Pyro) || ((powerMeter.Sensor is PhotoPM103) && (powerMeter.Sensor as PhotoPM103).PulsedMode == PM103PhotoState.Peak))
+                    if ((powerMeter.Sensor is Pyro) || ((powerMeter.Sensor is PhotoPM103) && (powerMeter.Sensor as PhotoPM103).PulsedMode == PM103PhotoState.PEAK))
                     {
                         foreach (var line in manager.LastMeasurements)
                         {

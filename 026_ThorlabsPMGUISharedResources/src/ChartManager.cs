@@ -502,7 +502,7 @@ namespace Thorlabs.PMGUI.SharedResources
             // These file types are read from pm400FilePath exactly as given, together with their
             // file type. Plain single files get the extension below, and folders are searched file
             // by file.
-            if ((fileType == FileType.BATTERYMEASUREMENT) || (fileType == FileType.TIMEDMEASUREMENT) || (fileType == FileType.JOULEMETERSETTINGSTYPE))
+            if ((fileType == FileType.PM400) || (fileType == FileType.PM100D) || (fileType == FileType.PM5020))
             {
                 ObservableCollectionFast<Tuple<DateTime, List<double>>> temporaryLoadedData = new ObservableCollectionFast<Tuple<DateTime, List<double>>>();
                 int amountOfAllItems;
@@ -515,7 +515,7 @@ namespace Thorlabs.PMGUI.SharedResources
                 pm400FilePath += ".csv";
                 ObservableCollectionFast<Tuple<DateTime, List<double>>> temporaryLoadedData = new ObservableCollectionFast<Tuple<DateTime, List<double>>>();
                 int amountOfAllItems;
-                newDataToDisplay = MeasurementFileLoader.ReadDataFromSingleFile(pm400FilePath, usedDelimiter, formatProvider, newBegin, newEnd, newCompressionFactor, temporaryLoadedData, helperList, out amountOfAllItems, true, FileType.UNSPECIFIED, pm400MonitoringStartTime);
+                newDataToDisplay = MeasurementFileLoader.ReadDataFromSingleFile(pm400FilePath, usedDelimiter, formatProvider, newBegin, newEnd, newCompressionFactor, temporaryLoadedData, helperList, out amountOfAllItems, true, FileType.None, pm400MonitoringStartTime);
             }
             else
             {
@@ -606,7 +606,7 @@ namespace Thorlabs.PMGUI.SharedResources
             string folderOfCurrentData = actualSettings.Path;
             int measurementsPerFile = maxMeasurementsPerFile;
             var newDataToDisplay = new Tuple<ObservableCollectionFast<Tuple<DateTime, List<double>>>, List<Tuple<DateTime, List<double>>>>(null, null);
-            if ((fileType == FileType.BATTERYMEASUREMENT) || (fileType == FileType.TIMEDMEASUREMENT) || (fileType == FileType.JOULEMETERSETTINGSTYPE))
+            if ((fileType == FileType.PM400) || (fileType == FileType.PM100D) || (fileType == FileType.PM5020))
             {
                 ObservableCollectionFast<Tuple<DateTime, List<double>>> temporaryLoadedData = new ObservableCollectionFast<Tuple<DateTime, List<double>>>();
                 int amountOfAllItems;
@@ -617,7 +617,7 @@ namespace Thorlabs.PMGUI.SharedResources
                 pm400FilePath += ".csv";
                 ObservableCollectionFast<Tuple<DateTime, List<double>>> temporaryLoadedData = new ObservableCollectionFast<Tuple<DateTime, List<double>>>();
                 int amountOfAllItems;
-                newDataToDisplay = MeasurementFileLoader.ReadDataFromSingleFile(pm400FilePath, usedDelimiter, formatProvider, newBeginDateTime, newEndDateTime, newCompression, temporaryLoadedData, helperList, out amountOfAllItems, true, FileType.UNSPECIFIED, pm400MonitoringStartTime);
+                newDataToDisplay = MeasurementFileLoader.ReadDataFromSingleFile(pm400FilePath, usedDelimiter, formatProvider, newBeginDateTime, newEndDateTime, newCompression, temporaryLoadedData, helperList, out amountOfAllItems, true, FileType.None, pm400MonitoringStartTime);
             }
             else
             {
@@ -710,7 +710,7 @@ namespace Thorlabs.PMGUI.SharedResources
             string folderOfCurrentData = actualSettings.Path;
             int measurementsPerFile = maxMeasurementsPerFile;
             var newDataToDisplay = new Tuple<ObservableCollectionFast<Tuple<DateTime, List<double>>>, List<Tuple<DateTime, List<double>>>>(null, null);
-            if ((fileType == FileType.BATTERYMEASUREMENT) || (fileType == FileType.TIMEDMEASUREMENT) || (fileType == FileType.JOULEMETERSETTINGSTYPE))
+            if ((fileType == FileType.PM400) || (fileType == FileType.PM100D) || (fileType == FileType.PM5020))
             {
                 ObservableCollectionFast<Tuple<DateTime, List<double>>> temporaryLoadedData = new ObservableCollectionFast<Tuple<DateTime, List<double>>>();
                 int amountOfAllItems;
@@ -721,7 +721,7 @@ namespace Thorlabs.PMGUI.SharedResources
                 pm400FilePath += ".csv";
                 ObservableCollectionFast<Tuple<DateTime, List<double>>> temporaryLoadedData = new ObservableCollectionFast<Tuple<DateTime, List<double>>>();
                 int amountOfAllItems;
-                newDataToDisplay = MeasurementFileLoader.ReadDataFromSingleFile(pm400FilePath, usedDelimiter, formatProvider, newEndDateTime, newBeginDateTime, newCompression, temporaryLoadedData, helperList, out amountOfAllItems, true, FileType.UNSPECIFIED, pm400MonitoringStartTime);
+                newDataToDisplay = MeasurementFileLoader.ReadDataFromSingleFile(pm400FilePath, usedDelimiter, formatProvider, newEndDateTime, newBeginDateTime, newCompression, temporaryLoadedData, helperList, out amountOfAllItems, true, FileType.None, pm400MonitoringStartTime);
             }
             else
             {
@@ -796,7 +796,7 @@ namespace Thorlabs.PMGUI.SharedResources
             string folderOfCurrentData = actualSettings.Path;
             int measurementsPerFile = maxMeasurementsPerFile;
             var zoomedInData = new Tuple<ObservableCollectionFast<Tuple<DateTime, List<double>>>, List<Tuple<DateTime, List<double>>>>(null, null);
-            if ((fileType == FileType.BATTERYMEASUREMENT) || (fileType == FileType.TIMEDMEASUREMENT) || (fileType == FileType.JOULEMETERSETTINGSTYPE))
+            if ((fileType == FileType.PM400) || (fileType == FileType.PM100D) || (fileType == FileType.PM5020))
             {
                 ObservableCollectionFast<Tuple<DateTime, List<double>>> temporaryLoadedData = new ObservableCollectionFast<Tuple<DateTime, List<double>>>();
                 int amountOfAllItems;
@@ -807,7 +807,7 @@ namespace Thorlabs.PMGUI.SharedResources
                 pm400FilePath += ".csv";
                 ObservableCollectionFast<Tuple<DateTime, List<double>>> temporaryLoadedData = new ObservableCollectionFast<Tuple<DateTime, List<double>>>();
                 int amountOfAllItems;
-                zoomedInData = MeasurementFileLoader.ReadDataFromSingleFile(pm400FilePath, usedDelimiter, formatProvider, newBeginDateTime, newEndDate, newCompressionFactor, temporaryLoadedData, helperList, out amountOfAllItems, true, FileType.UNSPECIFIED, pm400MonitoringStartTime);
+                zoomedInData = MeasurementFileLoader.ReadDataFromSingleFile(pm400FilePath, usedDelimiter, formatProvider, newBeginDateTime, newEndDate, newCompressionFactor, temporaryLoadedData, helperList, out amountOfAllItems, true, FileType.None, pm400MonitoringStartTime);
             }
             else
             {

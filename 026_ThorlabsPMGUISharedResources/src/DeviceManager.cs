@@ -538,9 +538,9 @@ namespace Thorlabs.PMGUI.SharedResources
                         dev.SetLoggingInterval(obj.Item5);
                         dev.IsLogging = true;
                     }
-                    if (dev is PMDevice && ((dev as PMDevice).Sensor is PhotoPM103) && ((dev as PMDevice).Sensor as PhotoPM103).PulsedMode == PM103PhotoState.PULSED_ON)
+                    if (dev is PMDevice && ((dev as PMDevice).Sensor is PhotoPM103) && ((dev as PMDevice).Sensor as PhotoPM103).PulsedMode == PM103PhotoState.Scope)
                     {
-                        (((dev as PMDevice)).Sensor as PhotoPM103).SetPulseMode(PM103PhotoState.PULSED_OFF);
+                        (((dev as PMDevice)).Sensor as PhotoPM103).SetPulseMode(PM103PhotoState.CW);
                     }
                 }
             });

@@ -332,7 +332,7 @@ namespace Thorlabs.PMGUI.SharedResources
         /// <param name="amountOfMeasurementsToCompress">Amount of measurements to compress is a indicator that determines whether many measurements (in the worst case all) are to be stored in the two extrema of the measurements (<paramref name="amountOfMeasurementsToCompress"/> is equal to 2) or if only all measurements are to be stored that are contained in a quotient calculated in <see cref="DetermineCompressionFactor(DateTime, DateTime, double, int)"/> (<paramref name="amountOfMeasurementsToCompress"/> is > 2).</param>
         /// <param name="targetCollection">Collection that all measurement values are stored in or could be stored.</param>
         /// <param name="compressionHelperList">This list will be used if and only if <paramref name="amountOfMeasurementsToCompress"/> is bigger than 2 in which case <paramref name="amountOfMeasurementsToCompress"/> many values are collected before <see cref="DetermineMinAndMaxIncludingTheirTimestamps(List{Tuple{DateTime, List{double}}})"/> gets called to form extremes of all values in these list. The extremes are added to the <paramref name="targetCollection"/>.</param>
-        /// <param name="overallMeasurementStartTime">This defines the beginning time for the currently requested measurement. It has to be set if the <paramref name="fileType"/> is 'PM100DFile', 'PM400File' or 'PM5020File'. It does not have any impact otherwise.</param>
+        /// <param name="overallMeasurementStartTime">This defines the beginning time for the currently requested measurement. It has to be set if the <paramref name="fileType"/> is 'PM100D', 'PM400' or 'PM5020'. It does not have any impact otherwise.</param>
         /// <returns>Returns both collections <paramref name="targetCollection"/> and <paramref name="compressionHelperList"/>.</returns>
         public static Tuple<ObservableCollectionFast<Tuple<DateTime, List<double>>>, List<Tuple<DateTime, List<double>>>> ReadDataFromSingleFile(string filePath, char delimiter, NumberFormatInfo formatProvider, DateTime startTime, DateTime endTime, int amountOfMeasurementsToCompress, ObservableCollectionFast<Tuple<DateTime, List<double>>> targetCollection, List<Tuple<DateTime, List<double>>> compressionHelperList, out int amountOfData, bool fileHasSampleColumn = true, FileType fileType = default, DateTime overallMeasurementStartTime = new DateTime())
         {
@@ -355,7 +355,7 @@ namespace Thorlabs.PMGUI.SharedResources
             bool CH1Pos = false;
             bool CH2Pos = false;
             int temperatures = 0;
-            if (fileType == FileType.PM5020File)
+            if (fileType == FileType.PM5020)
             {
                 stream.ReadLine();
                 stream.ReadLine();
@@ -389,7 +389,7 @@ namespace Thorlabs.PMGUI.SharedResources
                 if (xytest.Contains("I2C"))
                     temperatures++;
             }
-            else if (fileType == FileType.PM100DFile)
+            else if (fileType == FileType.PM100D)
             {
                 // PM100D files have four header lines in all, the same four
                 // DetermineMeasurementMetaInformationPM100DFile reads before its first data row.
@@ -406,15 +406,15 @@ namespace Thorlabs.PMGUI.SharedResources
                 {
                     Tuple<DateTime, List<double>> measurement = null;
 
-                    if (fileType == FileType.PM400File)
+                    if (fileType == FileType.PM400)
                     {
                         measurement = ParseDataStringPM400File(DataString, delimiter, formatProvider, startTime, endTime, overallMeasurementStartTime);
                     }
-                    else if (fileType == FileType.PM100DFile)
+                    else if (fileType == FileType.PM100D)
                     {
                         measurement = ParseDataStringPM100DFile(DataString, delimiter, formatProvider, startTime, endTime, overallMeasurementStartTime);
                     }
-                    else if (fileType == FileType.PM5020File)
+                    else if (fileType == FileType.PM5020)
                     {
                         measurement = ParseDataStringPM5020File(DataString, delimiter, formatProvider, startTime, endTime, overallMeasurementStartTime, CH2, CH1Pos, CH2Pos, temperatures);
                     }

@@ -3,7 +3,7 @@ using System.Globalization;
 using WPFLocalizeExtension.Engine;
 using Thorlabs.PMGUI.BaseDevice;
 using Thorlabs.PMGUI.SharedResources.Converters;
-using SelsaNix.Powermeter;
+using Powermeter;
 
 namespace Thorlabs.PMGUI.SharedResources
 {
@@ -29,9 +29,9 @@ namespace Thorlabs.PMGUI.SharedResources
                 bool pulsingOn = true;
                 if (powerMeter.Sensor is IScopeDevice)
                 {
-                    // A scope sensor counts as pulsing in every PulsedMode except ControlOnly; any
+                    // A scope sensor counts as pulsing in every PulsedMode except CW; any
                     // other sensor always counts as pulsing.
-                    pulsingOn = (powerMeter.Sensor.PulsedMode != PM103PhotoState.ControlOnly);
+                    pulsingOn = (powerMeter.Sensor.PulsedMode != PM103PhotoState.CW);
                 }
                 else
                 {
@@ -58,7 +58,7 @@ namespace Thorlabs.PMGUI.SharedResources
         /// Requires powerMeter and powerMeter.Sensor to be non-null, because nothing here checks
         /// them. MeasurementType must also be non-null, or the first Equals throws.
         /// </summary>
-        public static void FormatMeasurementValueUnit(SelsaNix.Powermeter.PMDevice powerMeter, double realmeasurementValue, out string measurementValue, out string measurementUnit)
+        public static void FormatMeasurementValueUnit(Powermeter.PMDevice powerMeter, double realmeasurementValue, out string measurementValue, out string measurementUnit)
         {
             double powerRange = 0;
             double valueUpperBound = 0;
@@ -212,7 +212,7 @@ namespace Thorlabs.PMGUI.SharedResources
         /// Produces "value unit". If no adapter type matches, or its responsivity is null, the
         /// result is "0.0" followed by a trailing space.
         /// </summary>
-        public static void ComputeWavelengthOrResponsivity(SelsaNix.Powermeter.Sensor sensor, out string WavelengthOrRespValue)
+        public static void ComputeWavelengthOrResponsivity(Powermeter.Sensor sensor, out string WavelengthOrRespValue)
          {
             string value = "0.0";
             string unit = string.Empty;
@@ -258,9 +258,9 @@ namespace Thorlabs.PMGUI.SharedResources
                 value = ((sensor as ThermoAdapterPM5020).ThermopileResponsivity.Value * 1000.0).ToString("0.0");
                 unit = "mV/W";
             }
-            else if (sensor is SelsaNix.Powermeter.FourQuadrantAdapter && (sensor as SelsaNix.Powermeter.FourQuadrantAdapter).ThermopileResponsivity != null)
+            else if (sensor is Powermeter.FourQuadrantAdapter && (sensor as Powermeter.FourQuadrantAdapter).ThermopileResponsivity != null)
             {
-                value = ((sensor as SelsaNix.Powermeter.FourQuadrantAdapter).ThermopileResponsivity.Value * 1000.0).ToString("0.0");
+                value = ((sensor as Powermeter.FourQuadrantAdapter).ThermopileResponsivity.Value * 1000.0).ToString("0.0");
                 unit = "mV/W";
             }
 

@@ -10,7 +10,7 @@ namespace Thorlabs.PMGUI.SharedResources
         /// <param name="resolution">Resolution as "Low", "Medium" or "High"</param>
         /// <param name="range">Range in mW</param>
         /// <param name="defaultResolution">If the conversion fails, the default value is set</param>
-        public static int GetResolution(string resolution, double range, int defaultResolution)
+        public static int GetResolution(string resolution, double range, int defaultResolution = 3)
         {
             // A null resolution throws inside the try and ends at the final return with
             // defaultResolution. Text other than "Low", "Medium" or "High" also keeps

@@ -19,7 +19,7 @@ namespace Thorlabs.PMGUI.SharedResources
         /// <param name="collectOnSamples">If the sampling is set based on samples</param>
         /// <param name="samplesToCollect">Amount of samples to collect</param>
         /// <param name="milisecondsToCollect">Amount of miliseconds to collect</param>
-        public static int GetDataToRemove(List<Tuple<DateTime, double>> measurements, List<Tuple<DateTime, double>> tmpListHelper, bool collectOnSamples, int samplesToCollect, int milisecondsToCollect)
+        public static int GetDataToRemove(this List<Tuple<DateTime, double>> measurements, List<Tuple<DateTime, double>> tmpListHelper, bool collectOnSamples, int samplesToCollect, int milisecondsToCollect)
         {
             int measurementsToRemove = 0;
 
@@ -67,7 +67,7 @@ namespace Thorlabs.PMGUI.SharedResources
         /// <param name="collectOnSamples">If the sampling is set based on samples</param>
         /// <param name="samplesToCollect">Amount of samples to collect</param>
         /// <param name="milisecondsToCollect">Amount of miliseconds to collect</param>
-        public static int GetDataToRemove(List<Tuple<DateTime, double, float, float>> measurements, List<Tuple<DateTime, double, float, float>> tmpListHelper, bool collectOnSamples, int samplesToCollect, int milisecondsToCollect)
+        public static int GetDataToRemove(this List<Tuple<DateTime, double, float, float>> measurements, List<Tuple<DateTime, double, float, float>> tmpListHelper, bool collectOnSamples, int samplesToCollect, int milisecondsToCollect)
         {
             int measurementsToRemove = 0;
 

@@ -26,6 +26,34 @@ namespace Thorlabs.PMGUI.SharedResources
     public class StatisticsScopeManager : BaseMainViewManager, ISetupCSV
     {
         /// <summary>
+        /// Chart modes of SelectedChartMode: live scope, a single record, or burst records.
+        /// </summary>
+        public enum StatisticsScopeChartMode
+        {
+            Scope = 0,
+            Record = 1,
+            Burst = 2
+        }
+
+        /// <summary>
+        /// Record stop types of SelectedRecordStopAcquisitioType (keys of AcquitionModes).
+        /// </summary>
+        public enum StatisticsScopeRecordType
+        {
+            Custom = 0,
+            Samples = 1
+        }
+
+        /// <summary>
+        /// Sample rates of SelectedSampleRate (keys of SampleRates).
+        /// </summary>
+        public enum ScopeSampleModes
+        {
+            Ks1PerSec = 0,
+            Ks100PerSec = 1
+        }
+
+        /// <summary>
         /// Maximum samples display
         /// </summary>
         public const int MaxSamplesDisplay = 100000;
@@ -791,7 +819,7 @@ namespace Thorlabs.PMGUI.SharedResources
             {
                 // True only in live mode when the source records and its last capture file still
                 // exists; the file system is checked on every read.
-                if (this.Source is RecordData rd && !string.IsNullOrEmpty(rd.GetLastRecordFilepath()) && File.Exists(rd.GetLastRecordFilepath()) && SelectedChartMode == (int)ScopeChartModes.LiveMode)
+                if (this.Source is RecordData rd && !string.IsNullOrEmpty(rd.GetLastRecordFilepath()) && File.Exists(rd.GetLastRecordFilepath()) && SelectedChartMode == (int)StatisticsScopeChartMode.Scope)
                 {
                     return true;
                 }
@@ -3760,7 +3788,7 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
 					 });
 
                 RecordData recordDevice = this.Source as RecordData;
-                if (SelectedChartMode == (int)ScopeChartModes.LiveMode)
+                if (SelectedChartMode == (int)StatisticsScopeChartMode.Scope)
                 {
                     Common.FireActionOnUI(
                         () =>
@@ -3773,7 +3801,7 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
                 {
                     // Burst mode with an idle recorder shows the last capture if its file still
                     // exists; otherwise the view falls back to live mode.
-                    if (SelectedChartMode == (int)ScopeChartModes.BurstMode && recordDevice != null && !recordDevice.IsRecording)
+                    if (SelectedChartMode == (int)StatisticsScopeChartMode.Burst && recordDevice != null && !recordDevice.IsRecording)
                     {
                         if (recordDevice != null && !string.IsNullOrEmpty(recordDevice.GetLastRecordFilepath()) && File.Exists(recordDevice.GetLastRecordFilepath()))
                         {
@@ -3790,7 +3818,7 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
                             Common.FireActionOnUI(
                                 () =>
                                 {
-                                    SelectedChartMode = (int)ScopeChartModes.LiveMode;
+                                    SelectedChartMode = (int)StatisticsScopeChartMode.Scope;
                                     this.Playing = true;
                                     this.Recording = false;
                                 });
@@ -3979,7 +4007,7 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
                                         this.samplesToCollect = MaxSamples;
                                     }
 
-                                    if (this.SelectedChartMode == (int)ScopeChartModes.LiveMode)
+                                    if (this.SelectedChartMode == (int)StatisticsScopeChartMode.Scope)
                                     {
                                         // Live mode with no loaded capture sets ResetSource.
                                         if (!this.DataLoader.IsLoaded())
@@ -3994,7 +4022,7 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
                 RecordData rd = this.Source as RecordData;
                 // Only live mode lets the device collect data; every other mode switches
                 // collection off.
-                if (this.SelectedChartMode == (int)ScopeChartModes.LiveMode)
+                if (this.SelectedChartMode == (int)StatisticsScopeChartMode.Scope)
                 {
                     if (rd != null)
                     {
@@ -4450,7 +4478,7 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
 
             string lastfilePath = (this.Source as RecordData).GetLastRecordFilepath();
             string uniqueIdentifier = (this.Source as IBaseDevice).UniqueIdentifier;
-            if (SelectedChartMode == (int)ScopeChartModes.LiveMode)
+            if (SelectedChartMode == (int)StatisticsScopeChartMode.Scope)
             {
                 if (!string.IsNullOrEmpty(lastfilePath) && File.Exists(lastfilePath))
                 {
@@ -4465,7 +4493,7 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
                     return;
                 }
             }
-            else if (SelectedChartMode == (int)ScopeChartModes.BurstMode)
+            else if (SelectedChartMode == (int)StatisticsScopeChartMode.Burst)
             {
                 HasPreviousRecord = false;
                 HasNextRecord = false;
@@ -4516,17 +4544,17 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
 
             string lastfilePath = (this.Source as RecordData).GetLastRecordFilepath();
             string uniqueIdentifier = (this.Source as IBaseDevice).UniqueIdentifier;
-            if (SelectedChartMode == (int)ScopeChartModes.LiveMode)
+            if (SelectedChartMode == (int)StatisticsScopeChartMode.Scope)
             {
                 if (!string.IsNullOrEmpty(lastfilePath) && File.Exists(lastfilePath))
                 {
-                    SelectedChartMode = (int)ScopeChartModes.BurstMode;
+                    SelectedChartMode = (int)StatisticsScopeChartMode.Burst;
                     Playing = false;
                     ClearResources();
                     LoadRecord(lastfilePath);
                 }
             }
-            else if (SelectedChartMode == (int)ScopeChartModes.BurstMode)
+            else if (SelectedChartMode == (int)StatisticsScopeChartMode.Burst)
             {
                 bool recordFound = false;
                 // Scans backwards, so the first matching entry found after passing the current
@@ -4561,17 +4589,17 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
 
             string lastfilePath = (this.Source as RecordData).GetLastRecordFilepath();
             string uniqueIdentifier = (this.Source as IBaseDevice).UniqueIdentifier;
-            if (SelectedChartMode == (int)ScopeChartModes.LiveMode)
+            if (SelectedChartMode == (int)StatisticsScopeChartMode.Scope)
             {
                 if (!string.IsNullOrEmpty(lastfilePath) && File.Exists(lastfilePath))
                 {
-                    SelectedChartMode = (int)ScopeChartModes.BurstMode;
+                    SelectedChartMode = (int)StatisticsScopeChartMode.Burst;
                     Playing = false;
                     ClearResources();
                     LoadRecord(lastfilePath);
                 }
             }
-            else if (SelectedChartMode == (int)ScopeChartModes.BurstMode)
+            else if (SelectedChartMode == (int)StatisticsScopeChartMode.Burst)
             {
                 bool recordFound = false;
                 foreach (Tuple<string, string> record in this.DataLoader.FilesRecorded)
@@ -4608,7 +4636,7 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
                     // second and separated by semicolons. The flags pass 100 ksps and time-based
                     // stop from the current choices, with the record limits.
                     string filename = this.DataLoader.TempFolder + "\\cap_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
-                    (this.Source as RecordData).StartRecord(filename, ";", SelectedSampleRate == (int)ScopeSampleModes.Ks100PerSec, SelectedRecordStopAcquisitioType == (int)ScopeAcquisitionStopModes.Time, maxRecordSeconds, maxRecordSamples);
+                    (this.Source as RecordData).StartRecord(filename, ";", SelectedSampleRate == (int)ScopeSampleModes.Ks100PerSec, SelectedRecordStopAcquisitioType == (int)StatisticsScopeRecordType.Custom, maxRecordSeconds, maxRecordSamples);
                 });
         }
 
@@ -4695,7 +4723,7 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
                     () =>
                     {
                         string filename = this.DataLoader.TempFolder + "\\cap_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
-                        (this.Source as RecordData).StartRecord(filename, ";", SelectedSampleRate == (int)ScopeSampleModes.Ks100PerSec, SelectedRecordStopAcquisitioType == (int)ScopeAcquisitionStopModes.Time, maxRecordSeconds, maxRecordSamples);
+                        (this.Source as RecordData).StartRecord(filename, ";", SelectedSampleRate == (int)ScopeSampleModes.Ks100PerSec, SelectedRecordStopAcquisitioType == (int)StatisticsScopeRecordType.Custom, maxRecordSeconds, maxRecordSamples);
                     });
         }
 

@@ -7,8 +7,8 @@ namespace Thorlabs.PMGUI.SharedResources
 	using System.Windows;
 	using System.Windows.Threading;
 	using Thorlabs.PMGUI.BaseDevice;
-	using PM = Thorlabs.PMGUI.Contracts.PreLoad.Powermeter;
-	using PMDev = Thorlabs.PMGUI.Contracts.ImplementBaseInterfaces.Powermeter;
+	using PM = Powermeter;
+	using PMDev = Powermeter;
 
 	/// <summary>
 	/// Collects readings from a power meter on each timer tick into rolling windows and publishes
@@ -252,7 +252,7 @@ namespace Thorlabs.PMGUI.SharedResources
 							powerMeter.IsNIVisa || powerMeter.IsSerialDevice) ? false : true);
 						this.IsPyroSensor = ((powerMeter.Sensor is PM.Pyro ||
 							(powerMeter.Sensor is PM.PhotoPM103 &&
-							(powerMeter.Sensor as PM.PhotoPM103).PulsedMode == PM.PM103PhotoState.Pulsed_Fast)) ? true : false);
+							(powerMeter.Sensor as PM.PhotoPM103).PulsedMode == PM.PM103PhotoState.PEAK)) ? true : false);
 					}, DispatcherPriority.Normal);
 
 					// The current type, responsivity or wavelength are stored as baselines so that
@@ -894,7 +894,7 @@ namespace Thorlabs.PMGUI.SharedResources
 
 							this.Samples = this.helpListOnZoomInModePos.Count > 0 ? this.helpListOnZoomInModePos.Count : this.LastMeasAndPositions.Count;
 
-							if (this.Samples > this.MaxSamplesDisplay)
+							if (this.Samples > MaxSamplesDisplay)
 							{
 								// Integer division drops the remainder, so 12345 samples show as
 								// "12" ks.
@@ -1084,7 +1084,7 @@ namespace Thorlabs.PMGUI.SharedResources
 						this.Samples = this.helpListOnZoomInMode.Count > 0 ? this.helpListOnZoomInMode.Count : this.LastMeasurements.Count;
 					}
 
-					if (this.Samples > this.MaxSamplesDisplay)
+					if (this.Samples > MaxSamplesDisplay)
 					{
 						this.SamplesDisplay = (this.Samples / 1000).ToString("F0");
 						this.SamplesUnit = "ks";
@@ -1214,9 +1214,9 @@ namespace Thorlabs.PMGUI.SharedResources
 				{
 					(newSource as PMDev.PMDevice).Sensor.PulseModeChanged += this.PulseModeChange;
 
-					// Dual mode or high-resolution pulsed mode deactivates the manager. The early
+					// Dual mode or scope mode deactivates the manager. The early
 					// return then skips both the queued DeviceChange and the base call.
-					this.IsActive = !(newSource as PMDev.PMDevice).IsDualMode && !((newSource as PMDev.PMDevice).Sensor.PulsedMode == PM.PM103PhotoState.Pulsed_High_Resolution);
+					this.IsActive = !(newSource as PMDev.PMDevice).IsDualMode && !((newSource as PMDev.PMDevice).Sensor.PulsedMode == PM.PM103PhotoState.Scope);
 					if (!this.IsActive)
 					{
 						return;
@@ -1260,14 +1260,14 @@ namespace Thorlabs.PMGUI.SharedResources
 						this.ClearResourcesDirect();
 						Common.FireActionOnUI(delegate
 						{
-							this.IsActive = !(this.Source as PM.PMDevice).Sensor.PulsedMode.Equals(PM.PM103PhotoState.Pulsed_High_Resolution);
+							this.IsActive = !(this.Source as PM.PMDevice).Sensor.PulsedMode.Equals(PM.PM103PhotoState.Scope);
 							this.RaisePropertyChanged("IsLastLoggingFileValid");
 
 							// Pulsed handling applies to pyro sensors and to PM103 photodiodes in
-							// fast pulsed mode.
+							// peak mode.
 							this.IsPyroSensor = (powerMeter.Sensor is PM.Pyro ||
 							(powerMeter.Sensor is PM.PhotoPM103 &&
-							(powerMeter.Sensor as PM.PhotoPM103).PulsedMode == PM.PM103PhotoState.Pulsed_Fast)) ? true : false;
+							(powerMeter.Sensor as PM.PhotoPM103).PulsedMode == PM.PM103PhotoState.PEAK)) ? true : false;
 
 							this.FireResetChartZoom();
 							this.SelectedChartMode = 0;

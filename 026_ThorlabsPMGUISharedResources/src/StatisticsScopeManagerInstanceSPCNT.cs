@@ -152,7 +152,7 @@ namespace Thorlabs.PMGUI.SharedResources
             }
 
             //update the plot every timer tick only if we are in live mode
-            if (!ResetSource && SelectedChartMode == (int)View.Statistics.ChartMode.Scope)
+            if (!ResetSource && SelectedChartMode == (int)StatisticsScopeChartMode.Scope)
             {
                 //collect values
                 CollectDataFromDevice(spcnt);
@@ -398,13 +398,13 @@ namespace Thorlabs.PMGUI.SharedResources
             // Any other MeasValue leaves Ratio unchanged and the axis name empty.
             switch (spcnt.MeasValue)
             {
-                case SPCNTMeasurementValue.MEAS_FREQ:
+                case SPCNTMeasurementValue.Frequency:
                     measurementValueLocalized = LocalizationProvider.GetLocalizedValue("Frequency");
                     // Frequency shows the spread, unscaled: minimum 990 and maximum 1010 give
                     // "20.000".
                     Ratio = isnan ? "---" : (Maximum - Minimum).ToString(@"F3", ActualCulture);
                     break;
-                case SPCNTMeasurementValue.MEAS_VALUE:
+                case SPCNTMeasurementValue.Counts:
                     measurementValueLocalized = LocalizationProvider.GetLocalizedValue(spcnt.MeasValue.ToString());
                     // Value shows a ratio: 1200 over 1000 gives "1.200 : 1"; a zero or negative
                     // minimum shows "---" instead of dividing.

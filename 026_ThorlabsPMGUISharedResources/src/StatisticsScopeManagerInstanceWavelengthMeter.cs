@@ -143,7 +143,7 @@ namespace Thorlabs.PMGUI.SharedResources
             }
 
             //update the plot every timer tick only if we are in live mode
-            if (!ResetSource && SelectedChartMode == (int)View.Statistics.ChartMode.Scope)
+            if (!ResetSource && SelectedChartMode == (int)StatisticsScopeChartMode.Scope)
             {
                 //collect values
                 CollectDataFromDevice(wlMeter);

@@ -1,9 +1,7 @@
 namespace Thorlabs.PMGUI.SharedResources
 {
     using System;
-    using Thorlabs.PMGUI.SharedResources.View;
     using System.Collections.Generic;
-    using Interfaces;
     using BaseDevice;
 
     /// <summary>

@@ -620,22 +620,22 @@ namespace Thorlabs.PriroRix.Interop
         FDC_GEN_SIGNAL_EN = 0x3FFF0011, // Enable/disable generating signal when there is FIFO usage event
         FDC_USE_PAIR = 0x3FFF0013,   // FDC Channel Pair Usage
 
-        SEND_END_EN = 0x3FFF0016,    // GPIB - Do we assert END with the last byte of a GPIB write?
-        TERMCHAR = 0x3FFF0018,       // GPIB + ASRL - Termination character
-        TMO_VALUE = 0x3FFF001A,      // I/O operation timeout value
+        AttrSendEndEnabled = 0x3FFF0016,    // GPIB - Do we assert END with the last byte of a GPIB write?
+        AttrTermchar = 0x3FFF0018,       // GPIB + ASRL - Termination character
+        AttrTmoValue = 0x3FFF001A,      // I/O operation timeout value
         GPIB_READDR_EN = 0x3FFF001B, // GPIB - Unaddress after each read?
-        IO_PROT = 0x3FFF001C,        // The commands to use for the I/O protocol.
+        AttrIoProtocol = 0x3FFF001C,        // The commands to use for the I/O protocol.
         DMA_ALLOW_EN = 0x3FFF001E,   // Specifies whether I/O accesses use word or short word DMA.
         ASRL_BAUD = 0x3FFF0021,      // ASRL - Current baud rate.
-        ASRL_DATA_BITS = 0x3FFF0022, // ASRL - Current size of data frame.
-        ASRL_PARITY = 0x3FFF0023,    // ASRL - Current parity setting.
-        ASRL_STOP_BITS = 0x3FFF0024, // ASRL - Number of stopbits
-        ASRL_FLOW_CNTRL = 0x3FFF0025, // ASRL - Current type of flow control
+        AttrAsrlDatabits = 0x3FFF0022, // ASRL - Current size of data frame.
+        AttrAsrlParity = 0x3FFF0023,    // ASRL - Current parity setting.
+        AttrAsrlStopbits = 0x3FFF0024, // ASRL - Number of stopbits
+        AttrAsrlFlowcntrl = 0x3FFF0025, // ASRL - Current type of flow control
         RD_BUF_OPER_MODE = 0x3FFF002A, // Operational mode of the read buffer
         RD_BUF_SIZE = 0x3FFF002B,    // Size of the memory allocated for the read buffer.
         WR_BUF_OPER_MODE = 0x3FFF002D, // Operational mode of the write buffer.
         WR_BUF_SIZE = 0x3FFF002E,    // Size of the memory allocated for the write buffer.
-        SUPPRESS_END_EN = 0x3FFF0036, // Indicates whether the End Indicator should be suppressed from read operations.
+        AttrSuppressEndEn = 0x3FFF0036, // Indicates whether the End Indicator should be suppressed from read operations.
         TERMCHAR_EN = 0x3FFF0038,    // ASRL - Termchar read enable
 
         DEST_ACCESS_PRIV = 0x3FFF0039, // Destination window access privilege specification.
@@ -663,9 +663,9 @@ namespace Thorlabs.PriroRix.Interop
         ASRL_DCD_STATE = 0x3FFF00AF, // ASRL: Data Carrier Detect (DCD) input state
         ASRL_DISCARD_NULL = 0x3FFF00B0, // ASRL: Should NULL bytes be discarded?
         ASRL_DSR_STATE = 0x3FFF00B1, // ASRL: Data Set Ready (DSR) input state
-        ASRL_DTR_STATE = 0x3FFF00B2, // ASRL: Data Terminal Ready (DTR) output state
-        ASRL_END_IN = 0x3FFF00B3,    // ASRL: The method used to terminate low-level reads.
-        ASRL_END_OUT = 0x3FFF00B4,   // ASRL: The method used to terminate low-level writes.
+        AttrAsrlDtrState = 0x3FFF00B2, // ASRL: Data Terminal Ready (DTR) output state
+        AttrAsrlEndIn = 0x3FFF00B3,    // ASRL: The method used to terminate low-level reads.
+        AttrAsrlEndOut = 0x3FFF00B4,   // ASRL: The method used to terminate low-level writes.
         ASRL_REPLACE_CHAR = 0x3FFF00BE, // ASRL: Character to replace data with bad parity.
         ASRL_RI_STATE = 0x3FFF00BF,  // ASRL: Ring Indicator (RI) input state.
         ASRL_RTS_STATE = 0x3FFF00C0, // ASRL: Request To Send (RTS) output state.
@@ -707,13 +707,15 @@ namespace Thorlabs.PriroRix.Interop
         USB_MAX_INTR_SIZE = 0x3FFF01AF, // Configured maximum size of data received via interrupt
         ASRL_CONNECTED = 0x3FFF01BB, // True if ASRL port (logically) connected to remote device.
         ASRL_BREAK_STATE = 0x3FFF01BC, // ASRL: Break is on (actively changing)/off
-        ASRL_BREAK_LEN = 0x3FFF01BD, // ASRL: Break signal length in milliseconds
+        AttrAsrlBreakLen = 0x3FFF01BD, // ASRL: Break signal length in milliseconds
         ASRL_ALLOW_TRANSMIT = 0x3FFF01BE, // ASRL: Enables/disables transmission of data.
         ASRL_WIRE_MODE = 0x3FFF01BF, // ASRL: Number of wires used for communication (4-wire (SPC/RPC), etc.)
 
         // TCPIP Attributes
         TCPIP_USE_FRAMES = 0x3FFF0400, // Use frame in VXI device enable
         TCPIP_PASSWORD = 0x3FFF0401, // Control device password
+        AttrTerminchar = TCPIP_PASSWORD, // What 018 DeviceInfo sets to the text after ';' of a TCPIP resource
+        AttrTcpipNodelay = 0x3FFF019A, // TCPIP - Nagle algorithm disabled
 
         SEARCH_TIMOUET = 0x3FFF0402, // TCPIP - Search Timout value (Search a lot of device on the network)
         SEARCH_NET_IPv4 = 0x3FFF0403, // TCPIP - Next Ip form a Start and to IP entry by the user
@@ -752,6 +754,13 @@ namespace Thorlabs.PriroRix.Interop
         INTR_IN_STATUS = 0x3FFF01AE, // USB interrupt pipe status.
         CTRL_PIPE = 0x3FFF01B0, // USB control transfer wIndex for sending interrupts, or 0 for bulk interrupt transfers.
     };
+
+    /// <summary> Attribute names as the device views of the application spell them. </summary>
+    public static class TLVisaConstants
+    {
+        public const ViAttribute VI_ATTR_TERMCHAR_EN = ViAttribute.TERMCHAR_EN;
+        public const ViAttribute VI_ATTR_TCPIP_HOSTNAME = ViAttribute.TCPIP_PASSWORD;
+    }
 
     /// <summary>  Possible values of the mode parameter of TL_viGpibControlREN() function.</summary>
     public enum ViGPIB_REN : ushort

@@ -347,8 +347,8 @@ namespace Thorlabs.DFULib_32
 
       try
       {
-        Visa.GetAttribute((ViAttribute)VisaConstants.VI_ATTR_USB_CLASS, ref deviceClass);
-        Visa.GetAttribute((ViAttribute)VisaConstants.VI_ATTR_USB_SUBCLASS, ref deviceSubClass);
+        Visa.GetAttribute(ViAttribute.CLASS, out deviceClass);
+        Visa.GetAttribute(ViAttribute.SUBCLASS, out deviceSubClass);
       }
       catch (ExternalException visaEx)
       {
@@ -367,7 +367,7 @@ namespace Thorlabs.DFULib_32
 
       try
       {
-        Visa.GetAttribute(unchecked((ViAttribute)VisaConstants.VI_ATTR_MANF_NAME), builder);
+        Visa.GetAttribute(ViAttribute.MANF_NAME, builder);
       }
       catch (ExternalException visaEx)
       {
@@ -386,7 +386,7 @@ namespace Thorlabs.DFULib_32
 
       try
       {
-        Visa.GetAttribute(unchecked((ViAttribute)VisaConstants.VI_ATTR_MODEL_NAME), builder);
+        Visa.GetAttribute(ViAttribute.MODEL_NAME, builder);
       }
       catch (ExternalException visaEx)
       {
@@ -405,7 +405,7 @@ namespace Thorlabs.DFULib_32
 
       try
       {
-        Visa.GetAttribute(unchecked((ViAttribute)VisaConstants.VI_ATTR_USB_SERIAL_NUM), builder);
+        Visa.GetAttribute(ViAttribute.USB_SERIAL_NUM, builder);
       }
       catch (ExternalException visaEx)
       {
@@ -425,7 +425,7 @@ namespace Thorlabs.DFULib_32
 
       try
       {
-        Visa.GetAttribute((ViAttribute)VisaConstants.VI_ATTR_MANF_ID, ref rawUInt16);
+        Visa.GetAttribute(ViAttribute.MANF_ID, out rawUInt16);
       }
       catch (ExternalException visaEx)
       {
@@ -446,7 +446,7 @@ namespace Thorlabs.DFULib_32
 
       try
       {
-        Visa.GetAttribute((ViAttribute)VisaConstants.VI_ATTR_MODEL_CODE, ref rawUInt16);
+        Visa.GetAttribute(ViAttribute.MODEL_CODE, out rawUInt16);
       }
       catch (ExternalException visaEx)
       {
@@ -514,7 +514,7 @@ namespace Thorlabs.DFULib_32
 
       try
       {
-        Visa.GetAttribute((ViAttribute)VisaConstants.VI_ATTR_USB_PROTOCOL, ref protocol);
+        Visa.GetAttribute(ViAttribute.USB_PROTOCOL, out protocol);
       }
       catch (ExternalException visaEx)
       {
@@ -537,7 +537,7 @@ namespace Thorlabs.DFULib_32
 
       try
       {
-        Visa.GetAttribute((ViAttribute)VisaConstants.VI_ATTR_USB_INTFC_NUM, ref iNumber);
+        Visa.GetAttribute(ViAttribute.USB_INTFC_NUM, out iNumber);
         // A negative interface number cannot be a valid USB interface and is rejected before the
         // unsigned cast.
         if (iNumber < 0) throw new DFU_DeviceException(DFU_DeviceException.Code.RESPONSE_PARAM_RANGE_ERR);
@@ -653,7 +653,7 @@ namespace Thorlabs.DFULib_32
       try
       {
         Visa.UsbControlIn(((short)USB_RequestType.REQTYPE_IN | (short)USB_RequestType.REQTYPE_CLASS | (short)USB_RequestType.REQTYPE_INTERFACE),
-                            (byte)DFU_Request.UPLOAD, wBlockNum, DFU_USBInterface, count, buffer, ref bytesRead);
+                            (byte)DFU_Request.UPLOAD, wBlockNum, DFU_USBInterface, count, buffer, out bytesRead);
       }
       catch (ExternalException visaEx)
       {
@@ -719,7 +719,7 @@ namespace Thorlabs.DFULib_32
       try
       {
         Visa.UsbControlIn(((short)USB_RequestType.REQTYPE_IN | (short)USB_RequestType.REQTYPE_CLASS | (short)USB_RequestType.REQTYPE_INTERFACE),
-                              (byte)DFU_Request.GETSTATE, 0, dfu_interface, 1, HandlerRawBuffer, ref responseSize);
+                              (byte)DFU_Request.GETSTATE, 0, dfu_interface, 1, HandlerRawBuffer, out responseSize);
       }
       catch (ExternalException visaEx)
       {
@@ -748,7 +748,7 @@ namespace Thorlabs.DFULib_32
       try
       {
         Visa.UsbControlIn(((short)USB_RequestType.REQTYPE_IN | (short)USB_RequestType.REQTYPE_CLASS | (short)USB_RequestType.REQTYPE_INTERFACE),
-                              (byte)DFU_Request.GETSTATUS, 0, dfu_interface, DFU_STATUS_RESPONSE_SIZE, HandlerRawBuffer, ref responseSize);
+                              (byte)DFU_Request.GETSTATUS, 0, dfu_interface, DFU_STATUS_RESPONSE_SIZE, HandlerRawBuffer, out responseSize);
       }
       catch (ExternalException visaEx)
       {
@@ -761,7 +761,7 @@ namespace Thorlabs.DFULib_32
         try
         {
           Visa.UsbControlIn(((short)USB_RequestType.REQTYPE_IN | (short)USB_RequestType.REQTYPE_CLASS | (short)USB_RequestType.REQTYPE_INTERFACE),
-                                (byte)DFU_Request.GETSTATUS, 0, dfu_interface, DFU_STATUS_RESPONSE_SIZE, HandlerRawBuffer, ref responseSize);
+                                (byte)DFU_Request.GETSTATUS, 0, dfu_interface, DFU_STATUS_RESPONSE_SIZE, HandlerRawBuffer, out responseSize);
         }
         catch (ExternalException visaEx)
         {
@@ -820,7 +820,7 @@ namespace Thorlabs.DFULib_32
       try
       {
         Visa.UsbControlIn(((short)USB_RequestType.REQTYPE_IN | (short)USB_RequestType.REQTYPE_VENDOR | (short)USB_RequestType.REQTYPE_DEVICE),
-                              (byte)USB_VendorRequest.GET_DFU_INTERFACE_STATE, 0, 0, 1, HandlerRawBuffer, ref responseSize);
+                              (byte)USB_VendorRequest.GET_DFU_INTERFACE_STATE, 0, 0, 1, HandlerRawBuffer, out responseSize);
       }
       catch (ExternalException visaEx)
       {
@@ -876,7 +876,7 @@ namespace Thorlabs.DFULib_32
         // Standard device request for device descriptor request. Descriptor request is performed 
         // by specifying descriptor type and index in the message wValue of the transfer.
         Visa.UsbControlIn(((short)USB_RequestType.REQTYPE_IN | (short)USB_RequestType.REQTYPE_STD | (short)USB_RequestType.REQTYPE_DEVICE), (byte)USB_StandardRequest.GET_DESCRIPTOR,
-            (UInt16)((int)USB_DescriptorType.DFU_FUNC << 8), 0, DFU_FUNCTIONAL_DESCRIPTOR_SIZE, HandlerRawBuffer, ref responseSize);
+            (UInt16)((int)USB_DescriptorType.DFU_FUNC << 8), 0, DFU_FUNCTIONAL_DESCRIPTOR_SIZE, HandlerRawBuffer, out responseSize);
       }
       catch (ExternalException visaEx)
       {
@@ -906,7 +906,7 @@ namespace Thorlabs.DFULib_32
       try
       {
         // Raw GET_DESCRIPTOR for the vendor info descriptor type 0xA5, index 0.
-        Visa.UsbControlIn((byte)0x80, (byte)0x06, (ushort)0xA500, 0, DFU_INFO_DESCRIPTOR_SIZE, HandlerRawBuffer, ref responseSize);
+        Visa.UsbControlIn((byte)0x80, (byte)0x06, (ushort)0xA500, 0, DFU_INFO_DESCRIPTOR_SIZE, HandlerRawBuffer, out responseSize);
       }
       catch (ExternalException visaEx)
       {
@@ -933,7 +933,7 @@ namespace Thorlabs.DFULib_32
       UInt16 responseSize = 0;
       try
       {
-        Visa.UsbControlIn(bmRequestType, bRequest, wValue, 0, USB_DEVICE_DESCRIPTOR_SIZE, HandlerRawBuffer, ref responseSize);
+        Visa.UsbControlIn(bmRequestType, bRequest, wValue, 0, USB_DEVICE_DESCRIPTOR_SIZE, HandlerRawBuffer, out responseSize);
       }
       catch (ExternalException visaEx)
       {
@@ -983,7 +983,7 @@ namespace Thorlabs.DFULib_32
       try
       {
         Visa.UsbControlIn(((short)USB_RequestType.REQTYPE_IN | (short)USB_RequestType.REQTYPE_STD | (short)USB_RequestType.REQTYPE_DEVICE), (byte)USB_StandardRequest.GET_DESCRIPTOR,
-            (UInt16)((int)USB_DescriptorType.STRING << 8), 0, USB_LANG_ID_DESCRIPTOR_SIZE, HandlerRawBuffer, ref responseSize);
+            (UInt16)((int)USB_DescriptorType.STRING << 8), 0, USB_LANG_ID_DESCRIPTOR_SIZE, HandlerRawBuffer, out responseSize);
       }
       catch (ExternalException visaEx)
       {
@@ -1012,7 +1012,7 @@ namespace Thorlabs.DFULib_32
       {
         // Only 2 bytes are requested so the length byte can be read before the full fetch.
         Visa.UsbControlIn(((short)USB_RequestType.REQTYPE_IN | (short)USB_RequestType.REQTYPE_STD | (short)USB_RequestType.REQTYPE_DEVICE), (byte)USB_StandardRequest.GET_DESCRIPTOR,
-            (UInt16)(((int)USB_DescriptorType.STRING << 8) | index), langId, 2, HandlerRawBuffer, ref responseSize);
+            (UInt16)(((int)USB_DescriptorType.STRING << 8) | index), langId, 2, HandlerRawBuffer, out responseSize);
       }
       catch (ExternalException visaEx)
       {
@@ -1045,7 +1045,7 @@ namespace Thorlabs.DFULib_32
       try
       {
         Visa.UsbControlIn(((short)USB_RequestType.REQTYPE_IN | (short)USB_RequestType.REQTYPE_STD | (short)USB_RequestType.REQTYPE_DEVICE), (byte)USB_StandardRequest.GET_DESCRIPTOR,
-            (UInt16)(((int)USB_DescriptorType.STRING << 8) | strIndex), langHeader.ID, length, HandlerRawBuffer, ref responseSize);
+            (UInt16)(((int)USB_DescriptorType.STRING << 8) | strIndex), langHeader.ID, length, HandlerRawBuffer, out responseSize);
       }
       catch (ExternalException visaEx)
       {

@@ -430,7 +430,7 @@ namespace Thorlabs.DFULib_32
                 UInt32 cnt = 0;
 
                 using (TLVisa visa = new TLVisa())
-                    visa.GetConnectedDevices(DFU_Device.USB_FIND_PATTERN_THORLABS_ALL, ref cnt);
+                    visa.GetConnectedDevices(DFU_Device.USB_FIND_PATTERN_THORLABS_ALL, out cnt);
 
                 return cnt;
             }

@@ -35,15 +35,16 @@ namespace Thorlabs.DFU_Lib
                 searchExcludeList.Add(new ThorlabsDescriptorEntry(0x1313, 0x8073, 1));
                 dfuProcess.ListDevices(searchExcludeList);
                 // Add a wait loop here to simulate e.g. user consent.
-                while (found == null)
+                while (found == null && dfuProcess.DeviceSearchRunning)
                 {
                     System.Threading.Thread.Sleep(1000);
                 }
 
 
                 System.Threading.Thread.Sleep(1000);
-                // Runs only after a device was reported, so found is non-null here.
-                dfuProcess.LoadFileToDevice(found);
+                // Runs only after a device was reported; a search that found none ends here.
+                if (found != null)
+                    dfuProcess.LoadFileToDevice(found);
             } catch (DFU_SufixException e)
             {
                 Console.Out.WriteLine("Failed to parse sufix: " + e);

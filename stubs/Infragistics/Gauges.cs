@@ -1,0 +1,58 @@
+// Stand-in for the Infragistics.Controls.Gauges namespace of the Infragistics WPF controls: the radial
+// gauge and its coloured ranges, holding the settings the project makes; it draws no gauge.
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace Infragistics.Controls.Gauges
+{
+    /// <summary>
+    /// Radial gauge with its Ranges and the needle animation time TransitionDuration (ms).
+    /// </summary>
+    public class XamRadialGauge : Control
+    {
+        public XamRadialGauge()
+        {
+            Ranges = new ObservableCollection<XamRadialGaugeRange>();
+        }
+
+        public ObservableCollection<XamRadialGaugeRange> Ranges { get; }
+
+        public int TransitionDuration { get; set; }
+    }
+
+    /// <summary>
+    /// A band of a radial gauge from StartValue to EndValue, between the inner and outer extents.
+    /// </summary>
+    public class XamRadialGaugeRange : DependencyObject
+    {
+        public static readonly DependencyProperty StartValueProperty = DependencyProperty.Register(
+            "StartValue", typeof(double), typeof(XamRadialGaugeRange), new PropertyMetadata(0.0));
+
+        public static readonly DependencyProperty EndValueProperty = DependencyProperty.Register(
+            "EndValue", typeof(double), typeof(XamRadialGaugeRange), new PropertyMetadata(0.0));
+
+        public double StartValue
+        {
+            get { return (double)GetValue(StartValueProperty); }
+            set { SetValue(StartValueProperty, value); }
+        }
+
+        public double EndValue
+        {
+            get { return (double)GetValue(EndValueProperty); }
+            set { SetValue(EndValueProperty, value); }
+        }
+
+        public double InnerStartExtent { get; set; }
+
+        public double InnerEndExtent { get; set; }
+
+        public double OuterStartExtent { get; set; }
+
+        public double OuterEndExtent { get; set; }
+
+        public Brush Brush { get; set; }
+    }
+}
