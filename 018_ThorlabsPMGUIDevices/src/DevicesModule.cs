@@ -1,6 +1,7 @@
 #region Imports
 using System.Windows.Controls;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Prism.Modularity;
 using Prism.Regions;
 using Thorlabs.PMGUI.BaseDevice;

@@ -2,7 +2,8 @@ namespace Thorlabs.PMGUI.Graph
 {
     using Prism.Modularity;
     using Prism.Regions;
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Lifetime;
     using Thorlabs.PMGUI.Graph.Views;
     using Thorlabs.PMGUI.BaseDevice;
     using Thorlabs.PMGUI.SharedResources;

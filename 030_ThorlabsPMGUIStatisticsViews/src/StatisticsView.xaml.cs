@@ -281,6 +281,100 @@ namespace Thorlabs.PMGUI.Statistics.Views
                 SecondGrid.Children.Insert(5, ratio);
             }
         }
+
+        /// <summary>
+        /// Displays the cards in a uniform grid of 3 or 4 columns, or in two rows when the window
+        /// is short and wide. The position cards are shown together with the 2D histogram.
+        /// </summary>
+        private void Reorder()
+        {
+            // Nothing is laid out until the application, the cards and a source are present.
+            if (Application.Current != null && SecondGrid != null && this.viewModel.Source != null)
+            {
+                double cardWidth = 292;
+                double cardHeight = 90;
+                double cardTitleSize = 25;
+                double statisticsSize = 36;
+                double statisticsUnitSize = 24;
+                double statisticsUnitSizeNotViewbox = 22;
+
+                PosXCard.Visibility = histo2D.Visibility;
+                PosYCard.Visibility = histo2D.Visibility;
+
+                var height = Application.Current.MainWindow.ActualHeight;
+                var width = Application.Current.MainWindow.ActualWidth;
+
+                // Same switch to the two-row layout as the wavelength-meter statistics: on a
+                // 1920x1080 screen height < 702 and width > 1440, or width > 2400.
+                if ((height < SystemParameters.PrimaryScreenHeight * 0.65 && width > SystemParameters.PrimaryScreenWidth * 0.75) || width > SystemParameters.PrimaryScreenWidth * 1.25)
+                {
+                    // All panels are cleared before any Add, because a card can have only one
+                    // logical parent.
+                    if (SecondGrid.Children.Count > 0 || notViewBox2.Children.Count == 0)
+                    {
+                        SecondGrid.Children.Clear();
+                        notViewBox1.Children.Clear();
+                        notViewBox2.Children.Clear();
+                        notViewBox1.Children.Add(ValueReadCard);
+                        notViewBox1.Children.Add(PosXCard);
+                        notViewBox1.Children.Add(PosYCard);
+                        notViewBox1.Children.Add(StartCard);
+                        notViewBox1.Children.Add(SamplesCard);
+                        notViewBox1.Children.Add(Ratio);
+                        notViewBox2.Children.Add(MinCard);
+                        notViewBox2.Children.Add(MaxCard);
+                        notViewBox2.Children.Add(MeanCard);
+                        notViewBox2.Children.Add(StdDevCard);
+                    }
+
+                    if (width <= SystemParameters.PrimaryScreenWidth * 0.7)
+                    {
+                        cardWidth = 182;
+                        cardHeight = 80;
+                        cardTitleSize = 16;
+                        statisticsSize = statisticsUnitSize;
+                        statisticsUnitSizeNotViewbox = 14;
+                    }
+
+                    UpdateGridChildrenFontSize(notViewBox1, cardWidth, cardHeight, cardTitleSize, statisticsSize, statisticsUnitSizeNotViewbox);
+                    UpdateGridChildrenFontSize(notViewBox2, cardWidth, cardHeight, cardTitleSize, statisticsSize, statisticsUnitSizeNotViewbox);
+                }
+                else
+                {
+                    // The cards go back in their XAML order, so Ratio is at index 9 again.
+                    if (notViewBox1.Children.Count > 0)
+                    {
+                        SecondGrid.Children.Clear();
+                        notViewBox1.Children.Clear();
+                        notViewBox2.Children.Clear();
+                        SecondGrid.Children.Add(ValueReadCard);
+                        SecondGrid.Children.Add(PosXCard);
+                        SecondGrid.Children.Add(PosYCard);
+                        SecondGrid.Children.Add(StartCard);
+                        SecondGrid.Children.Add(SamplesCard);
+                        SecondGrid.Children.Add(MinCard);
+                        SecondGrid.Children.Add(MaxCard);
+                        SecondGrid.Children.Add(MeanCard);
+                        SecondGrid.Children.Add(StdDevCard);
+                        SecondGrid.Children.Add(Ratio);
+                    }
+
+                    UpdateGridChildrenFontSize(SecondGrid, cardWidth, cardHeight, cardTitleSize, statisticsSize, statisticsUnitSizeNotViewbox);
+                    // A chart 800 or more wide gives 4 columns with Ratio after Samples; anything
+                    // narrower gives 3 columns with Ratio last.
+                    if (ChartPanel.ActualWidth >= 800)
+                    {
+                        SecondGrid.Columns = 4;
+                        PlaceRatioGridFourth();
+                    }
+                    else
+                    {
+                        SecondGrid.Columns = 3;
+                        PlaceRatiogridLast();
+                    }
+                }
+            }
+        }
         #endregion
 
         /// <summary>
@@ -323,6 +417,88 @@ namespace Thorlabs.PMGUI.Statistics.Views
         }
 
         #region EventHandlers
+
+        /// <summary>
+        /// Event to handle the Save Data button click: writes the histogram, with the position
+        /// histograms while a four-quadrant sensor shows positions.
+        /// </summary>
+        /// <param name="sender">The sender.</param>
+        /// <param name="e">The <see cref="RoutedEventArgs" /> instance containing the event data.</param>
+        private void SaveHistogramData(object sender, RoutedEventArgs e)
+        {
+            if (this.viewModel.Source == null)
+                return;
+            // The live histogram is paused while saving and resumed afterwards, also after an error.
+            var pause = false;
+            try
+            {
+                if ((this.viewModel.SelectedChartMode == (int)StatisticsScopeManager.StatisticsScopeChartMode.Scope) && this.viewModel.Playing)
+                {
+                    this.viewModel.Playing = false;
+                    pause = true;
+                }
+
+                Microsoft.Win32.SaveFileDialog saveDialog = new Microsoft.Win32.SaveFileDialog();
+
+                saveDialog.Filter = "Histogram files (*.csv)|*.csv";
+                saveDialog.FileName = "sample";
+                var targetFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal) +
+                                   "\\" + "Thorlabs" + "\\" + "Optical Parameter Monitor";
+
+                // A remembered folder is used only if it still exists.
+                if (!String.IsNullOrEmpty(this.viewModel.SelectedDirectoryPath))
+                {
+                    if (System.IO.Directory.Exists(this.viewModel.SelectedDirectoryPath))
+                    {
+                        targetFolder = this.viewModel.SelectedDirectoryPath;
+                    }
+                }
+
+                if (!System.IO.Directory.Exists(targetFolder))
+                    System.IO.Directory.CreateDirectory(targetFolder);
+
+                this.viewModel.SelectedDirectoryPath = targetFolder;
+
+                saveDialog.InitialDirectory = targetFolder;
+
+                if (saveDialog.ShowDialog() == true)
+                {
+                    targetFolder = System.IO.Path.GetDirectoryName(saveDialog.FileName);
+                    this.viewModel.SelectedDirectoryPath = targetFolder;
+                    if (!this.viewModel.HideCSVsettings)
+                    {
+                        if (!this.viewModel.LoggingStarted)
+                        {
+                            SelectCSVFormat();
+                        }
+                    }
+
+                    if (this.viewModel.IsPositionDataDisplayed)
+                    {
+                        CSVCreator.Save4QHistogram(saveDialog.FileName, this.viewModel, this.logger);
+                    }
+                    else
+                    {
+                        CSVCreator.SaveHistogram(saveDialog.FileName, this.viewModel, this.logger);
+                    }
+                }
+            }
+            catch (System.IO.PathTooLongException)
+            {
+                MessageBox.Show(Application.Current.MainWindow,
+                    LocalizationProvider.GetLocalizedValue("PathTooLong"),
+                    LocalizationProvider.GetLocalizedValue("Notification"), MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
+            catch (Exception)
+            {
+                MessageBox.Show(Application.Current.MainWindow,
+                    LocalizationProvider.GetLocalizedValue("CantWriteFile"),
+                    LocalizationProvider.GetLocalizedValue("Notification"), MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
+
+            if (pause)
+                this.viewModel.Playing = true;
+        }
         /// <summary>
         /// Callback when the value of numeric editor changes. Will keep it with the bounds.
         /// </summary>

@@ -1,7 +1,8 @@
 namespace Thorlabs.PMGUI.WavelengthMeterStatistics
 {
 
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Lifetime;
     using Prism.Modularity;
     using Prism.Regions;
     using Thorlabs.PMGUI.BaseDevice;

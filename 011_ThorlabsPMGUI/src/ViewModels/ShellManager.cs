@@ -13,10 +13,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Thorlabs.OSA.CustomControls.ViewModels;
 using Thorlabs.PMGUI.BaseDevice;
 using Thorlabs.PMGUI.Contracts.Events;
-using Thorlabs.PMGUI.Model;
 using Thorlabs.PMGUI.SharedResources;
 using Thorlabs.PMGUI.Views;
 
@@ -173,6 +171,8 @@ namespace Thorlabs.PMGUI.ViewModels
             // reach the new file.
             this.logger.CallbackFile = CallbackFile;
             this.logger.CallbackStatusBar = CallbackStatusBar;
+            // Lines logged before the callback existed were queued by the Messenger; they go first.
+            this.logger.ReplaySavedLogs();
             this.LogOperatingSystemInfo();
 
             var event_1 = eventAggregator.GetEvent<RequestOpenLogFile>();

@@ -4,7 +4,6 @@ namespace Thorlabs.PMGUI.ViewModels
     using Prism.Mvvm;
     using System;
     using System.Windows;
-    using Thorlabs.OSA.CustomControls;
     using Thorlabs.PMGUI.BaseDevice;
 
     /// <summary>

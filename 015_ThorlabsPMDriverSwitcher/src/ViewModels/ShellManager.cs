@@ -13,7 +13,8 @@ using System.Windows;
 using Microsoft.Win32;
 using Prism.Logging;
 using Prism.Mvvm;
-using Thorlabs.PMDriverSwitcher.Views;
+using Thorlabs.PMScriptWriter;
+using Thorlabs.PMGUI.Contracts;
 
 namespace Thorlabs.PMDriverSwitcher.ViewModels
 {

@@ -367,7 +367,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
                             // a setting is added only when its bound property reads non-null. A
                             // missing property or a getter that throws means the setting is
                             // skipped.
-                            if((actualSource is ThorDev.Powermeter.PMAnalog) || attr.Binding.Equals("PositonAnalogOutputSlope"))
+                            if((actualSource is Powermeter.PMAnalog) || attr.Binding.Equals("PositonAnalogOutputSlope"))
                             {
                                 PropertyInfo getProperty = actualSource.GetType().GetProperty(attr.Binding);
                                 try

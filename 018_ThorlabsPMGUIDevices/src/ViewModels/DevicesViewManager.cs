@@ -25,6 +25,7 @@ using System.Windows.Threading;
 using Thorlabs.EthFWUpdateLib;
 using Thorlabs.PMGUI.BaseDevice;
 using Thorlabs.PMGUI.Contracts;
+using Events = Thorlabs.PMGUI.Contracts.Events;
 using Thorlabs.PMGUI.Devices.Views;
 using Thorlabs.PMGUI.SharedResources;
 using Thorlabs.PriroRix.Interop;
@@ -74,7 +75,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
         private bool deviceChanged = true;
         public string LastDeviceToConnect { get; set; } = "";
         public ObservableCollection<DeviceInfo> ConnectedDevices { get; set; }
-        public ObservableCollection<DeviceInfo> FoundDevices { get; set; }
+        public ObservableCollectionFast<DeviceInfo> FoundDevices { get; set; }
         public List<DeviceInfo> AvailableDevices { get; set; }
         public ObservableCollection<Tuple<string, string, bool, string, List<string>>> VirtualTypes { get; }
         public bool ConnectNewDevices
@@ -1107,7 +1108,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
         /// (serial). Order inside each group is kept. The "USB" check comes first, so any name
         /// containing "USB" counts as USB.
         /// </summary>
-        private void SortFoundDevices(ObservableCollection<DeviceInfo> foundDevices)
+        private void SortFoundDevices(ObservableCollectionFast<DeviceInfo> foundDevices)
         {
             List<DeviceInfo> usbDevices = [];
             List<DeviceInfo> comDevices = [];

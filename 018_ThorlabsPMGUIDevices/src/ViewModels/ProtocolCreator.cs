@@ -1,5 +1,5 @@
-using PdfSharp.Drawing;
-using PdfSharp.Pdf;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Pdf;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -107,18 +107,18 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
 
                 // The MigraDoc document exists only so the renderer can lay out the table. It is
                 // drawn onto the existing PdfSharp page and never saved itself.
-                MigraDoc.DocumentObjectModel.Document newDocum = new MigraDoc.DocumentObjectModel.Document();
+                MigraDocCore.DocumentObjectModel.Document newDocum = new MigraDocCore.DocumentObjectModel.Document();
                 newDocum.AddSection();
 
-                MigraDoc.DocumentObjectModel.Tables.Table table = new MigraDoc.DocumentObjectModel.Tables.Table();
+                MigraDocCore.DocumentObjectModel.Tables.Table table = new MigraDocCore.DocumentObjectModel.Tables.Table();
                 table.Borders.Width = 0.75;
 
-                table.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromCentimeter(4)).Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
-                table.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromCentimeter(4)).Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
-                table.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromCentimeter(4)).Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
-                table.AddColumn(MigraDoc.DocumentObjectModel.Unit.FromCentimeter(4)).Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+                table.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromCentimeter(4)).Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
+                table.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromCentimeter(4)).Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
+                table.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromCentimeter(4)).Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
+                table.AddColumn(MigraDocCore.DocumentObjectModel.Unit.FromCentimeter(4)).Format.Alignment = MigraDocCore.DocumentObjectModel.ParagraphAlignment.Center;
 
-                MigraDoc.DocumentObjectModel.Tables.Row row;
+                MigraDocCore.DocumentObjectModel.Tables.Row row;
                 row = table.AddRow();
                 row.Height = 16;
                 row.Cells[0].AddParagraph("Wavelength");
@@ -142,7 +142,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
 
                 newDocum.LastSection.Add(table);
 
-                MigraDoc.Rendering.DocumentRenderer docRenderer = new MigraDoc.Rendering.DocumentRenderer(newDocum);
+                MigraDocCore.Rendering.DocumentRenderer docRenderer = new MigraDocCore.Rendering.DocumentRenderer(newDocum);
                 // PrepareDocument must run before RenderObject, or the renderer has no formatted
                 // layout to draw from.
                 docRenderer.PrepareDocument();

@@ -250,7 +250,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
                             // Fallback when the displayed text matches no list entry; the loop
                             // overwrites it on a match. The same pattern applies to each typed
                             // branch below, each with its own fallback value.
-                            var correctValue = BeamShape.CIRCULAR;
+                            var correctValue = BeamShape.Circular;
                             // ItemsSource is cast to List<string>, which holds only because the
                             // list converter above produced string lists. With withMessage no
                             // converter is set, and these casts would fail for typed sources.
@@ -266,7 +266,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
                         }
                         else if (source is List<BeamType>)
                         {
-                            var correctValue = BeamType.BeamTypeCW;
+                            var correctValue = BeamType.FlatTop;
                             for (int i = 0; i < ((List<string>)superCombobox.Combo.ItemsSource).Count; i++)
                             {
                                 if (((List<string>)superCombobox.Combo.ItemsSource)[i].Equals(selectedValue))
@@ -279,7 +279,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
                         }
                         else if (source is List<Bandwidth>)
                         {
-                            var correctValue = Bandwidth.BANDWIDTH_HIGH;
+                            var correctValue = Bandwidth.high;
                             for (int i = 0; i < ((List<string>)superCombobox.Combo.ItemsSource).Count; i++)
                             {
                                 if (((List<string>)superCombobox.Combo.ItemsSource)[i].Equals(selectedValue))
@@ -294,7 +294,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
 
                         else if (source is List<TriggerSourceType>)
                         {
-                            var correctValue = TriggerSourceType.TRIGGER_EXTERNAL;
+                            var correctValue = TriggerSourceType.External;
                             for (int i = 0; i < ((List<string>)superCombobox.Combo.ItemsSource).Count; i++)
                             {
                                 if (((List<string>)superCombobox.Combo.ItemsSource)[i].Equals(selectedValue))
@@ -307,7 +307,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
                         }
                         else if (source is List<TriggerType>)
                         {
-                            var correctValue = TriggerType.TRIGGER_TYPE_SINGLE;
+                            var correctValue = TriggerType.Normal;
                             for (int i = 0; i < ((List<string>)superCombobox.Combo.ItemsSource).Count; i++)
                             {
                                 if (((List<string>)superCombobox.Combo.ItemsSource)[i].Equals(selectedValue))
@@ -320,7 +320,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
                         }
                         else if (source is List<SignalShapeType>)
                         {
-                            var correctValue = SignalShapeType.COMPLEX;
+                            var correctValue = SignalShapeType.Sine;
                             for (int i = 0; i < ((List<string>)superCombobox.Combo.ItemsSource).Count; i++)
                             {
                                 if (((List<string>)superCombobox.Combo.ItemsSource)[i].Equals(selectedValue))
@@ -335,7 +335,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
 
                         else if (source is List<SPCNTMeasurementMode>)
                         {
-                            var correctValue = SPCNTMeasurementMode.SPCNT_MODE_SINGLE;
+                            var correctValue = SPCNTMeasurementMode.InternalBinning;
                             for (int i = 0; i < ((List<string>)superCombobox.Combo.ItemsSource).Count; i++)
                             {
                                 if (((List<string>)superCombobox.Combo.ItemsSource)[i].Equals(selectedValue))
@@ -350,7 +350,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
 
                         else if (source is List<SPCNTMeasurementValue>)
                         {
-                            var correctValue = SPCNTMeasurementValue.SPCNT_MEAS_COUNT;
+                            var correctValue = SPCNTMeasurementValue.Counts;
                             for (int i = 0; i < ((List<string>)superCombobox.Combo.ItemsSource).Count; i++)
                             {
                                 if (((List<string>)superCombobox.Combo.ItemsSource)[i].Equals(selectedValue))
@@ -365,7 +365,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
 
                         else if (source is List<WavelengthMeterMeasurementType>)
                         {
-                            var correctValue = WavelengthMeterMeasurementType.WAVELENGTHMETER_MEASUREMENTTYPE_WAVELENGTH;
+                            var correctValue = WavelengthMeterMeasurementType.WavelengthVacuum;
                             for (int i = 0; i < ((List<string>)superCombobox.Combo.ItemsSource).Count; i++)
                             {
                                 if (((List<string>)superCombobox.Combo.ItemsSource)[i].Equals(selectedValue))
@@ -378,7 +378,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
                         }
                         else if (source is List<WavelengthMeterMeasurementMode>)
                         {
-                            var correctValue = WavelengthMeterMeasurementMode.WAVELENGTHMETER_MEASUREMENTMODE_SINGLE;
+                            var correctValue = WavelengthMeterMeasurementMode.Normal;
                             for (int i = 0; i < ((List<string>)superCombobox.Combo.ItemsSource).Count; i++)
                             {
                                 if (((List<string>)superCombobox.Combo.ItemsSource)[i].Equals(selectedValue))
@@ -391,7 +391,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
                         }
                         else if (source is List<WavelengthMeterReferenceSource>)
                         {
-                            var correctValue = WavelengthMeterReferenceSource.WAVELENGTHMETER_REFERENCESOURCE_VACUUM;
+                            var correctValue = WavelengthMeterReferenceSource.Internal;
                             for (int i = 0; i < ((List<string>)superCombobox.Combo.ItemsSource).Count; i++)
                             {
                                 if (((List<string>)superCombobox.Combo.ItemsSource)[i].Equals(selectedValue))
@@ -1437,6 +1437,54 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
         }
 
 
+        /// <summary>
+        /// Builds the analog responsivity choice: the entries of Source ("&lt;number&gt; &lt;unit&gt;") with
+        /// the one of Binding selected, and the edit popup with the units of UnitsSource. A choice
+        /// calls MethodToCall with its value and its text.
+        /// </summary>
+        public static void CreateAnalogRespControl(Tuple<SettingsAttribute, object, object> settingsAttribute, StackPanel PanelContainer, Label name, bool enableSetting, UIElement Parent)
+        {
+            var analogRespControl = new AnalogRespControl(settingsAttribute.Item1.TitleKey);
+            analogRespControl.HorizontalAlignment = HorizontalAlignment.Left;
+            analogRespControl.Margin = new Thickness(5, 0, 0, 5);
+            analogRespControl.Selector.Width = 150;
+
+            if (!String.IsNullOrEmpty(settingsAttribute.Item1.UnitsSource))
+            {
+                analogRespControl.unitsComboBox.ItemsSource = settingsAttribute.Item2.GetType().GetProperty(settingsAttribute.Item1.UnitsSource).GetValue(settingsAttribute.Item2, null) as System.Collections.IEnumerable;
+            }
+
+            // SelectedValue first: the list of the combo box is filled when Source arrives with a
+            // selection present. TwoWay, because the control sets SelectedValue itself.
+            var bindingSelectedValue = new Binding(settingsAttribute.Item1.Binding);
+            bindingSelectedValue.Source = settingsAttribute.Item2;
+            bindingSelectedValue.Mode = BindingMode.TwoWay;
+            BindingOperations.SetBinding(analogRespControl, AnalogRespControl.SelectedValueProperty, bindingSelectedValue);
+
+            var bindingSource = new Binding(settingsAttribute.Item1.Source);
+            bindingSource.Source = settingsAttribute.Item2;
+            BindingOperations.SetBinding(analogRespControl, AnalogRespControl.SourceProperty, bindingSource);
+
+            if (!String.IsNullOrEmpty(settingsAttribute.Item1.MethodToCall))
+            {
+                analogRespControl.CustomSelectedValueChanged += (s, e) =>
+                {
+                    var method = settingsAttribute.Item2.GetType().GetMethod(settingsAttribute.Item1.MethodToCall);
+                    if (method != null && !analogRespControl.PreventChange && analogRespControl.SelectedValue != null)
+                    {
+                        object[] parameters = new object[] { analogRespControl.SelectedValue.Value, analogRespControl.SelectedValue.Key };
+                        method.Invoke(settingsAttribute.Item2, parameters);
+                    }
+                };
+            }
+
+            // The selection made while the bindings came in is no user choice.
+            analogRespControl.PreventChange = false;
+
+            PanelContainer.Children.Add(analogRespControl);
+        }
+
+
 
 
         /// <summary>
@@ -1875,7 +1923,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
                 // property, and the binding then moves the checked state. If the call has no
                 // effect, WPF still leaves the clicked button toggled.
                 bindingNone.Mode = BindingMode.OneWay;
-                bindingNone.Converter = new PM103PhotoStateToBool() { TrueValue = PM103PhotoState.NONE };
+                bindingNone.Converter = new PM103PhotoStateToBool() { TrueValue = PM103PhotoState.CW };
                 BindingOperations.SetBinding((ToggleButton)buttonNone, ToggleButton.IsCheckedProperty, bindingNone);
 
                 if (pm101equal)
@@ -1883,7 +1931,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
                     var bindingPM101 = new Binding(settingsAttribute.Item1.Binding);
                     bindingPM101.Source = settingsAttribute.Item2;
                     bindingPM101.Mode = BindingMode.OneWay;
-                    bindingPM101.Converter = new PM103PhotoStateToBool() { TrueValue = PM103PhotoState.PM101 };
+                    bindingPM101.Converter = new PM103PhotoStateToBool() { TrueValue = PM103PhotoState.Scope };
                     BindingOperations.SetBinding((ToggleButton)buttonPM101, ToggleButton.IsCheckedProperty, bindingPM101);
                 }
             }
@@ -1895,14 +1943,14 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
             {
                 buttonNone.Click += (s, e) =>
                 {
-                    settingsAttribute.Item2.GetType().GetMethod(settingsAttribute.Item1.MethodToCall).Invoke(settingsAttribute.Item2, new object[] { PM103PhotoState.NONE });
+                    settingsAttribute.Item2.GetType().GetMethod(settingsAttribute.Item1.MethodToCall).Invoke(settingsAttribute.Item2, new object[] { PM103PhotoState.CW });
                 };
 
                 if (pm101equal)
                 {
                     buttonPM101.Click += (s, e) =>
                     {
-                        settingsAttribute.Item2.GetType().GetMethod(settingsAttribute.Item1.MethodToCall).Invoke(settingsAttribute.Item2, new object[] { PM103PhotoState.PM101 });
+                        settingsAttribute.Item2.GetType().GetMethod(settingsAttribute.Item1.MethodToCall).Invoke(settingsAttribute.Item2, new object[] { PM103PhotoState.Scope });
                     };
                 }
             }
@@ -2099,7 +2147,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
                 bindingNone.Mode = BindingMode.OneWay;
                 // Each button's converter is true only for its own state, so at most one button
                 // shows as checked.
-                bindingNone.Converter = new PM103PhotoStateToBool() { TrueValue = PM103PhotoState.NONE };
+                bindingNone.Converter = new PM103PhotoStateToBool() { TrueValue = PM103PhotoState.CW };
                 BindingOperations.SetBinding((ToggleButton)buttonNone, ToggleButton.IsCheckedProperty, bindingNone);
 
 
@@ -2108,14 +2156,14 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
                     var bindingPM101 = new Binding(settingsAttribute.Item1.Binding);
                     bindingPM101.Source = settingsAttribute.Item2;
                     bindingPM101.Mode = BindingMode.OneWay;
-                    bindingPM101.Converter = new PM103PhotoStateToBool() { TrueValue = PM103PhotoState.PM101 };
+                    bindingPM101.Converter = new PM103PhotoStateToBool() { TrueValue = PM103PhotoState.Scope };
                     BindingOperations.SetBinding((ToggleButton)buttonPM101, ToggleButton.IsCheckedProperty, bindingPM101);
                 }
 
                 var bindingSensor = new Binding(settingsAttribute.Item1.Binding);
                 bindingSensor.Source = settingsAttribute.Item2;
                 bindingSensor.Mode = BindingMode.OneWay;
-                bindingSensor.Converter = new PM103PhotoStateToBool() { TrueValue = PM103PhotoState.SENSOR };
+                bindingSensor.Converter = new PM103PhotoStateToBool() { TrueValue = PM103PhotoState.PEAK };
                 BindingOperations.SetBinding((ToggleButton)buttonSensor, ToggleButton.IsCheckedProperty, bindingSensor);
             }
             catch { }
@@ -2129,20 +2177,20 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
             {
                 buttonNone.Click += (s, e) =>
                 {
-                    settingsAttribute.Item2.GetType().GetMethod(settingsAttribute.Item1.MethodToCall).Invoke(settingsAttribute.Item2, new object[] { PM103PhotoState.NONE });
+                    settingsAttribute.Item2.GetType().GetMethod(settingsAttribute.Item1.MethodToCall).Invoke(settingsAttribute.Item2, new object[] { PM103PhotoState.CW });
                 };
 
                 if (pm101equal)
                 {
                     buttonPM101.Click += (s, e) =>
                     {
-                        settingsAttribute.Item2.GetType().GetMethod(settingsAttribute.Item1.MethodToCall).Invoke(settingsAttribute.Item2, new object[] { PM103PhotoState.PM101 });
+                        settingsAttribute.Item2.GetType().GetMethod(settingsAttribute.Item1.MethodToCall).Invoke(settingsAttribute.Item2, new object[] { PM103PhotoState.Scope });
                     };
                 }
 
                 buttonSensor.Click += (s, e) =>
                 {
-                    settingsAttribute.Item2.GetType().GetMethod(settingsAttribute.Item1.MethodToCall).Invoke(settingsAttribute.Item2, new object[] { PM103PhotoState.SENSOR });
+                    settingsAttribute.Item2.GetType().GetMethod(settingsAttribute.Item1.MethodToCall).Invoke(settingsAttribute.Item2, new object[] { PM103PhotoState.PEAK });
                 };
             }
 

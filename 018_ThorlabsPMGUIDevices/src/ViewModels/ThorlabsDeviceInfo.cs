@@ -2,7 +2,6 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
 {
     using Prism.Mvvm;
     using Thorlabs.PMGUI.BaseDevice;
-    using TLD = ThorDev.Powermeter;
 
     /// <summary>
     /// Holds what the UI shows about one connected meter. USB is the default connection until a

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Thorlabs.PMGUI.BaseDevice;
-using Powermeter = Thorlabs.PMGUI.Devices.ViewModels.Powermeter;
 using Prism.Events;
 using Prism.Regions;
 using Thorlabs.PMGUI.SharedResources;

@@ -1,9 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Prism.Commands;
 using Thorlabs.PMGUI.BaseDevice;
-using Powermeter = Thorlabs.PMGUI.Devices.ViewModels.Powermeter;
 using System.Diagnostics;
 using System.Collections.Generic;
 using System.Windows.Threading;

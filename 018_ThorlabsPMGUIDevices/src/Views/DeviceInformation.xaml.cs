@@ -26,17 +26,8 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using Thorlabs.PMGUI.BaseDevice;
 using Thorlabs.PMGUI.Contracts;
-using Thorlabs.PMGUI.Contracts.ViewModels;
-using Thorlabs.PMGUI.Device.Views;
-using Thorlabs.PMGUI.Devices.Resources;
-using Thorlabs.PMGUI.Devices.Resources.ViewModels;
 using Thorlabs.PMGUI.Devices.ViewModels;
-using Thorlabs.PMGUI.Devices.ViewModels.Utils;
 using Thorlabs.PMGUI.SharedResources;
-using Thorlabs.PMGUI.SharedResources.Services;
-using Thorlabs.PMGUI.SharedResources.Views;
-using Thorlabs.PMGUI.SharedResources.Views.Controls;
-using TLVISAWrapper;
 using WavelengthMeter;
 
 namespace Thorlabs.PMGUI.Devices.Views

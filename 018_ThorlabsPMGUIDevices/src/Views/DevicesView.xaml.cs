@@ -176,8 +176,8 @@ namespace Thorlabs.PMGUI.Devices.Views
                     // Each region control is added to RootGrid in the order of these Add calls,
                     // and later children draw over earlier ones in the same cells, so this order
                     // decides which region sits on top.
-                    contControlFullScreen.VerticalAlignment = VerticalAlignment.Stretch;
-                    contControlFullScreen.HorizontalAlignment = HorizontalAlignment.Stretch;
+                    contControlSPCNTFullScreen.VerticalAlignment = VerticalAlignment.Stretch;
+                    contControlSPCNTFullScreen.HorizontalAlignment = HorizontalAlignment.Stretch;
                     this.RootGrid.Children.Add(contControlSPCNTFullScreen);
                     Grid.SetColumnSpan(contControlSPCNTFullScreen, 3);
                     Grid.SetRow(contControlSPCNTFullScreen, 0);
@@ -185,8 +185,8 @@ namespace Thorlabs.PMGUI.Devices.Views
                     RegionManager.SetRegionName(contControlSPCNTFullScreen, "SPCNTMeasurementFullScreenRegion");
 
                     ContentControl contControlWLMFullScreen = new ContentControl();
-                    contControlFullScreen.VerticalAlignment = VerticalAlignment.Stretch;
-                    contControlFullScreen.HorizontalAlignment = HorizontalAlignment.Stretch;
+                    contControlWLMFullScreen.VerticalAlignment = VerticalAlignment.Stretch;
+                    contControlWLMFullScreen.HorizontalAlignment = HorizontalAlignment.Stretch;
                     this.RootGrid.Children.Add(contControlWLMFullScreen);
                     Grid.SetColumnSpan(contControlWLMFullScreen, 3);
                     Grid.SetRow(contControlWLMFullScreen, 0);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using Thorlabs.PMGUI.BaseDevice;
 using Thorlabs.PMGUI.SharedResources;
-using Thorlabs.PMGUI.SharedResources.ViewModels;
 
 namespace Thorlabs.PMGUI.Measurement.ViewModels
 {

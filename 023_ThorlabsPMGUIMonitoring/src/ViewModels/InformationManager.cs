@@ -9,11 +9,12 @@ using System.Threading.Tasks;
 using System.Windows.Threading;
 using Thorlabs.PMGUI.BaseDevice;
 using Thorlabs.PMGUI.Contracts;
-using SelsaNix.ExtinctionRatioMeter;
-using SelsaNix.Powermeter;
-using SelsaNix.SinglePhotonCounter;
-using SelsaNix.TemperatureSensor;
-using SelsaNix.WavelengthMeter;
+using Events = Thorlabs.PMGUI.Contracts.Events;
+using ExtinctionRatioMeter;
+using Powermeter;
+using SinglePhotonCounter;
+using TemperatureSensor;
+using WavelengthMeter;
 
 namespace Thorlabs.PMGUI.Monitoring.ViewModels
 {
@@ -337,7 +338,7 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
                         information.Add(device.Name);
                         information.Add(device.SerialNumber);
 
-                        foreach(SelsaNix.Powermeter.Sensor sensor in device.SensorList)
+                        foreach(Powermeter.Sensor sensor in device.SensorList)
                         {
                             // Fill sensor name if it is empty
                             if(string.IsNullOrEmpty(device.Sensor.Name))
@@ -454,9 +455,9 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
                     information.Add(device.Wavelength.Value.ToString() + " nm");
                     break;
                 }
-                else if(item is WavelengthMeter)
+                else if(item is WavelengthMeter.WavelengthMeter)
                 {
-                    WavelengthMeter device = item as WavelengthMeter;
+                    WavelengthMeter.WavelengthMeter device = item as WavelengthMeter.WavelengthMeter;
 
                     if(!deviceName.Equals(device.CustomName))
                         continue;

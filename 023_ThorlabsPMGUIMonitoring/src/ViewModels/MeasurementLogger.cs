@@ -821,7 +821,7 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
                 }
                 if (!found)
                 {
-                    stringOutputLine += " No device found;";
+                    stringOutputLine += " No device found" + delimiter;
                     valuesToSend.Add(Double.NaN);
                     unitsToSend.Add("");
                     // Sets how many following samples are treated as missing after a miss: 3 at
@@ -841,7 +841,7 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
                 }
                 else if (found && monitoringElement.Lost != 0) //no measurement value found but there are still nans to log in
                 {
-                    stringOutputLine += " No device found;";
+                    stringOutputLine += " No device found" + delimiter;
                     valuesToSend.Add(Double.NaN);
                     unitsToSend.Add("");
                     monitoringElement.Lost -= 1;

@@ -444,7 +444,7 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
                     Directory.CreateDirectory(settings.Folder);
                 }
 
-                if (Settings.ChosenFormat == Common.FileFormat.BINARY)
+                if (Settings.ChosenFormat == (int)MonitoringFormat.SingleFile)
                 {
                     if (ActualMonitoringInfo.MonitoringElements.Count == 0 ||
                         !FileValidator.IsFilePathValid(settings.Folder, settings.FileName, logger))
@@ -488,7 +488,7 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
                 log.DevicesUsed.AddRange(deviceList);
 
                 eventAggregator.GetEvent<MonitoringChange>().Publish(ActualMonitoringInfo);
-                bool isbinary = Settings.ChosenFormat == Common.FileFormat.BINARY;
+                bool isbinary = Settings.ChosenFormat == (int)MonitoringFormat.SingleFile;
                 eventAggregator.GetEvent<StartDataLoggingEvent>().Publish(new Tuple<object, string, string, bool, double>(ActualMonitoringInfo, settings.ChosenDelimiter?.Key, settings.DecimalSeparator?.Key, isbinary, settings.IntervalSeconds));
                 // Logging blocks on a separate thread. When it ends, normally or by an exception,
                 // StopLTM is marshalled back to the UI thread.

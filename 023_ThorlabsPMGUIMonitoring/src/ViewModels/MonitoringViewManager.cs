@@ -359,17 +359,17 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
                     FontSize = 12;
                     break;
 
-                case TextSize.Medium:
+                case TextSize.Normal:
                     LineHeight = 40;
                     FontSize = 14;
                     break;
 
-                case TextSize.Large:
+                case TextSize.Big:
                     LineHeight = 50;
                     FontSize = 16;
                     break;
 
-                case TextSize.VeryLarge:
+                case TextSize.Biggest:
                     LineHeight = 60;
                     FontSize = 18;
                     break;

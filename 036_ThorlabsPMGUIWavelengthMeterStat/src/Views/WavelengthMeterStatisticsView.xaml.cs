@@ -161,7 +161,7 @@ namespace Thorlabs.PMGUI.WavelengthMeterStatistics.Views
             var pause = false;
             try
             {
-                if ((viewModel.SelectedChartMode == ChartModes.Histogram) && viewModel.Playing)
+                if ((viewModel.SelectedChartMode == (int)StatisticsScopeManager.StatisticsScopeChartMode.Scope) && viewModel.Playing)
                 {
                     viewModel.Playing = false;
                     pause = true;
@@ -208,7 +208,7 @@ namespace Thorlabs.PMGUI.WavelengthMeterStatistics.Views
                         }
                     }
 
-                    if (viewModel.SelectedChartMode == ChartModes.Histogram)
+                    if (viewModel.SelectedChartMode == (int)StatisticsScopeManager.StatisticsScopeChartMode.Scope)
                     {
                         CSVCreator.SaveHistogram(saveDialog.FileName, viewModel, logger);
                     }
@@ -232,7 +232,7 @@ namespace Thorlabs.PMGUI.WavelengthMeterStatistics.Views
             }
 
             // Playback is restarted only if this method stopped it.
-            if (viewModel.SelectedChartMode == ChartModes.Histogram & pause)
+            if (viewModel.SelectedChartMode == (int)StatisticsScopeManager.StatisticsScopeChartMode.Scope & pause)
                 viewModel.Playing = pause;
         }
 

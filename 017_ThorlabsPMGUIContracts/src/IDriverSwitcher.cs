@@ -1,12 +1,12 @@
 using System.ServiceModel;
 
-namespace Thorlabs.PMDriverSwitcher.ViewModels
+namespace Thorlabs.PMGUI.Contracts
 {
     /// <summary>
     /// WCF contract for asking a service to disconnect a device, named by type and serial number.
     /// </summary>
     [ServiceContract]
-    interface IDriverSwitcher
+    public interface IDriverSwitcher
     {
         [OperationContract]
         void Disconnect(string dev, string serialnumber);

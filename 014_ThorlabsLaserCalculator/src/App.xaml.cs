@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Thorlabs.LaserCalculator
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Thorlabs.PMDriverSwitcher
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Thorlabs.PMScriptWriter
+{
+    public partial class App : Application
+    {
+    }
+}
