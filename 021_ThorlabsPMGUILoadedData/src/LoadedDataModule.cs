@@ -1,7 +1,8 @@
 using Prism.Modularity;
 using Prism.Regions;
 using Prism.Unity;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Thorlabs.PMGUI.BaseDevice;
 using Thorlabs.PMGUI.SharedResources;
 using Thorlabs.PMGUI.LoadedData.ViewModels;

@@ -621,7 +621,7 @@ namespace Thorlabs.PMGUI.Help.Views
 
             if (viewModel.DecimalSeparator != null)
             {
-                if (!string.IsNullOrEmpty(cultureInfo.NumberFormat.NumberDecimalSeparator) && (!viewModel.DecimalSeparator.Equals(cultureInfo.NumberFormat.NumberDecimalSeparator)))
+                if (!string.IsNullOrEmpty(cultureInfo.NumberFormat.NumberDecimalSeparator) && (!viewModel.DecimalSeparator.Key.Equals(cultureInfo.NumberFormat.NumberDecimalSeparator)))
                 {
                     isComma = true;
                 }
@@ -664,10 +664,10 @@ namespace Thorlabs.PMGUI.Help.Views
 
                 if (!string.IsNullOrEmpty(path))
                 {
-                    // path has no trailing separator, so this yields "<dir>..\..\IVI
+                    // path has no trailing separator, so one is added: "<dir>\..\..\IVI
                     // Foundation\VISA\WinNT"; Process.Start opens whatever that resolves to, and
                     // only an exception thrown here reaches the fallback below.
-                    Process.Start(path + "..\\..\\" + onlinePath);
+                    Process.Start(path + "\\..\\..\\" + onlinePath);
                     return;
                 }
             }

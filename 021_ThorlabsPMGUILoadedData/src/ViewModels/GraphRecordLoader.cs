@@ -436,7 +436,7 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
 
             // If the header gives no parsable time, the start time stays at the moment of loading.
             DateTime startTime = DateTime.Now;
-            if (fileType == FileType.TextFilePM)
+            if (fileType == FileType.GraphRecord)
             {
                 if (!LoadDataHeader(reader, out startTime))
                 {
@@ -444,7 +444,7 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                     return;
                 }
             }
-            else if (fileType == FileType.TextFilePM5020)
+            else if (fileType == FileType.GraphRecordPM5020)
             {
                 if (!LoadDataHeaderPM5020(reader, out startTime))
                 {
@@ -1079,7 +1079,7 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                 // becomes 2500 ms. The (int) cast drops any fraction of a millisecond.
                 DateTime endTime = startTime.AddMilliseconds((int)lastMilliseconds);
 
-                if (fileType == FileType.TextFilePM5020)
+                if (fileType == FileType.GraphRecordPM5020)
                 {
                     endTime = startTime.AddMilliseconds((int)(lastMilliseconds / 1000.0));
                 }
@@ -1101,7 +1101,7 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
 
                 manager.SamplesSaved = maximalPointsRead;
 
-                if (this.fileType == FileType.TextFilePM)
+                if (this.fileType == FileType.GraphRecord)
                 {
                     TimeTitle = LocalizationProvider.GetLocalizedValue("TimeMilliseconds");
                     // The interval in seconds is the last time over the point count. For example

@@ -1,4 +1,3 @@
-using Microsoft.Practices.Unity;
 using Prism.Events;
 using Prism.Mvvm;
 using System;
@@ -17,7 +16,6 @@ using Thorlabs.PMGUI.LoadedData;
 using Thorlabs.PMGUI.SharedResources;
 using WPFLocalizeExtension.Engine;
 using System.Threading.Tasks;
-using Prism.Commands;
 
 namespace Thorlabs.PMGUI.LoadedData.ViewModels
 {
@@ -660,7 +658,7 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                     string path = fileData.Item1;
                     this.LoadedFileType = fileData.Item2;
                     Tuple<string, string, string, List<HeaderInformation>, List<Tuple<string, string, string>>, char> currentMetaInformation = null;
-                    if (this.LoadedFileType == FileType.PM100DLoggingData)
+                    if (this.LoadedFileType == FileType.PM400)
                     {
                         this.isSingleCSVNotPM400File = false;
                         this.FileName = path.Split('\\').Last();
@@ -682,7 +680,7 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                         this.LoggingIntervalString = this.LoggingInterval.ToString("F2", CultureInfo.InvariantCulture);
                         this.maxMeasurementsPerFile = maxMeasurementsPerPM400File;
                     }
-                    else if (this.LoadedFileType == FileType.PM100DFile)
+                    else if (this.LoadedFileType == FileType.PM100D)
                     {
                         this.isSingleCSVNotPM400File = false;
                         this.FileName = path.Split('\\').Last();
@@ -705,7 +703,7 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                         this.LoggingIntervalString = this.LoggingInterval.ToString("F2", CultureInfo.InvariantCulture);
                         this.maxMeasurementsPerFile = maxMeasurementsPerPM400File;
                     }
-                    else if (fileData.Item2 == FileType.SingleCSV || fileData.Item2 == FileType.MultipleCSV)
+                    else if (fileData.Item2 == FileType.Monitoring || fileData.Item2 == FileType.MonitoringFolder)
                     {
                         if (fileData.Item1.EndsWith("csv"))
                         {
@@ -772,7 +770,7 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                         // 604800. The other types use 8640000, which is 100 days.
                         this.maxMeasurementsPerFile = maxMeasurementsPerPMGUIFile;
                     }
-                    else if (fileData.Item2 == FileType.GraphRecordFile)
+                    else if (fileData.Item2 == FileType.GraphRecord)
                     {
                         Common.FireActionOnUI(() => { this.GraphRecord.DataLoaded = true; });
                         this.isSingleCSVNotPM400File = false;
@@ -791,7 +789,7 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                         }
 
                     }
-                    else if (fileData.Item2 == FileType.PM5020File)
+                    else if (fileData.Item2 == FileType.GraphRecordPM5020)
                     {
                         Common.FireActionOnUI(() => { this.GraphRecord.DataLoaded = true; });
                         this.isSingleCSVNotPM400File = false;
@@ -810,7 +808,7 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                         }
 
                     }
-                    else if (this.LoadedFileType == FileType.PM5020ScopeData)
+                    else if (this.LoadedFileType == FileType.PM5020)
                     {
                         this.isSingleCSVNotPM400File = false;
                         this.FileName = path.Split('\\').Last();
@@ -841,7 +839,7 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                     }
                     // GraphRecord and PM5020 files are plotted by GraphRecordLoader. They skip the
                     // compression and chart-limit path below.
-                    if (fileData.Item2 == FileType.GraphRecordFile || fileData.Item2 == FileType.PM5020File)
+                    if (fileData.Item2 == FileType.GraphRecord || fileData.Item2 == FileType.GraphRecordPM5020)
                     {
                         // open graphrecord data set
                         this.GraphRecord.LoadData(this, path, fileData.Item2);
@@ -896,7 +894,7 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                                 // the end time is the last data row. For multi-file sets, it is
                                 // the end date from the header, parsed with US culture, because
                                 // the rows read here come from the first file only.
-                                this.EndTime = this.LoadedFileType == FileType.PM100DLoggingData || this.LoadedFileType == FileType.PM5020ScopeData || this.LoadedFileType == FileType.PM100DFile || fileData.Item1.EndsWith("csv") ?
+                                this.EndTime = this.LoadedFileType == FileType.PM400 || this.LoadedFileType == FileType.PM5020 || this.LoadedFileType == FileType.PM100D || fileData.Item1.EndsWith("csv") ?
                                 DataAndHelperList.Item1.Last().Item1 : DateTime.Parse(currentMetaInformation.Item2, new CultureInfo("en-US", true));
                                 this.EndTimeString = DateTimeParser.ToString(this.EndTime);
                                 this.ElapsedTime = this.EndTime - this.StartTime;
@@ -914,15 +912,11 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                                 }
                             });
 
-                            // Integer division runs before Math.Ceiling, so the ceiling has no
-                            // effect. For example, 20000 samples gives 20000 / 8000 = 2, then 2 *
-                            // 2 = 4, and 7999 samples gives 0. Any count below arraySize therefore
-                            // yields a compression factor of zero.
-                            this.amountOfItemsToCompressBeforeAddingANewValueZoomedOutData = (int)(Math.Ceiling((double)(this.SamplesSaved / arraySize * 2)));
+                            this.amountOfItemsToCompressBeforeAddingANewValueZoomedOutData = (int)(Math.Ceiling((double)this.SamplesSaved / arraySize * 2));
                             this.amountOfItemsToCompressBeforeAddingANewValue = this.amountOfItemsToCompressBeforeAddingANewValueZoomedOutData;
 
-                            if (this.LoadedFileType == FileType.PM100DLoggingData || this.LoadedFileType == FileType.PM5020ScopeData ||
-                                this.LoadedFileType == FileType.PM100DFile || fileData.Item1.EndsWith("csv"))
+                            if (this.LoadedFileType == FileType.PM400 || this.LoadedFileType == FileType.PM5020 ||
+                                this.LoadedFileType == FileType.PM100D || fileData.Item1.EndsWith("csv"))
                             {
                                 // Compression runs only when the rows exceed the chart array size
                                 // of 8000.
@@ -1024,7 +1018,7 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
             {
                 Common.FireActionOnUI(() =>
                 {
-                    this.IsPM100DFile = this.LoadedFileType == FileType.PM100DFile;
+                    this.IsPM100DFile = this.LoadedFileType == FileType.PM100D;
                     this.LoadMeasurementFileReady?.Invoke(this, EventArgs.Empty);
                     this.IsBusy = false;
                 });
@@ -1425,11 +1419,11 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
             {
                 return DateTime.Parse(date, new CultureInfo("en-US", true));
             }
-            if (fileType == FileType.PM100DLoggingData)
+            if (fileType == FileType.PM400)
             {
                 return DateTime.Parse(date, new CultureInfo("en-US", true));
             }
-            else if (fileType == FileType.PM5020ScopeData)
+            else if (fileType == FileType.PM5020)
             {
                 try
                 {
@@ -1442,7 +1436,7 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
 
                 return DateTime.ParseExact(date, "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
             }
-            else if (fileType == FileType.PM100DFile)
+            else if (fileType == FileType.PM100D)
             {
                 return DateTime.ParseExact(date, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             }
@@ -1524,35 +1518,35 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                 // because the final else treats any unrecognised file as PM400 logging data.
                 if ((firstLine.Contains("Optical Power") || firstLine.Contains("Optical Parameter")) && firstLine.Contains("Monitor"))
                 {
-                    fileType = FileType.SingleCSV;
+                    fileType = FileType.Monitoring;
                 }
                 else if (firstLine.Contains("Manufacturer") && firstLine.Contains("Hostname"))
                 {
-                    fileType = FileType.PM5020ScopeData;
+                    fileType = FileType.PM5020;
 
                     // A PM5020 header whose second line contains "us" marks a PM5020 file rather
                     // than scope data.
                     if (!string.IsNullOrEmpty(secondLine) && secondLine.Contains("us"))
                     {
-                        fileType = FileType.PM5020File;
+                        fileType = FileType.GraphRecordPM5020;
                     }
                 }
                 else if (secondLine.Contains("value unit") && secondLine.Contains("time unit"))
                 {
-                    fileType = FileType.PM100DFile;
+                    fileType = FileType.PM100D;
                 }
                 else
                 {
-                    fileType = FileType.PM100DLoggingData;
+                    fileType = FileType.PM400;
                 }
 
                 // A "SingleCSV" whose third line lacks "Delimiter" is a GraphRecord file instead.
-                if (fileType == FileType.SingleCSV)
+                if (fileType == FileType.Monitoring)
                 {
                     firstLine = reader.ReadLine();
                     if (!firstLine.Contains("Delimiter"))
                     {
-                        fileType = FileType.GraphRecordFile;
+                        fileType = FileType.GraphRecord;
                     }
 
                 }
@@ -1575,7 +1569,7 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
             // overwritten.
             string conv = FolderPath + "\\" + FileName.Substring(0, FileName.Length - 4) + "_Irradiance.csv";
 
-            if (!File.Exists(path) || this.LoadedFileType != Contracts.FileType.PM100DFile)
+            if (!File.Exists(path) || this.LoadedFileType != Contracts.FileType.PM100D)
             {
                 return success;
             }

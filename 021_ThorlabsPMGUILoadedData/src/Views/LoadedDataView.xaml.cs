@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Threading.Tasks;
-using Microsoft.Practices.Unity;
 using Thorlabs.PMGUI.BaseDevice;
 using Prism.Events;
 using Thorlabs.PMGUI.LoadedData.ViewModels;
@@ -98,14 +97,14 @@ namespace Thorlabs.PMGUI.LoadedData.Views
         private void ViewModelLoadMeasurementFileReady(object sender, EventArgs e)
         {
 
-            if (viewModel.LoadedFileType != FileType.HDF5PM && viewModel.LoadedFileType != FileType.HDF5PMLogging)
+            if (viewModel.LoadedFileType != FileType.GraphRecord && viewModel.LoadedFileType != FileType.GraphRecordPM5020)
             {
                 HideSecondChart();
             }
 
             viewModel.YAxisResolution = "F2";
 
-            if (viewModel.LoadedFileType == FileType.HDF5PM || viewModel.LoadedFileType == FileType.HDF5PMLogging)
+            if (viewModel.LoadedFileType == FileType.GraphRecord || viewModel.LoadedFileType == FileType.GraphRecordPM5020)
             {
                 ScaleXAxis1.Visibility = Visibility.Hidden;
                 ScaleXAxis2.Visibility = Visibility.Hidden;
@@ -133,7 +132,7 @@ namespace Thorlabs.PMGUI.LoadedData.Views
         {
             if(isChartOne && viewModel.Data != null)
             {
-                if (viewModel.LoadedFileType == FileType.HDF5PM || viewModel.LoadedFileType == FileType.HDF5PMLogging)
+                if (viewModel.LoadedFileType == FileType.GraphRecord || viewModel.LoadedFileType == FileType.GraphRecordPM5020)
                 {
                     if (!viewModel.IsBusy)
                     {
@@ -609,7 +608,7 @@ namespace Thorlabs.PMGUI.LoadedData.Views
                         }
 
 
-                        // HDF5 files never fall through to the window-edge paging logic below.
+                        // Graph-record files never fall through to the window-edge paging logic below.
                         return;
                     }
                 }
@@ -919,9 +918,9 @@ namespace Thorlabs.PMGUI.LoadedData.Views
         {
             if(viewModel.IsBusy) { return; }
 
-            // HDF5 files rely on the chart's own ResetZoom plus a full scrollbar. Other types also
+            // Graph-record files rely on the chart's own ResetZoom plus a full scrollbar. Other types also
             // reload through the view model.
-            if (viewModel.LoadedFileType == FileType.HDF5PM || viewModel.LoadedFileType == FileType.HDF5PMLogging)
+            if (viewModel.LoadedFileType == FileType.GraphRecord || viewModel.LoadedFileType == FileType.GraphRecordPM5020)
             {
                 viewModel.IsBusy = true;
 
@@ -945,7 +944,7 @@ namespace Thorlabs.PMGUI.LoadedData.Views
 
         public void ResetChartZoomRectangle()
         {
-            if (viewModel.LoadedFileType == FileType.HDF5PM || viewModel.LoadedFileType == FileType.HDF5PMLogging)
+            if (viewModel.LoadedFileType == FileType.GraphRecord || viewModel.LoadedFileType == FileType.GraphRecordPM5020)
             {
                 ChartOne.ResetZoom();
                 ChartTwo.ResetZoom();
@@ -991,7 +990,7 @@ namespace Thorlabs.PMGUI.LoadedData.Views
             Grid.SetRowSpan(ChartOne.Parent as Grid, 1);
             ChartDivider.Visibility = Visibility.Visible;
             ChartTwo.Visibility = Visibility.Visible;
-            if (viewModel.LoadedFileType != FileType.HDF5PM && viewModel.LoadedFileType != FileType.HDF5PMLogging)
+            if (viewModel.LoadedFileType != FileType.GraphRecord && viewModel.LoadedFileType != FileType.GraphRecordPM5020)
             {
                 ScaleXAxis2.Visibility = Visibility.Visible;
             }
@@ -1122,7 +1121,7 @@ namespace Thorlabs.PMGUI.LoadedData.Views
 
         public void ResizeLegends(object sender, RoutedEventArgs e)
         {
-            if (viewModel.LoadedFileType != FileType.HDF5PM && viewModel.LoadedFileType != FileType.HDF5PMLogging)
+            if (viewModel.LoadedFileType != FileType.GraphRecord && viewModel.LoadedFileType != FileType.GraphRecordPM5020)
             {
                 if (LegendFirstChart.Visibility == Visibility.Visible)
                 {
@@ -1320,7 +1319,7 @@ namespace Thorlabs.PMGUI.LoadedData.Views
                 }
             }
 
-            if (viewModel.LoadedFileType == FileType.HDF5PM || viewModel.LoadedFileType == FileType.HDF5PMLogging)
+            if (viewModel.LoadedFileType == FileType.GraphRecord || viewModel.LoadedFileType == FileType.GraphRecordPM5020)
             {
                 // A range with negative values switches to more decimals at larger zoom (0.05 and
                 // 0.005 of the height) than a non-negative range (0.01 and 0.001).
@@ -1370,7 +1369,7 @@ namespace Thorlabs.PMGUI.LoadedData.Views
                 }
             }
 
-            if (viewModel.LoadedFileType == FileType.HDF5PM || viewModel.LoadedFileType == FileType.HDF5PMLogging)
+            if (viewModel.LoadedFileType == FileType.GraphRecord || viewModel.LoadedFileType == FileType.GraphRecordPM5020)
             {
                 if (viewModel.FirstMinimumY < 0)
                 {
@@ -1447,7 +1446,7 @@ namespace Thorlabs.PMGUI.LoadedData.Views
             ChartTwo.Series.Clear();
             viewModel.ChartSettings.IndicesToRead.Clear();
 
-            if (viewModel.LoadedFileType == FileType.HDF5PM || viewModel.LoadedFileType == FileType.HDF5PMLogging)
+            if (viewModel.LoadedFileType == FileType.GraphRecord || viewModel.LoadedFileType == FileType.GraphRecordPM5020)
             {
                 viewModel.ActivateLegend = false;
                 viewModel.ActivateMarker = false;
@@ -2021,7 +2020,7 @@ namespace Thorlabs.PMGUI.LoadedData.Views
 
             // The strip handles the wheel itself; the chart underneath never sees it.
             e.Handled = true;
-            if (viewModel.LoadedFileType == FileType.HDF5PM || viewModel.LoadedFileType == FileType.HDF5PMLogging)
+            if (viewModel.LoadedFileType == FileType.GraphRecord || viewModel.LoadedFileType == FileType.GraphRecordPM5020)
             {
                 // Each notch narrows or widens the scrollbar by 0.005 per side.
                 double factor = 0.005;
@@ -2070,7 +2069,7 @@ namespace Thorlabs.PMGUI.LoadedData.Views
             }
             else
             {
-                // Non-HDF5 files zoom X about the mouse position. The position is mapped into
+                // Other files zoom X about the mouse position. The position is mapped into
                 // window units through the X axis width and the Y axis height.
                 Point relative = e.GetPosition(ChartOne.Series.FirstOrDefault());
                 Rect rect = ChartOne.ActualWindowRect;
@@ -2125,7 +2124,7 @@ namespace Thorlabs.PMGUI.LoadedData.Views
 
         private void ChartMouseMove(object sender, MouseEventArgs e)
         {
-            if (viewModel == null || viewModel.IsBusy || (viewModel.LoadedFileType != FileType.HDF5PM && viewModel.LoadedFileType != FileType.HDF5PMLogging))
+            if (viewModel == null || viewModel.IsBusy || (viewModel.LoadedFileType != FileType.GraphRecord && viewModel.LoadedFileType != FileType.GraphRecordPM5020))
             {
                 return;
             }
@@ -2158,13 +2157,13 @@ namespace Thorlabs.PMGUI.LoadedData.Views
         }
 
         /// <summary>
-        /// Pages compressed HDF5 data by factor. Direction -1 calls the view model's panning-right
+        /// Pages compressed graph-record data by factor. Direction -1 calls the view model's panning-right
         /// reload and 1 its panning-left reload. The scrollbar is then realigned to the loaded
         /// span.
         /// </summary>
         private void HandlePanningForGraphRecordFile(double factor, int direction) //-1 forces to the LEFT!  //1 forces to the right
         {
-            if (viewModel.LoadedFileType == FileType.HDF5PM || viewModel.LoadedFileType == FileType.HDF5PMLogging)
+            if (viewModel.LoadedFileType == FileType.GraphRecord || viewModel.LoadedFileType == FileType.GraphRecordPM5020)
             {
                 if (!viewModel.IsBusy)
                 {
@@ -2388,7 +2387,7 @@ namespace Thorlabs.PMGUI.LoadedData.Views
         }
 
         /// <summary>
-        /// HDF5 only: the wheel over the left 100 px adjusts the vertical zoombar, and over the
+        /// Graph-record files only: the wheel over the left 100 px adjusts the vertical zoombar, and over the
         /// bottom 60 px the horizontal one, in steps of 0.005 per side with the same limits as the
         /// scrollbar wheel.
         /// </summary>
@@ -2397,7 +2396,7 @@ namespace Thorlabs.PMGUI.LoadedData.Views
             lastRectBeforeZoomInValid = false;
             Grid scaleAxis = sender as Grid;
 
-            if (viewModel.LoadedFileType != FileType.HDF5PM && viewModel.LoadedFileType != FileType.HDF5PMLogging)
+            if (viewModel.LoadedFileType != FileType.GraphRecord && viewModel.LoadedFileType != FileType.GraphRecordPM5020)
             {
                 return;
             }
@@ -2496,7 +2495,7 @@ namespace Thorlabs.PMGUI.LoadedData.Views
             lastRectBeforeZoomInValid = false;
             Grid scaleAxis = sender as Grid;
 
-            if (viewModel.LoadedFileType != FileType.HDF5PM && viewModel.LoadedFileType != FileType.HDF5PMLogging)
+            if (viewModel.LoadedFileType != FileType.GraphRecord && viewModel.LoadedFileType != FileType.GraphRecordPM5020)
             {
                 return;
             }
@@ -2592,7 +2591,7 @@ namespace Thorlabs.PMGUI.LoadedData.Views
 
         private void ChartOneKeyDown(object sender, KeyEventArgs e)
         {
-            if (viewModel.LoadedFileType == FileType.HDF5PM || viewModel.LoadedFileType == FileType.HDF5PMLogging)
+            if (viewModel.LoadedFileType == FileType.GraphRecord || viewModel.LoadedFileType == FileType.GraphRecordPM5020)
             {
                 double panningFactor = new double();
                 panningFactor = 0.05;
