@@ -1,4 +1,5 @@
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Prism.Modularity;
 using Prism.Regions;
 using System.Reflection;
@@ -16,7 +17,7 @@ namespace Thorlabs.PMGUI.SPCNTGraph
     [Thorlabs.PMGUI.SharedResources.Priority(9)]
     public class SPCNTGraphModule : Prism.Modularity.IModule
     {
-        private readonly Microsoft.Practices.Unity.IUnityContainer container;
+        private readonly Unity.IUnityContainer container;
         private readonly Prism.Regions.IRegionManager regionManager;
         private readonly Thorlabs.PMGUI.BaseDevice.IMessenger logger;
 
@@ -24,7 +25,7 @@ namespace Thorlabs.PMGUI.SPCNTGraph
         /// <param name="container">Contains all component registrations</param>
         /// <param name="regionManager">The region manager of the application</param>
         /// <param name="logger">The logger of this module</param>
-        public SPCNTGraphModule(Microsoft.Practices.Unity.IUnityContainer container, Prism.Regions.IRegionManager regionManager, 
+        public SPCNTGraphModule(Unity.IUnityContainer container, Prism.Regions.IRegionManager regionManager, 
             Thorlabs.PMGUI.BaseDevice.IMessenger logger)
         {
             this.container = container;

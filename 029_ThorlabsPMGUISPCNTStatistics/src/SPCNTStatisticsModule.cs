@@ -1,6 +1,7 @@
 namespace Thorlabs.PMGUI.SPCNTStatistics
 {
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Lifetime;
     using Prism.Modularity;
     using Prism.Regions;
     using SharedResources;

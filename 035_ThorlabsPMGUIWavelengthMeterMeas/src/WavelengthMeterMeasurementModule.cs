@@ -1,9 +1,9 @@
 using Thorlabs.PMGUI.WavelengthMeterMeasurement.Views;
 using Prism.Regions;
 using Prism.Modularity;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Prism.Logging;
-using Prism.Commands;
 using Thorlabs.PMGUI.WavelengthMeterMeasurement.ViewModels;
 using Thorlabs.PMGUI.SharedResources;
 using WavelengthMeter;

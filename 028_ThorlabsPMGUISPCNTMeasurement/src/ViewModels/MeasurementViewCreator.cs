@@ -12,7 +12,7 @@ namespace Thorlabs.PMGUI.SPCNTMeasurement.ViewModels
         public static  Info CreateInfo(SinglePhotonCounter.SPCNT spcnt, MeasurementAttribute measurementAttribute)
         {
             Info info = new Info();
-            info.SourceID = spcnt.UniqueIdentifier;
+            info.SourceID = spcnt?.UniqueIdentifier;
             // When spcnt is present, the serial number replaces the unique identifier, so saved
             // settings are keyed by serial number.
             if (spcnt != null)

@@ -14,7 +14,7 @@ namespace Thorlabs.PMGUI.WavelengthMeterMeasurement.ViewModels
         public static Info CreateInfo(WavelengthMeter.WavelengthMeter wlMeter, MeasurementAttribute measurementAttribute)
         {
             Info measurement = new Info();
-            measurement.SourceID  = wlMeter.UniqueIdentifier;
+            measurement.SourceID  = wlMeter?.UniqueIdentifier;
             // When a meter is given, its serial number replaces the unique identifier as the
             // source key, so saved selections match on serial number.
             if (wlMeter != null)
