@@ -1,4 +1,5 @@
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Prism.Modularity;
 using Prism.Regions;
 using Thorlabs.PMGUI.BaseDevice;
@@ -30,7 +31,7 @@ namespace Thorlabs.PMGUI.PassFail
         {
             // Singleton per container, so every resolve of PassFailManager shares one instance;
             // without it each consumer would get its own evaluation state.
-            this.container.RegisterType<PassFailManager>(new Microsoft.Practices.Unity.ContainerControlledLifetimeManager());
+            this.container.RegisterType<PassFailManager>(new ContainerControlledLifetimeManager());
             // Resolved here only to create the shared manager at startup, before the view needs
             // it; the result is discarded.
             this.container.Resolve<PassFailManager>();

@@ -368,6 +368,23 @@ namespace Infragistics.Controls.Charts
 
     public class NumericYAxis : Axis
     {
+        public static readonly DependencyProperty MinimumValueProperty = DependencyProperty.Register(
+            "MinimumValue", typeof(double), typeof(NumericYAxis), new PropertyMetadata(double.NaN));
+
+        public static readonly DependencyProperty MaximumValueProperty = DependencyProperty.Register(
+            "MaximumValue", typeof(double), typeof(NumericYAxis), new PropertyMetadata(double.NaN));
+
+        public double MinimumValue
+        {
+            get { return (double)GetValue(MinimumValueProperty); }
+            set { SetValue(MinimumValueProperty, value); }
+        }
+
+        public double MaximumValue
+        {
+            get { return (double)GetValue(MaximumValueProperty); }
+            set { SetValue(MaximumValueProperty, value); }
+        }
     }
 
     /// <summary>

@@ -8,13 +8,41 @@ using System.Windows.Media;
 namespace Infragistics.Controls.Gauges
 {
     /// <summary>
-    /// Radial gauge with its Ranges and the needle animation time TransitionDuration (ms).
+    /// Radial gauge with its Ranges, the needle Value on the scale MinimumValue..MaximumValue, and the needle
+    /// animation time TransitionDuration (ms).
     /// </summary>
     public class XamRadialGauge : Control
     {
+        public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
+            "Value", typeof(double), typeof(XamRadialGauge), new PropertyMetadata(0.0));
+
+        public static readonly DependencyProperty MinimumValueProperty = DependencyProperty.Register(
+            "MinimumValue", typeof(double), typeof(XamRadialGauge), new PropertyMetadata(0.0));
+
+        public static readonly DependencyProperty MaximumValueProperty = DependencyProperty.Register(
+            "MaximumValue", typeof(double), typeof(XamRadialGauge), new PropertyMetadata(100.0));
+
         public XamRadialGauge()
         {
             Ranges = new ObservableCollection<XamRadialGaugeRange>();
+        }
+
+        public double Value
+        {
+            get { return (double)GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
+        }
+
+        public double MinimumValue
+        {
+            get { return (double)GetValue(MinimumValueProperty); }
+            set { SetValue(MinimumValueProperty, value); }
+        }
+
+        public double MaximumValue
+        {
+            get { return (double)GetValue(MaximumValueProperty); }
+            set { SetValue(MaximumValueProperty, value); }
         }
 
         public ObservableCollection<XamRadialGaugeRange> Ranges { get; }

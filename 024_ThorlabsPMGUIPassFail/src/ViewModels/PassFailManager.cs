@@ -1,4 +1,3 @@
-using Prism.Commands;
 using Prism.Events;
 using System;
 using System.Collections.Generic;
@@ -13,7 +12,6 @@ using System.Windows.Threading;
 using Thorlabs.PMGUI.BaseDevice;
 using Thorlabs.PMGUI.Contracts;
 using Thorlabs.PMGUI.Contracts.Events;
-using Thorlabs.PMGUI.Contracts.Helpers.Support;
 using Thorlabs.PMGUI.SharedResources;
 using WPFLocalizeExtension.Engine;
 namespace Thorlabs.PMGUI.PassFail.ViewModels
@@ -557,6 +555,7 @@ namespace Thorlabs.PMGUI.PassFail.ViewModels
             {
                 if (settings != null)
                 {
+                    this.Folder = settings.Folder;
                     foreach (PassFailDeviceSettings setting in settings.FoundDevices)
                     {
                         if (setting.SourceID.Equals(this.Sourceidentifier))
@@ -564,9 +563,9 @@ namespace Thorlabs.PMGUI.PassFail.ViewModels
                             this.UseLowerBoundLimit = setting.UseLowerBoundLimit;
                             this.LowerBoundValue = setting.LowerBoundValue;
                             this.SelectedLimitMinUnit = setting.SelectedLimitMinUnit;
-                            this.UseLowerBoundLimit = setting.UseLowerBoundLimit;
-                            this.LowerBoundValue = setting.LowerBoundValue;
-                            this.SelectedLimitMinUnit = setting.SelectedLimitMinUnit;
+                            this.UseUpperBoundLimit = setting.UseUpperBoundLimit;
+                            this.UpperBoundValue = setting.UpperBoundValue;
+                            this.SelectedLimitMaxUnit = setting.SelectedLimitMaxUnit;
                             this.MaxRecordSamples = setting.MaxRecordSamples;
                             this.MaxRecordSeconds = setting.MaxRecordSeconds;
                             this.SelectedAcquisitionMode = setting.SelectedAcquisitionMode;
@@ -619,6 +618,7 @@ namespace Thorlabs.PMGUI.PassFail.ViewModels
         {
             this.settings.FoundDevices.Clear();
             this.settings.Folder = passfailSettings.Folder;
+            this.Folder = passfailSettings.Folder;
             this.settings.FoundDevices.AddRange(passfailSettings.FoundDevices);
 
             if (this.Source != null)
@@ -630,9 +630,9 @@ namespace Thorlabs.PMGUI.PassFail.ViewModels
                         this.UseLowerBoundLimit = setting.UseLowerBoundLimit;
                         this.LowerBoundValue = setting.LowerBoundValue;
                         this.SelectedLimitMinUnit = setting.SelectedLimitMinUnit;
-                        this.UseLowerBoundLimit = setting.UseLowerBoundLimit;
-                        this.LowerBoundValue = setting.LowerBoundValue;
-                        this.SelectedLimitMinUnit = setting.SelectedLimitMinUnit;
+                        this.UseUpperBoundLimit = setting.UseUpperBoundLimit;
+                        this.UpperBoundValue = setting.UpperBoundValue;
+                        this.SelectedLimitMaxUnit = setting.SelectedLimitMaxUnit;
                         this.MaxRecordSamples = setting.MaxRecordSamples;
                         this.MaxRecordSeconds = setting.MaxRecordSeconds;
                         this.SelectedAcquisitionMode = setting.SelectedAcquisitionMode;
@@ -673,9 +673,9 @@ namespace Thorlabs.PMGUI.PassFail.ViewModels
                     settingToChange.UseLowerBoundLimit = this.UseLowerBoundLimit;
                     settingToChange.LowerBoundValue = this.LowerBoundValue;
                     settingToChange.SelectedLimitMinUnit = this.SelectedLimitMinUnit;
-                    settingToChange.UseLowerBoundLimit = this.UseLowerBoundLimit;
-                    settingToChange.LowerBoundValue = this.LowerBoundValue;
-                    settingToChange.SelectedLimitMinUnit = this.SelectedLimitMinUnit;
+                    settingToChange.UseUpperBoundLimit = this.UseUpperBoundLimit;
+                    settingToChange.UpperBoundValue = this.UpperBoundValue;
+                    settingToChange.SelectedLimitMaxUnit = this.SelectedLimitMaxUnit;
                     settingToChange.MaxRecordSamples = this.MaxRecordSamples;
                     settingToChange.MaxRecordSeconds = this.MaxRecordSeconds;
                     settingToChange.SelectedAcquisitionMode = this.SelectedAcquisitionMode;
@@ -800,7 +800,7 @@ namespace Thorlabs.PMGUI.PassFail.ViewModels
 
             if (powerMeter != null && powerMeter.Sensor != null)
             {
-                if (powerMeter != null && powerMeter.Sensor is Powermeter.PhotoPM103 && (((powerMeter.Sensor as Powermeter.PhotoPM103).PulsedMode == Powermeter.PM103PhotoState.PulseTrain)))
+                if (powerMeter != null && powerMeter.Sensor is Powermeter.PhotoPM103 && (((powerMeter.Sensor as Powermeter.PhotoPM103).PulsedMode == Powermeter.PM103PhotoState.PEAK)))
                 {
                     MeasurementName = SharedResources.LocalizationProvider.GetLocalizedValue("Pulse" + powerMeter.Sensor.MeasurementType);
                 }
@@ -827,11 +827,11 @@ namespace Thorlabs.PMGUI.PassFail.ViewModels
                     if((UseLowerBoundLimit && powerMeter.Sensor.MeasurementValue < powerMeter.PassFailCalculator.LimitMinBaseUnit) ||
                         (UseUpperBoundLimit && powerMeter.Sensor.MeasurementValue > powerMeter.PassFailCalculator.LimitMaxBaseUnit))
                     {
-                        this.PassFailResult = (int)PassFailResultCollections.Fail;
+                        this.PassFailResult = (int)PassFailResults.Failed;
                     }
                     else
                     {
-                        this.PassFailResult = (int)PassFailResultCollections.Pass;
+                        this.PassFailResult = (int)PassFailResults.Passed;
                     }
                     // The bar only makes sense when both limits are enabled. With one or none it
                     // is parked at 0.
@@ -979,7 +979,7 @@ namespace Thorlabs.PMGUI.PassFail.ViewModels
                             // pulse-envelope mode. In that case the method returns early, so
                             // record events are not attached, no settings are loaded and
                             // DeviceChanged is not raised.
-                            this.IsActive = !pm.IsDualMode && pm.Sensor.PulsedMode != Powermeter.PM103PhotoState.PulseEnvelope;
+                            this.IsActive = !pm.IsDualMode && pm.Sensor.PulsedMode != Powermeter.PM103PhotoState.Scope;
 
                             // The pulse-mode handlers attached above stay attached, so
                             // PulseModeChange can make the view active again later.
@@ -1071,7 +1071,7 @@ namespace Thorlabs.PMGUI.PassFail.ViewModels
             // Only scope sensors switch pulse modes. Pulse-envelope mode disables this view.
             if (this.Source != null && this.Source is Powermeter.PMDevice && (this.Source as Powermeter.PMDevice).Sensor is Powermeter.IScopeDevice)
             {
-                this.IsActive = ((this.Source as Powermeter.PMDevice).Sensor.PulsedMode != Powermeter.PM103PhotoState.PulseEnvelope);
+                this.IsActive = ((this.Source as Powermeter.PMDevice).Sensor.PulsedMode != Powermeter.PM103PhotoState.Scope);
                 cwModeIsActive = ((this.Source as Powermeter.PMDevice).Sensor.PulsedMode == Powermeter.PM103PhotoState.CW);
             }
         }

@@ -18,7 +18,7 @@ namespace Thorlabs.PMGUI.PassFail.Views
         /// Must equal this view's tab position in the parent TabControl. Otherwise the timer is
         /// started and stopped for the wrong tab.
         /// </summary>
-        private const int TAB_INDEX = 6;
+        private const int TAB_INDEX = 5;
         protected readonly PassFailManager viewModel;
 
         #region
@@ -170,7 +170,7 @@ namespace Thorlabs.PMGUI.PassFail.Views
                 else
                 {
                     (viewModel.Source as BaseDevice.RecordData).PassFailCalculator.ResetMeasurement(
-                        viewModel.SelectedLimitMinUnit, viewModel.SelectedLimitMinUnit, 
+                        viewModel.SelectedLimitMinUnit, viewModel.SelectedLimitMaxUnit, 
                         viewModel.LowerBoundValue, viewModel.UpperBoundValue);
                 }
 

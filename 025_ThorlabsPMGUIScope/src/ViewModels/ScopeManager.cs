@@ -821,7 +821,7 @@ namespace Thorlabs.PMGUI.Scope.ViewModels
                     DeviceColor = new SolidColorBrush(dev.DeviceColor);
 
                     // The scope is active only when the sensor is not in continuous mode.
-                    IsActive = dev.Sensor.PulsedMode == PM103PhotoState.ContinousMode ? false : true;
+                    IsActive = dev.Sensor.PulsedMode == PM103PhotoState.CW ? false : true;
                     recording = true;
 
                     // DO NOT INCLUDE 2 OR MORE DEVICES OF THE SAME SN. PROGRAM CANNOT SAVE 2 DEVICES OF THE SAME SN.
@@ -1671,7 +1671,7 @@ namespace Thorlabs.PMGUI.Scope.ViewModels
             // inactive. IsLogging is set in any case.
             if (IsActive && Source != null && Source is PMDevice && (Source as PMDevice).Sensor is IScopeDevice)
             {
-                ((Source as PMDevice).Sensor as IScopeDevice).SetPulseMode(PM103PhotoState.ContinousMode);
+                ((Source as PMDevice).Sensor as IScopeDevice).SetPulseMode(PM103PhotoState.CW);
                 IsActive = false;
 
             }
@@ -1870,7 +1870,7 @@ namespace Thorlabs.PMGUI.Scope.ViewModels
                 var powerMeter = (Source as PMDevice);
                 var sensor = (powerMeter.Sensor as IScopeDevice);
 
-                if (powerMeter.Sensor.PulsedMode == PM103PhotoState.Snapshot && computeEnergy)
+                if (powerMeter.Sensor.PulsedMode == PM103PhotoState.Scope && computeEnergy)
                 {
                     float area = 0;
                     float timeSmallInterval = 0;
@@ -2057,7 +2057,7 @@ namespace Thorlabs.PMGUI.Scope.ViewModels
             {
                 // The scope is active only in Snapshot mode, and the current cursors and energy
                 // choice are stored for the device.
-                IsActive = (Source as PMDevice).Sensor.PulsedMode == PM103PhotoState.Snapshot;
+                IsActive = (Source as PMDevice).Sensor.PulsedMode == PM103PhotoState.Scope;
 
                 if (settings != null)
                 {

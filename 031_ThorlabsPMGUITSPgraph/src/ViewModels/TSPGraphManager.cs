@@ -81,7 +81,7 @@ namespace Thorlabs.PMGUI.TSPgraph.ViewModels
         {
             this.eventAggregator = eventAggregator;
             this.logger = logger;
-            LastMeasurements = new System.Collections.ObjectModel.ObservableCollection<Tuple<DateTime, float, float, float, float>>();
+            LastMeasurements = new ObservableCollectionFast<Tuple<DateTime, float, float, float, float>>();
             settings = new TSPGraphSettings();
             // Forms "namespace.TSPGraphSettings,AssemblyName" from the type's full name and its
             // assembly's simple name.
@@ -616,7 +616,7 @@ namespace Thorlabs.PMGUI.TSPgraph.ViewModels
         /// humidity. Temperatures are in the unit current at the time of the sample. TH values are
         /// NaN when that probe is absent.
         /// </summary>
-        public System.Collections.ObjectModel.ObservableCollection<Tuple<DateTime, float, float, float, float>> LastMeasurements { get; set; }
+        public ObservableCollectionFast<Tuple<DateTime, float, float, float, float>> LastMeasurements { get; set; }
 
 
         #endregion Public Properties

@@ -699,7 +699,7 @@ namespace Thorlabs.PMGUI.Tuning.ViewModels {
                 }
                 // In pulsed mode the trigger level is a percentage of full scale: 50 % of 0.002 W
                 // is 0.001 W, shown as 1 with the "m" factor.
-                if (powerMeter.Sensor is Powermeter.PhotoPM103 && (powerMeter.Sensor as Powermeter.PhotoPM103).PulsedMode == Powermeter.PM103PhotoState.ON) {
+                if (powerMeter.Sensor is Powermeter.PhotoPM103 && (powerMeter.Sensor as Powermeter.PhotoPM103).PulsedMode == Powermeter.PM103PhotoState.Scope) {
                     var temp = (powerMeter.Sensor as Powermeter.PhotoPM103);
                      double TriggerValueConvertedVal = temp.MeasurementValueMax * (temp.TriggerLevel.Value/100);
                      tmpMeasVal = Math.Round((TriggerValueConvertedVal * factor), resolution);
@@ -755,7 +755,7 @@ namespace Thorlabs.PMGUI.Tuning.ViewModels {
                 } catch { }
                 double tmpMeasVal = Math.Round(factorizedMeasurement, resolution);
                 this.Measurement = OutOfRangeConverter.InfinityToOutOfRange(tmpMeasVal.ToString("F" + resolution, ActualCulture));
-                if (powerMeter.Sensor is Powermeter.PhotoPM103 && (powerMeter.Sensor as Powermeter.PhotoPM103).PulsedMode == Powermeter.PM103PhotoState.ON) {
+                if (powerMeter.Sensor is Powermeter.PhotoPM103 && (powerMeter.Sensor as Powermeter.PhotoPM103).PulsedMode == Powermeter.PM103PhotoState.Scope) {
                     var temp = (powerMeter.Sensor as Powermeter.PhotoPM103);
                     double TriggerValueConvertedVal = temp.MeasurementValueMax * (temp.TriggerLevel.Value / 100);
                     tmpMeasVal = Math.Round((TriggerValueConvertedVal * factor), resolution);

@@ -133,7 +133,7 @@ namespace Thorlabs.PMGUI.Tuning.ViewModels
                 // Pyro sensors, and scope sensors in PULSE mode, deliver a reading only per pulse.
                 // Between pulses the value is NaN or infinite, so refreshing on every tick would
                 // overwrite the last shown reading.
-                if (source.Sensor is Pyro || (source != null && source.Sensor is IScopeDevice && source.Sensor.PulsedMode == PM103PhotoState.PULSE))
+                if (source.Sensor is Pyro || (source != null && source.Sensor is IScopeDevice && source.Sensor.PulsedMode == PM103PhotoState.PEAK))
                 {
                     // The first tick after selecting a device always updates, so the display shows
                     // something at once, before any valid pulse value arrives.

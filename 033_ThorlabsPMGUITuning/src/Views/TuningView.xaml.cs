@@ -14,15 +14,12 @@ using Thorlabs.PMGUI.Tuning.ViewModels;
 using Color = System.Windows.Media.Color;
 using ToggleButton = System.Windows.Controls.Primitives.ToggleButton;
 using ColorConverter = System.Windows.Media.ColorConverter;
-using Infragistics;
 using Infragistics.Controls.Gauges;
 using static Thorlabs.PMGUI.Tuning.ViewModels.TuningViewManager;
-using Thorlabs.PMGUI.BaseDevice.Windows;
 using Thorlabs.PMGUI.Contracts;
 using System.Windows.Controls.Primitives;
-using Thorlabs.PMGUI.BaseDevice.Events;
 using WPFLocalizeExtension.Engine;
-using SelsaNix.Powermeter;
+using Powermeter;
 
 namespace Thorlabs.PMGUI.Tuning.Views
 {
