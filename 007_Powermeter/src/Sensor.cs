@@ -1560,8 +1560,8 @@ namespace Powermeter
             }
 
             // ABOR before CONF, because the measurement has to stop before it is reconfigured.
-            device.writeRaw("ABOR" + ch);
-            device.writeRaw("CONF" + ch + ":" + measurementType);
+            device?.writeRaw("ABOR" + ch);
+            device?.writeRaw("CONF" + ch + ":" + measurementType);
             // Pyro sensors, and thermopiles that are not four-quadrant, are also re-armed: a 10 ms
             // pause, then ABOR and INIT.
             if (this is Pyro || this is Thermopile && !(this is FourQuadrant))

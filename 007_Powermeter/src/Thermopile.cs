@@ -75,10 +75,11 @@ namespace Powermeter
         {
             bool rangeChanged = false;
 
-            device.getVoltageAutorange(out bool voltageAutoRange, ChannelIndex);
+            bool voltageAutoRange = false;
+            device?.getVoltageAutorange(out voltageAutoRange, ChannelIndex);
 
-            double voltageRange;
-            device.getVoltageRange(0, out voltageRange, ChannelIndex);
+            double voltageRange = 0;
+            device?.getVoltageRange(0, out voltageRange, ChannelIndex);
 
             // The range counts as changed when the device's autorange flag or current range
             // differs from what is shown.
@@ -99,7 +100,7 @@ namespace Powermeter
             double factor = r.Item2;
 
             double range = 0d;
-            device.getVoltageRange(1, out range, ChannelIndex); // volt
+            device?.getVoltageRange(1, out range, ChannelIndex); // volt
 
             // The value at index 1, which PM16X also uses as its minimum range, sets a negative
             // lower bound: 1 % of it on PM16X, 10 % on the others.
@@ -174,7 +175,7 @@ namespace Powermeter
 
             // These meters read their range lists from the device, so the ranges are looked up.
             // The others compute them from the stored local range and factor.
-            if (((PowerMeter is PMAnalog) || (PowerMeter is PM400 && CalibrationData != null)) && device.IsUsingTLPMDriver())
+            if (((PowerMeter is PMAnalog) || (PowerMeter is PM400 && CalibrationData != null)) && device?.IsUsingTLPMDriver() == true)
             {
                 VoltageRange = MathRanges.FindRespectiveListElement(VoltageRanges, VoltageMeasurementValue.UpperBound).Item1;
                 PowerRange = MathRanges.FindRespectiveListElement(PowerRanges, PowerMeasurementValue.UpperBound).Item1;
@@ -641,7 +642,7 @@ namespace Powermeter
             // ascending order, so entry 0 is the smallest.
             double[] localVoltageRanges = { 0.0020123, 0.0040123, 0.010123, 0.020123, 0.040123, 0.10123, 0.20123, 0.40123, 1.0123 };
 
-            if ((PowerMeter is PMAnalog || (PowerMeter is PM400 && CalibrationData != null)) && device.IsUsingTLPMDriver())
+            if ((PowerMeter is PMAnalog || (PowerMeter is PM400 && CalibrationData != null)) && device?.IsUsingTLPMDriver() == true)
             {
                 PowerRanges.Clear();
                 VoltageRanges.Clear();
@@ -912,7 +913,8 @@ namespace Powermeter
                 updateMeasurementRanges(true);
             }
             else {
-                device.getVoltageRange(0, out double range, ChannelIndex); // volt
+                double range = 0;
+                device?.getVoltageRange(0, out range, ChannelIndex); // volt
 
                 // voltageRangeLocal holds the last voltage range given to
                 // calculateLocalRangeAndFactor, so this recalculates only after the device range

@@ -114,7 +114,7 @@ namespace Powermeter
                     //if the Analog Odule is connected change the analog voltage
                     if(PowerMeter is PMAnalog)
                     {
-                        if(device.IsUsingTLPMDriver() && (AnalogVoltageValue != null) && (AnalogResponsivity != null))
+                        if(device?.IsUsingTLPMDriver() == true && (AnalogVoltageValue != null) && (AnalogResponsivity != null))
                         {
                             // The analog output equals responsivity times power, clamped to the
                             // voltage range.
@@ -145,7 +145,7 @@ namespace Powermeter
         public override bool updatePosAnalogOutputSlope()
         {
             double analogresp;
-            if (device.IsUsingTLPMDriver())
+            if (device?.IsUsingTLPMDriver() == true)
             {
                 device.getPositionAnalogOutputSlope(0, out analogresp, (ushort)ChannelIndex);
 
@@ -178,7 +178,7 @@ namespace Powermeter
 
         public override void SetPositonAnalogOutputSlope(double slope, string slopeAsString)
         {
-            if (device.IsUsingTLPMDriver())
+            if (device?.IsUsingTLPMDriver() == true)
             {
                 // The property is set right away, but the queued action only logs and refreshes
                 // settings; no slope is written to the device.

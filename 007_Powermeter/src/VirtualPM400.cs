@@ -453,10 +453,10 @@ namespace Powermeter
             // sample limit has been reached. Otherwise the normal display update runs.
             if (this.watchRecord.IsRunning && ((this.useSecondsForRecord && (this.watchRecord.Elapsed.TotalSeconds < this.secondsForLogging)) || (!this.useSecondsForRecord && (this.counterRecord < this.samplesForRecord))))
             {
-                double powerValue;
-                // An empty string is parsed here, so the value depends on how
-                // GetDoubleFromStringData handles empty input.
-                PMDevice.GetDoubleFromStringData(new StringBuilder(252).ToString(), out powerValue);
+                // In place of the device's "Read?", the virtual sensor simulates a new reading, which
+                // is converted to the recorded measurement type as PMDevice does for a raw reading.
+                this.Sensor.UpdateMeasurementValues();
+                double powerValue = this.GetSelectedRecordMeasurement(this.Sensor.LastMeasurementValidValue);
                 string outputPower = powerValue.ToString("G5", CultureInfo.InvariantCulture);
 
                 this.PassFailCalculator.AddMeasValue(powerValue);
