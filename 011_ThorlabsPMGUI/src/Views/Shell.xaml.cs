@@ -32,6 +32,7 @@ namespace Thorlabs.PMGUI.Views
             eventAggregator.GetEvent<UpdateSettings>().Subscribe(UpdateShellSettings);
             eventAggregator.GetEvent<ClosePermission>().Subscribe(ClosePermissionMethod);
             eventAggregator.GetEvent<EnableMonitoringTab>().Subscribe(EnableMonitoringTabMethod);
+            eventAggregator.GetEvent<SelectMainTab>().Subscribe(SelectMainTabMethod);
         }
 
         /// <summary>
@@ -73,6 +74,14 @@ namespace Thorlabs.PMGUI.Views
                 if (view.GetType().Name == "MonitoringMainView" && MainTab.ItemContainerGenerator.ContainerFromItem(view) is UIElement tab)
                     tab.IsEnabled = enable;
             }
+        }
+
+        /// <summary>
+        /// The Monitoring tab's "add devices" button brings up the Devices tab, the first one.
+        /// </summary>
+        public void SelectMainTabMethod()
+        {
+            MainTab.SelectedIndex = 0;
         }
 
         /// <summary>

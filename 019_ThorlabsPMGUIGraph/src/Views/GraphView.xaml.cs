@@ -18,6 +18,8 @@ namespace Thorlabs.PMGUI.Graph.Views
             InitializeComponent();
             this.Title = LocalizationProvider.GetLocalizedValue(titleString);
             this.IsVisibleChanged += GraphViewIsVisibleChanged;
+            // Start, a new recording and Reset of the statistics tab (StatisticsScopeCommonControl) reset the zoom.
+            this.viewModel.ResetChartZoom += (sender, e) => graphChart.WindowRect = new Rect(0, 0, 1, 1);
         }
 
         /// <summary>

@@ -1,4 +1,7 @@
+using System.Windows;
 using System.Windows.Controls;
+using Thorlabs.PMGUI.SharedResources;
+using WPFLocalizeExtension.Engine;
 using Thorlabs.PMGUI.Measurement.ViewModels;
 
 namespace Thorlabs.PMGUI.Measurement.Views
@@ -8,10 +11,23 @@ namespace Thorlabs.PMGUI.Measurement.Views
     /// </summary>
     public partial class MeasurementView : UserControl
     {
+        /// <summary>
+        /// The header of the view's tab (the region's tabs show Content.Title).
+        /// </summary>
+        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(MeasurementView));
+
         public MeasurementView(MeasurementViewManager viewModel)
         {
             DataContext = viewModel;
             InitializeComponent();
+            Title = LocalizationProvider.GetLocalizedValue("Measurement");
+            LocalizeDictionary.Instance.PropertyChanged += (sender, e) => Title = LocalizationProvider.GetLocalizedValue("Measurement");
+        }
+
+        public string Title
+        {
+            get { return (string)GetValue(TitleProperty); }
+            set { SetValue(TitleProperty, value); }
         }
     }
 }

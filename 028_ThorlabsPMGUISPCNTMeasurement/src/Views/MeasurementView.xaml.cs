@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using Thorlabs.PMGUI.SharedResources;
+using WPFLocalizeExtension.Engine;
 using Thorlabs.PMGUI.SPCNTMeasurement.ViewModels;
 
 namespace Thorlabs.PMGUI.SPCNTMeasurement.Views
@@ -9,13 +11,26 @@ namespace Thorlabs.PMGUI.SPCNTMeasurement.Views
     /// </summary>
     public partial class MeasurementView : UserControl
     {
+        /// <summary>
+        /// The header of the view's tab (the region's tabs show Content.Title).
+        /// </summary>
+        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(MeasurementView));
+
         private readonly SPCNTMeasurementManager viewModel;
 
         public MeasurementView(SPCNTMeasurementManager viewModel)
         {
             DataContext = viewModel;
             InitializeComponent();
+            Title = LocalizationProvider.GetLocalizedValue("Measurement");
+            LocalizeDictionary.Instance.PropertyChanged += (sender, e) => Title = LocalizationProvider.GetLocalizedValue("Measurement");
             this.viewModel = viewModel;
+        }
+
+        public string Title
+        {
+            get { return (string)GetValue(TitleProperty); }
+            set { SetValue(TitleProperty, value); }
         }
 
         private void ResetMinMaxClicked(object sender, RoutedEventArgs e)

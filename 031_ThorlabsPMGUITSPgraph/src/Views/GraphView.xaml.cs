@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using Thorlabs.PMGUI.SharedResources;
+using WPFLocalizeExtension.Engine;
 using Microsoft.Win32;
 using Thorlabs.PMGUI.TSPgraph.ViewModels;
 
@@ -11,6 +13,11 @@ namespace Thorlabs.PMGUI.TSPgraph.Views
     /// </summary>
     public partial class GraphView : UserControl
     {
+        /// <summary>
+        /// The header of the view's tab (the region's tabs show Content.Title).
+        /// </summary>
+        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(GraphView));
+
         private readonly TSPGraphManager viewModel;
 
         public GraphView(TSPGraphManager viewModel)
@@ -18,6 +25,14 @@ namespace Thorlabs.PMGUI.TSPgraph.Views
             DataContext = viewModel;
             InitializeComponent();
             this.viewModel = viewModel;
+            Title = LocalizationProvider.GetLocalizedValue("Graph");
+            LocalizeDictionary.Instance.PropertyChanged += (sender, e) => Title = LocalizationProvider.GetLocalizedValue("Graph");
+        }
+
+        public string Title
+        {
+            get { return (string)GetValue(TitleProperty); }
+            set { SetValue(TitleProperty, value); }
         }
 
         private void ApplyClicked(object sender, RoutedEventArgs e)

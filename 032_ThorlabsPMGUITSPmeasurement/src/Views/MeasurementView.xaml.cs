@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using Thorlabs.PMGUI.SharedResources;
+using WPFLocalizeExtension.Engine;
 using Thorlabs.PMGUI.TSPmeasurement.ViewModels;
 
 namespace Thorlabs.PMGUI.TSPmeasurement.Views
@@ -9,6 +11,11 @@ namespace Thorlabs.PMGUI.TSPmeasurement.Views
     /// </summary>
     public partial class MeasurementView : UserControl
     {
+        /// <summary>
+        /// The header of the view's tab (the region's tabs show Content.Title).
+        /// </summary>
+        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(MeasurementView));
+
         private readonly TSPMeasurementManager viewModel;
 
         public MeasurementView(TSPMeasurementManager viewModel)
@@ -16,6 +23,14 @@ namespace Thorlabs.PMGUI.TSPmeasurement.Views
             DataContext = viewModel;
             InitializeComponent();
             this.viewModel = viewModel;
+            Title = LocalizationProvider.GetLocalizedValue("Measurement");
+            LocalizeDictionary.Instance.PropertyChanged += (sender, e) => Title = LocalizationProvider.GetLocalizedValue("Measurement");
+        }
+
+        public string Title
+        {
+            get { return (string)GetValue(TitleProperty); }
+            set { SetValue(TitleProperty, value); }
         }
 
         private void ResetMinMaxClicked(object sender, RoutedEventArgs e)

@@ -1,4 +1,7 @@
+using System.Windows;
 using System.Windows.Controls;
+using Thorlabs.PMGUI.SharedResources;
+using WPFLocalizeExtension.Engine;
 using Thorlabs.PMGUI.WavelengthMeterMeasurement.ViewModels;
 
 namespace Thorlabs.PMGUI.WavelengthMeterMeasurement.Views
@@ -8,10 +11,23 @@ namespace Thorlabs.PMGUI.WavelengthMeterMeasurement.Views
     /// </summary>
     public partial class MeasurementView : UserControl
     {
+        /// <summary>
+        /// The header of the view's tab (the region's tabs show Content.Title).
+        /// </summary>
+        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(MeasurementView));
+
         public MeasurementView(WavelengthMeterMeasurementManager viewModel)
         {
             DataContext = viewModel;
             InitializeComponent();
+            Title = LocalizationProvider.GetLocalizedValue("Measurement");
+            LocalizeDictionary.Instance.PropertyChanged += (sender, e) => Title = LocalizationProvider.GetLocalizedValue("Measurement");
+        }
+
+        public string Title
+        {
+            get { return (string)GetValue(TitleProperty); }
+            set { SetValue(TitleProperty, value); }
         }
     }
 }
