@@ -1,5 +1,9 @@
 using Prism.Events;
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Globalization;
+using System.Linq;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Thorlabs.PMGUI.BaseDevice;
@@ -11,15 +15,26 @@ namespace Thorlabs.PMGUI.SPCNTMeasurement.ViewModels
 {
     /// <summary>
     /// Shared view model of the photon counter's measurement and full-screen views: the reading of
-    /// the selected SPCNT with its minimum and maximum.
+    /// the selected SPCNT with its minimum and maximum, and the measurement cards chosen for it.
     /// </summary>
     public class SPCNTMeasurementManager : BaseMainViewManager
     {
         private readonly IMessenger logger;
         private readonly IEventAggregator eventAggregator;
         private readonly DispatcherTimer timer;
+        private SPCNTMeasurementViewSettings settings;
 
         #region Properties
+        /// <summary>
+        /// The cards shown, in the saved order.
+        /// </summary>
+        public ObservableCollection<Info> MeasurementsToShow { get; set; }
+
+        /// <summary>
+        /// The measurements the selected counter offers, from its [Measurement] attributes.
+        /// </summary>
+        public ObservableCollection<Info> MeasurementsToSelect { get; set; }
+
         private string measurementValue = "--";
         public string MeasurementValue
         {
@@ -125,12 +140,21 @@ namespace Thorlabs.PMGUI.SPCNTMeasurement.ViewModels
         {
             this.eventAggregator = eventAggregator;
             this.logger = logger;
+            MeasurementsToShow = new ObservableCollection<Info>();
+            MeasurementsToSelect = new ObservableCollection<Info>();
+            settings = new SPCNTMeasurementViewSettings();
+            settings.FullClassNameWithDll = typeof(SPCNTMeasurementViewSettings).ToString() + "," + typeof(SPCNTMeasurementViewSettings).Assembly.GetName().Name;
+            settings.UniqueIdentifier = "None";
             eventAggregator.GetEvent<DeviceChange>()?.Subscribe(DeviceChangeMethod);
             eventAggregator.GetEvent<DeviceCustomNameColorChanged>()?.Subscribe(DeviceCustomNameColorChangeMethod);
+            eventAggregator.GetEvent<UpdateSettings>()?.Subscribe(UpdateManagerSettings);
 
             timer = new DispatcherTimer();
             timer.Tick += new EventHandler(DispatcherTimerTick);
             timer.Interval = TimeSpan.FromMilliseconds(250);
+
+            // Any reply arrives through UpdateSettings, subscribed above.
+            eventAggregator.GetEvent<UpdateSettingRequest>().Publish(settings);
         }
 
         /// <summary>
@@ -157,10 +181,14 @@ namespace Thorlabs.PMGUI.SPCNTMeasurement.ViewModels
             MeasurementUnit = "";
             MinValue = "--";
             MaxValue = "--";
+            MeasurementsToShow.Clear();
+            MeasurementsToSelect.Clear();
 
             if (Source is SPCNT spcnt)
             {
                 DeviceColor = new SolidColorBrush(spcnt.DeviceColor);
+                MeasurementViewCreator.CreateMeasurementAttributes(MeasurementsToSelect, spcnt, spcnt);
+                RestoreSelectedMeasurements();
                 timer.Start();
             }
 
@@ -179,6 +207,68 @@ namespace Thorlabs.PMGUI.SPCNTMeasurement.ViewModels
                 spcnt.DeviceColor = valuesToUpdate.Item3;
                 DeviceColor = new SolidColorBrush(valuesToUpdate.Item3);
             }
+        }
+
+        /// <summary>
+        /// Takes the saved selections, whole or as one entry of the loaded list, and shows the
+        /// selected counter's.
+        /// </summary>
+        public void UpdateManagerSettings(object newSettings)
+        {
+            SPCNTMeasurementViewSettings loaded = newSettings as SPCNTMeasurementViewSettings ?? (newSettings as List<object>)?.OfType<SPCNTMeasurementViewSettings>().FirstOrDefault();
+            if (loaded != null)
+            {
+                settings.FoundDevices = loaded.FoundDevices;
+                RestoreSelectedMeasurements();
+            }
+        }
+
+        /// <summary>
+        /// Ticks the counter's saved measurements and shows their cards in the saved order.
+        /// </summary>
+        private void RestoreSelectedMeasurements()
+        {
+            MeasurementsToShow.Clear();
+            SPCNTMeasurementDeviceSettings deviceSettings = settings.FoundDevices.Find(d => d.SourceID == (Source as SPCNT)?.SerialNumber);
+            foreach (Info measurement in MeasurementsToSelect)
+            {
+                measurement.IsSelected = false;
+            }
+
+            foreach (string keyName in deviceSettings?.SelectedMeasurements ?? Enumerable.Empty<string>())
+            {
+                Info measurement = MeasurementsToSelect.FirstOrDefault(m => m.KeyName.Equals(keyName));
+                if (measurement != null)
+                {
+                    measurement.IsSelected = true;
+                    MeasurementsToShow.Add(measurement);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The check box has already set IsSelected: the card is added or removed, and the
+        /// counter's selection is saved by serial number, the SourceID of its measurements.
+        /// </summary>
+        public void SelectMeasurement(Info measurement)
+        {
+            if (measurement == null || !(Source is SPCNT spcnt))
+                return;
+
+            if (measurement.IsSelected && !MeasurementsToShow.Contains(measurement))
+                MeasurementsToShow.Add(measurement);
+            else if (!measurement.IsSelected)
+                MeasurementsToShow.Remove(measurement);
+
+            SPCNTMeasurementDeviceSettings deviceSettings = settings.FoundDevices.Find(d => d.SourceID == spcnt.SerialNumber);
+            if (deviceSettings == null)
+            {
+                deviceSettings = new SPCNTMeasurementDeviceSettings { SourceID = spcnt.SerialNumber };
+                settings.FoundDevices.Add(deviceSettings);
+            }
+
+            deviceSettings.SelectedMeasurements = MeasurementsToShow.Select(m => m.KeyName).ToList();
+            eventAggregator.GetEvent<SaveSettings>().Publish(settings);
         }
 
         /// <summary>
@@ -206,6 +296,15 @@ namespace Thorlabs.PMGUI.SPCNTMeasurement.ViewModels
 
                 MinValue = spcnt.FormatMeasurementValue(spcnt.MinFrequency, unit, out prefix) + " " + prefix + unit;
                 MaxValue = spcnt.FormatMeasurementValue(spcnt.MaxFrequency, unit, out prefix) + " " + prefix + unit;
+
+                // Each card reads the property its Binding names on its ObjectType.
+                foreach (Info measurement in MeasurementsToShow)
+                {
+                    object reading = measurement.ObjectType.GetProperty(measurement.Binding)?.GetValue(spcnt, null);
+                    double value = reading is LimitedDoubleData limited ? limited.Value : Convert.ToDouble(reading, CultureInfo.InvariantCulture);
+                    measurement.Value = spcnt.FormatMeasurementValue(value, measurement.BaseUnit ?? "", out prefix);
+                    measurement.Unit = prefix + measurement.BaseUnit;
+                }
             }
         }
     }

@@ -37,5 +37,10 @@ namespace Thorlabs.PMGUI.SPCNTMeasurement.Views
         {
             viewModel.ResetMinMax();
         }
+
+        private void MeasurementToggled(object sender, RoutedEventArgs e)
+        {
+            viewModel.SelectMeasurement((sender as FrameworkElement)?.DataContext as Info);
+        }
     }
 }

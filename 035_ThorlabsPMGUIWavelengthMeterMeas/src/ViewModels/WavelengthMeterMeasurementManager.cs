@@ -1,5 +1,9 @@
 using Prism.Events;
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Globalization;
+using System.Linq;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Thorlabs.PMGUI.BaseDevice;
@@ -10,15 +14,27 @@ namespace Thorlabs.PMGUI.WavelengthMeterMeasurement.ViewModels
 {
     /// <summary>
     /// Shared view model of the wavelength meter's measurement and full-screen views: the reading
-    /// of the selected meter with its power, coherence length, reference signal and warnings.
+    /// of the selected meter with its power, coherence length, reference signal and warnings, and
+    /// the measurement cards chosen for it.
     /// </summary>
     public class WavelengthMeterMeasurementManager : BaseMainViewManager
     {
         private readonly IMessenger logger;
         private readonly IEventAggregator eventAggregator;
         private readonly DispatcherTimer timer;
+        private WavelengthMeterMeasurementViewSettings settings;
 
         #region Properties
+        /// <summary>
+        /// The cards shown, in the saved order.
+        /// </summary>
+        public ObservableCollection<Info> MeasurementsToShow { get; set; }
+
+        /// <summary>
+        /// The measurements the selected meter offers, from its [Measurement] attributes.
+        /// </summary>
+        public ObservableCollection<Info> MeasurementsToSelect { get; set; }
+
         private string measurementValue = "--";
         public string MeasurementValue
         {
@@ -156,12 +172,21 @@ namespace Thorlabs.PMGUI.WavelengthMeterMeasurement.ViewModels
         {
             this.eventAggregator = eventAggregator;
             this.logger = logger;
+            MeasurementsToShow = new ObservableCollection<Info>();
+            MeasurementsToSelect = new ObservableCollection<Info>();
+            settings = new WavelengthMeterMeasurementViewSettings();
+            settings.FullClassNameWithDll = typeof(WavelengthMeterMeasurementViewSettings).ToString() + "," + typeof(WavelengthMeterMeasurementViewSettings).Assembly.GetName().Name;
+            settings.UniqueIdentifier = "None";
             eventAggregator.GetEvent<DeviceChange>()?.Subscribe(DeviceChangeMethod);
             eventAggregator.GetEvent<DeviceCustomNameColorChanged>()?.Subscribe(DeviceCustomNameColorChangeMethod);
+            eventAggregator.GetEvent<UpdateSettings>()?.Subscribe(UpdateManagerSettings);
 
             timer = new DispatcherTimer();
             timer.Tick += new EventHandler(DispatcherTimerTick);
             timer.Interval = TimeSpan.FromMilliseconds(250);
+
+            // Any reply arrives through UpdateSettings, subscribed above.
+            eventAggregator.GetEvent<UpdateSettingRequest>().Publish(settings);
         }
 
         /// <summary>
@@ -190,10 +215,14 @@ namespace Thorlabs.PMGUI.WavelengthMeterMeasurement.ViewModels
             CoherenceLength = "--";
             ReferenceSignal = "--";
             WarningMessage = "";
+            MeasurementsToShow.Clear();
+            MeasurementsToSelect.Clear();
 
             if (Source is WavelengthMeter.WavelengthMeter wlMeter)
             {
                 DeviceColor = new SolidColorBrush(wlMeter.DeviceColor);
+                MeasurementViewCreator.CreateMeasurementAttributes(MeasurementsToSelect, wlMeter, wlMeter);
+                RestoreSelectedMeasurements();
                 timer.Start();
             }
 
@@ -215,6 +244,68 @@ namespace Thorlabs.PMGUI.WavelengthMeterMeasurement.ViewModels
         }
 
         /// <summary>
+        /// Takes the saved selections, whole or as one entry of the loaded list, and shows the
+        /// selected meter's.
+        /// </summary>
+        public void UpdateManagerSettings(object newSettings)
+        {
+            WavelengthMeterMeasurementViewSettings loaded = newSettings as WavelengthMeterMeasurementViewSettings ?? (newSettings as List<object>)?.OfType<WavelengthMeterMeasurementViewSettings>().FirstOrDefault();
+            if (loaded != null)
+            {
+                settings.FoundDevices = loaded.FoundDevices;
+                RestoreSelectedMeasurements();
+            }
+        }
+
+        /// <summary>
+        /// Ticks the meter's saved measurements and shows their cards in the saved order.
+        /// </summary>
+        private void RestoreSelectedMeasurements()
+        {
+            MeasurementsToShow.Clear();
+            WavelengthMeterMeasurementDeviceSettings deviceSettings = settings.FoundDevices.Find(d => d.SourceID == (Source as WavelengthMeter.WavelengthMeter)?.SerialNumber);
+            foreach (Info measurement in MeasurementsToSelect)
+            {
+                measurement.IsSelected = false;
+            }
+
+            foreach (string keyName in deviceSettings?.SelectedMeasurements ?? Enumerable.Empty<string>())
+            {
+                Info measurement = MeasurementsToSelect.FirstOrDefault(m => m.KeyName.Equals(keyName));
+                if (measurement != null)
+                {
+                    measurement.IsSelected = true;
+                    MeasurementsToShow.Add(measurement);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The check box has already set IsSelected: the card is added or removed, and the
+        /// meter's selection is saved by serial number, the SourceID of its measurements.
+        /// </summary>
+        public void SelectMeasurement(Info measurement)
+        {
+            if (measurement == null || !(Source is WavelengthMeter.WavelengthMeter wlMeter))
+                return;
+
+            if (measurement.IsSelected && !MeasurementsToShow.Contains(measurement))
+                MeasurementsToShow.Add(measurement);
+            else if (!measurement.IsSelected)
+                MeasurementsToShow.Remove(measurement);
+
+            WavelengthMeterMeasurementDeviceSettings deviceSettings = settings.FoundDevices.Find(d => d.SourceID == wlMeter.SerialNumber);
+            if (deviceSettings == null)
+            {
+                deviceSettings = new WavelengthMeterMeasurementDeviceSettings { SourceID = wlMeter.SerialNumber };
+                settings.FoundDevices.Add(deviceSettings);
+            }
+
+            deviceSettings.SelectedMeasurements = MeasurementsToShow.Select(m => m.KeyName).ToList();
+            eventAggregator.GetEvent<SaveSettings>().Publish(settings);
+        }
+
+        /// <summary>
         /// Shows the meter's reading with as many decimals as its precision (digits) setting:
         /// 1550.123456 nm at precision 3 reads "1550.123" "nm". A reading of -1 is the device's
         /// "no valid reading" and shows "--".
@@ -231,6 +322,16 @@ namespace Thorlabs.PMGUI.WavelengthMeterMeasurement.ViewModels
                 CoherenceLength = wlMeter.CoherenceLength.ToString("F3") + " mm";
                 ReferenceSignal = wlMeter.ReferenceSignal.ToString("F1") + " %";
                 WarningMessage = wlMeter.HasWarningMessage ? wlMeter.WarningMessage : "";
+
+                // Each card reads the property its Binding names on its ObjectType; the meter's
+                // units (nm, mW, mm, %) take no prefix.
+                foreach (Info measurement in MeasurementsToShow)
+                {
+                    object reading = measurement.ObjectType.GetProperty(measurement.Binding)?.GetValue(wlMeter, null);
+                    double value = reading is LimitedDoubleData limited ? limited.Value : Convert.ToDouble(reading, CultureInfo.InvariantCulture);
+                    measurement.Value = value.ToString("F3");
+                    measurement.Unit = measurement.BaseUnit;
+                }
             }
         }
     }

@@ -16,18 +16,26 @@ namespace Thorlabs.PMGUI.WavelengthMeterMeasurement.Views
         /// </summary>
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(MeasurementView));
 
+        private readonly WavelengthMeterMeasurementManager viewModel;
+
         public MeasurementView(WavelengthMeterMeasurementManager viewModel)
         {
             DataContext = viewModel;
             InitializeComponent();
             Title = LocalizationProvider.GetLocalizedValue("Measurement");
             LocalizeDictionary.Instance.PropertyChanged += (sender, e) => Title = LocalizationProvider.GetLocalizedValue("Measurement");
+            this.viewModel = viewModel;
         }
 
         public string Title
         {
             get { return (string)GetValue(TitleProperty); }
             set { SetValue(TitleProperty, value); }
+        }
+
+        private void MeasurementToggled(object sender, RoutedEventArgs e)
+        {
+            viewModel.SelectMeasurement((sender as FrameworkElement)?.DataContext as Info);
         }
     }
 }
