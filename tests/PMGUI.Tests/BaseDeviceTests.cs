@@ -20,7 +20,9 @@ namespace PMGUI.Tests
         public void PassFailUsesLimitsInBaseUnitsAndStaysFailed()
         {
             var calculator = new PassFailCalculator { UseLowerBoundLimit = true, UseUpperBoundLimit = true };
-            calculator.ResetMeasurement((int)MathRanges.PrefixCollection.MilliPrefix, (int)MathRanges.PrefixCollection.MilliPrefix, 1, 5);
+            // Each limit in its own unit, as 024 starts a recording: 0.001 W and 5 mW.
+            calculator.ResetMeasurement((int)MathRanges.PrefixCollection.NonePrefix, (int)MathRanges.PrefixCollection.MilliPrefix, 0.001, 5);
+            Assert.Equal(0.001, calculator.LimitMinBaseUnit, 12);
             Assert.Equal(0.005, calculator.LimitMaxBaseUnit, 12);
 
             calculator.AddMeasValue(0.003);
