@@ -16,7 +16,5 @@ namespace Thorlabs.PMGUI.Contracts
         PM400 = 5,
         PM5020 = 6,
         PM100D = 7,
-        HDF5PM = 8,
-        HDF5PMLogging = 9,
     }
 }
