@@ -10,7 +10,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Infragistics.Controls;
 
 namespace Infragistics.Controls.Charts
 {

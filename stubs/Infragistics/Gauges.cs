@@ -61,18 +61,6 @@ namespace Infragistics.Controls.Gauges
         public static readonly DependencyProperty EndValueProperty = DependencyProperty.Register(
             "EndValue", typeof(double), typeof(XamRadialGaugeRange), new PropertyMetadata(0.0));
 
-        public double StartValue
-        {
-            get { return (double)GetValue(StartValueProperty); }
-            set { SetValue(StartValueProperty, value); }
-        }
-
-        public double EndValue
-        {
-            get { return (double)GetValue(EndValueProperty); }
-            set { SetValue(EndValueProperty, value); }
-        }
-
         public double InnerStartExtent { get; set; }
 
         public double InnerEndExtent { get; set; }

@@ -4,7 +4,7 @@ using System;
 
 namespace NationalInstruments.Visa
 {
-    public class ResourceManager : IDisposable
+    public class ResourceManager
     {
         /// <summary>
         /// Opens a session for a resource such as "USB0::0x1313::0x8078::P0001234::INSTR". A USB
@@ -18,10 +18,6 @@ namespace NationalInstruments.Visa
             if (resourceName.StartsWith("USB", StringComparison.OrdinalIgnoreCase))
                 return new UsbSession(resourceName);
             return new Session(resourceName);
-        }
-
-        public void Dispose()
-        {
         }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for WriteableBitmapEx (no registry serves it): the drawing extensions of WriteableBitmap that
 // the project calls (Clear, DrawLineAa, FillEllipse), in the library's namespace. They write the pixels of
 // 32-bit BGRA bitmaps (Bgra32, Bgr32, or premultiplied Pbgra32) through the back buffer.
-using System;
 
 namespace System.Windows.Media.Imaging
 {

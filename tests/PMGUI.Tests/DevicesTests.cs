@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Prism.Events;
 using Thorlabs.PMGUI.BaseDevice;
-using Thorlabs.PMGUI.Contracts.Events;
 using Thorlabs.PMGUI.Devices.ViewModels;
-using Thorlabs.PMGUI.SharedResources;
-using Thorlabs.PMGUI.ViewModels;
 using Xunit;
 
 namespace PMGUI.Tests

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Text;
 using Thorlabs.DFULib_32;
@@ -40,7 +39,7 @@ namespace PMGUI.Tests
         }
 
         [Fact]
-        public void DeviceExceptionCarriesDescriptionOfEveryCode()
+        public void DeviceExceptionCarriesTheDescriptionOfItsCode()
         {
             Assert.Equal("Could not find any DFU device with given PID/VID (VISA text)",
                 new DFU_DeviceException(DFU_DeviceException.Code.NO_SUCH_DEVICE, "VISA text").Message);

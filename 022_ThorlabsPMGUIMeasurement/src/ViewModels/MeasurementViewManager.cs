@@ -211,20 +211,18 @@ namespace Thorlabs.PMGUI.Measurement.ViewModels
         }
 
         /// <summary>
-        /// Shows the sensor's main value with the prefix that fits it: 0.0123456 W at medium
-        /// resolution reads "12.35" "mW". A four-quadrant sensor also gives its beam position.
+        /// Shows the sensor's main value in the prefixed unit of its range, as
+        /// MeasurementUnitViewCalculation formats it. A four-quadrant sensor also gives its beam position.
         /// </summary>
         private void DispatcherTimerTick(object sender, EventArgs e)
         {
             if (Source is PMDevice powerMeter && powerMeter.Sensor != null)
             {
                 Sensor sensor = powerMeter.Sensor;
-                string prefix = MathRanges.ComputeMeasurementUnitPrefix(sensor.MeasurementValue, sensor.MeasurementUnit ?? "");
-                double value = sensor.MeasurementValue * MathRanges.GetFactorFromPrefix(prefix);
-                int res = ResolutionConverter.GetResolution(sensor.Resolution, Math.Abs(value), 3);
+                MeasurementUnitViewCalculation.CalculateMeasurementUnit(powerMeter, out string value, out string unit);
 
-                MeasurementValue = value.ToString("F" + res.ToString());
-                MeasurementUnit = prefix + sensor.MeasurementUnit;
+                MeasurementValue = value;
+                MeasurementUnit = unit;
                 MeasurementType = LocalizationProvider.GetLocalizedValue(sensor.MeasurementType);
 
                 if (sensor is FourQuadrant fourQ)

@@ -14,7 +14,6 @@ using ExtinctionRatioMeter;
 using Powermeter;
 using SinglePhotonCounter;
 using TemperatureSensor;
-using WavelengthMeter;
 
 namespace Thorlabs.PMGUI.Monitoring.ViewModels
 {

@@ -14,6 +14,7 @@ using Thorlabs.PMGUI.Tuning.ViewModels;
 using Color = System.Windows.Media.Color;
 using ToggleButton = System.Windows.Controls.Primitives.ToggleButton;
 using ColorConverter = System.Windows.Media.ColorConverter;
+using Infragistics;
 using Infragistics.Controls.Gauges;
 using static Thorlabs.PMGUI.Tuning.ViewModels.TuningViewManager;
 using Thorlabs.PMGUI.Contracts;

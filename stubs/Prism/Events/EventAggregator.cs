@@ -34,24 +34,8 @@ namespace Prism.Events
     /// <summary>
     /// Identifies one subscription, so it can be removed again.
     /// </summary>
-    public class SubscriptionToken : IEquatable<SubscriptionToken>
+    public class SubscriptionToken
     {
-        private readonly Guid token = Guid.NewGuid();
-
-        public bool Equals(SubscriptionToken other)
-        {
-            return other != null && this.token == other.token;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return Equals(obj as SubscriptionToken);
-        }
-
-        public override int GetHashCode()
-        {
-            return this.token.GetHashCode();
-        }
     }
 
     /// <summary>
@@ -91,7 +75,7 @@ namespace Prism.Events
         {
             lock (this.subscriptions)
             {
-                this.subscriptions.RemoveAll(s => s.Key.Equals(token));
+                this.subscriptions.RemoveAll(s => s.Key == token);
             }
         }
     }

@@ -1,7 +1,6 @@
 // Stands in for Prism (Prism.Logging), which no registry serves: only the members the project calls.
 using System;
 using System.Globalization;
-using System.IO;
 
 namespace Prism.Logging
 {
@@ -16,9 +15,7 @@ namespace Prism.Logging
     public enum Priority
     {
         None = 0,
-        High = 1,
-        Medium,
-        Low
+        High = 1
     }
 
     public interface ILoggerFacade
@@ -27,24 +24,13 @@ namespace Prism.Logging
     }
 
     /// <summary>
-    /// The bootstrapper's default logger: writes each entry as a line to a text writer (the console by default).
+    /// The bootstrapper's logger: writes each entry as a line to the console.
     /// </summary>
     public class TextLogger : ILoggerFacade
     {
-        private readonly TextWriter writer;
-
-        public TextLogger() : this(Console.Out)
-        {
-        }
-
-        public TextLogger(TextWriter writer)
-        {
-            this.writer = writer ?? throw new ArgumentNullException(nameof(writer));
-        }
-
         public void Log(string message, Category category, Priority priority)
         {
-            this.writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0}: {1}. Priority: {2}. Timestamp:{3:u}.", category.ToString().ToUpper(CultureInfo.InvariantCulture), message, priority, DateTime.Now));
+            Console.Out.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0}: {1}. Priority: {2}. Timestamp:{3:u}.", category.ToString().ToUpper(CultureInfo.InvariantCulture), message, priority, DateTime.Now));
         }
     }
 }

@@ -40,8 +40,6 @@ namespace Prism.Modularity
     public interface IModuleCatalog
     {
         IEnumerable<ModuleInfo> Modules { get; }
-
-        void AddModule(ModuleInfo moduleInfo);
     }
 
     /// <summary>
@@ -56,11 +54,6 @@ namespace Prism.Modularity
             get { return this.modules; }
         }
 
-        public void AddModule(ModuleInfo moduleInfo)
-        {
-            this.modules.Add(moduleInfo);
-        }
-
         /// <summary>
         /// Adds a module type, named by its [Module] attribute or else by its type name.
         /// </summary>
@@ -68,7 +61,7 @@ namespace Prism.Modularity
         {
             ModuleAttribute attribute = moduleType.GetCustomAttribute<ModuleAttribute>();
             string name = attribute != null && !string.IsNullOrEmpty(attribute.ModuleName) ? attribute.ModuleName : moduleType.Name;
-            AddModule(new ModuleInfo(name, moduleType.AssemblyQualifiedName));
+            this.modules.Add(new ModuleInfo(name, moduleType.AssemblyQualifiedName));
             return this;
         }
     }
@@ -101,7 +94,7 @@ namespace Prism.Modularity
                 Type moduleType = Type.GetType(moduleInfo.ModuleType, true);
                 IModule module = (IModule)this.container.Resolve(moduleType);
                 module.Initialize();
-                this.logger.Log("Module " + moduleInfo.ModuleName + " initialized", Category.Debug, Priority.Low);
+                this.logger.Log("Module " + moduleInfo.ModuleName + " initialized", Category.Debug, Priority.None);
             }
         }
     }

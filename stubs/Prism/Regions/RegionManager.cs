@@ -1,6 +1,5 @@
 // Stands in for Prism (Prism.Regions), which no registry serves: only the members the project calls.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -14,10 +13,6 @@ namespace Prism.Regions
     {
         string Name { get; }
 
-        IEnumerable<object> Views { get; }
-
-        IEnumerable<object> ActiveViews { get; }
-
         IRegionManager Add(object view);
 
         void Activate(object view);
@@ -25,13 +20,9 @@ namespace Prism.Regions
         void Remove(object view);
     }
 
-    public interface IRegionCollection : IEnumerable<IRegion>
+    public interface IRegionCollection
     {
         IRegion this[string regionName] { get; }
-
-        bool ContainsRegionWithName(string regionName);
-
-        void Add(IRegion region);
     }
 
     public interface IRegionManager
@@ -52,7 +43,6 @@ namespace Prism.Regions
     public class Region : IRegion
     {
         private readonly List<object> views = new List<object>();
-        private readonly List<object> activeViews = new List<object>();
         private readonly DependencyObject host;
         private readonly IRegionManager regionManager;
 
@@ -63,41 +53,23 @@ namespace Prism.Regions
             this.Name = name;
             this.host = host;
             this.regionManager = regionManager;
-            if (host is Selector selector)
-            {
-                selector.SelectionChanged += this.SelectorSelectionChanged;
-            }
         }
 
         public string Name { get; private set; }
-
-        public IEnumerable<object> Views
-        {
-            get { return this.views; }
-        }
-
-        public IEnumerable<object> ActiveViews
-        {
-            get { return this.activeViews; }
-        }
 
         public IRegionManager Add(object view)
         {
             if (this.views.Contains(view))
                 throw new InvalidOperationException("The view is already in region " + this.Name + ".");
             this.views.Add(view);
-            if (this.host is ContentControl)
+            if (this.host is ContentControl contentControl)
             {
-                if (this.activeViews.Count == 0)
+                if (contentControl.Content == null)
                     Activate(view);
             }
             else
             {
                 ((ItemsControl)this.host).Items.Add(view);
-                if (!(this.host is Selector))
-                    this.activeViews.Add(view);
-                else if (((Selector)this.host).SelectedItem == view)
-                    this.SyncActiveWithSelection();
             }
             return this.regionManager;
         }
@@ -107,48 +79,26 @@ namespace Prism.Regions
             if (!this.views.Contains(view))
                 throw new ArgumentException("The view is not in region " + this.Name + ".", nameof(view));
             if (this.host is ContentControl contentControl)
-            {
-                this.activeViews.Clear();
-                this.activeViews.Add(view);
                 contentControl.Content = view;
-            }
             else if (this.host is Selector selector)
-            {
                 selector.SelectedItem = view;
-                this.SyncActiveWithSelection();
-            }
         }
 
         public void Remove(object view)
         {
             if (!this.views.Remove(view))
                 throw new ArgumentException("The view is not in region " + this.Name + ".", nameof(view));
-            this.activeViews.Remove(view);
             if (this.host is ContentControl contentControl)
             {
                 if (contentControl.Content == view)
                     contentControl.Content = null;
-                if (this.activeViews.Count == 0 && this.views.Count > 0)
+                if (contentControl.Content == null && this.views.Count > 0)
                     Activate(this.views[0]);
             }
             else
             {
                 ((ItemsControl)this.host).Items.Remove(view);
             }
-        }
-
-        private void SelectorSelectionChanged(object sender, SelectionChangedEventArgs e)
-        {
-            if (e.OriginalSource == this.host)
-                this.SyncActiveWithSelection();
-        }
-
-        private void SyncActiveWithSelection()
-        {
-            object selected = ((Selector)this.host).SelectedItem;
-            this.activeViews.Clear();
-            if (selected != null && this.views.Contains(selected))
-                this.activeViews.Add(selected);
         }
     }
 
@@ -177,16 +127,6 @@ namespace Prism.Regions
             if (this.regions.ContainsKey(region.Name))
                 throw new ArgumentException("Region with the given name is already registered: " + region.Name);
             this.regions.Add(region.Name, region);
-        }
-
-        public IEnumerator<IRegion> GetEnumerator()
-        {
-            return this.regions.Values.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 

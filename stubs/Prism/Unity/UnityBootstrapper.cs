@@ -25,10 +25,10 @@ namespace Prism.Unity
 
         public void Run()
         {
-            this.Logger = this.CreateLogger();
-            this.ModuleCatalog = this.CreateModuleCatalog();
+            this.Logger = new TextLogger();
+            this.ModuleCatalog = new ModuleCatalog();
             this.ConfigureModuleCatalog();
-            this.Container = this.CreateContainer();
+            this.Container = new UnityContainer();
             this.ConfigureContainer();
             this.Shell = this.CreateShell();
             if (this.Shell != null)
@@ -40,23 +40,8 @@ namespace Prism.Unity
             this.InitializeModules();
         }
 
-        protected virtual ILoggerFacade CreateLogger()
-        {
-            return new TextLogger();
-        }
-
-        protected virtual IModuleCatalog CreateModuleCatalog()
-        {
-            return new ModuleCatalog();
-        }
-
         protected virtual void ConfigureModuleCatalog()
         {
-        }
-
-        protected virtual IUnityContainer CreateContainer()
-        {
-            return new UnityContainer();
         }
 
         protected virtual void ConfigureContainer()
