@@ -128,6 +128,10 @@ namespace Powermeter
         public override bool InitializeSensor(ushort channel = 1)
         {
             this.InitSensor(this.ResourceName);
+            // Listed as channel 1's sensor, as PMDevice's InitializeSensor and InitializeAllSensors list a real one.
+            this.SensorList.Clear();
+            this.SensorList.Add(this.Sensor);
+            this.SensorCH1 = this.Sensor;
 
             // S13-named sensors get calibration objects both with and without a filter. Every
             // other sensor gets a single UserCalibration.
