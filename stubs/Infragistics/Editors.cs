@@ -49,9 +49,9 @@ namespace Infragistics.Controls.Editors
     }
 
     /// <summary>
-    /// Base of the value editors: Value is held as ValueType (text is parsed with FormatProvider, else
-    /// with the editor's Language; empty text clears it; a value that does not convert is refused) and
-    /// every change raises ValueChanged.
+    /// Base of the value editors: Value is held as ValueType, else as the type of the last value it held
+    /// (text is parsed with FormatProvider, else with the editor's Language; empty text clears it; a value
+    /// that does not convert is refused) and every change raises ValueChanged.
     /// </summary>
     public abstract class ValueInput : Control
     {
@@ -65,6 +65,8 @@ namespace Infragistics.Controls.Editors
 
         public static readonly DependencyProperty ValueConstraintProperty = DependencyProperty.Register(
             "ValueConstraint", typeof(ValueConstraint), typeof(ValueInput), new PropertyMetadata(null));
+
+        private Type heldType;
 
         static ValueInput()
         {
@@ -113,14 +115,16 @@ namespace Infragistics.Controls.Editors
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ValueInput input = (ValueInput)d;
+            input.heldType = e.NewValue?.GetType() ?? input.heldType;
             input.ValueChanged?.Invoke(input, EventArgs.Empty);
         }
 
         private static object CoerceValueToType(DependencyObject d, object value)
         {
             ValueInput input = (ValueInput)d;
+            Type valueType = input.ValueType ?? input.heldType;
 
-            if (value == null || input.ValueType == null)
+            if (value == null || valueType == null)
             {
                 return value;
             }
@@ -130,7 +134,7 @@ namespace Infragistics.Controls.Editors
                 return null;
             }
 
-            Type type = Nullable.GetUnderlyingType(input.ValueType) ?? input.ValueType;
+            Type type = Nullable.GetUnderlyingType(valueType) ?? valueType;
 
             if (type.IsInstanceOfType(value))
             {

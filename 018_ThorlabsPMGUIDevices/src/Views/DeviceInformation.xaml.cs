@@ -875,6 +875,7 @@ namespace Thorlabs.PMGUI.Devices.Views
                         MainTerminal.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(5, GridUnitType.Pixel) });
                         MainTerminal.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(100, GridUnitType.Star) });
                     }
+                    terminalSplitter.Visibility = Visibility.Visible;
                     webSCPI.Visibility = Visibility.Visible;
                     mainTerminalInfoBtn.Visibility = Visibility.Visible;
                 }

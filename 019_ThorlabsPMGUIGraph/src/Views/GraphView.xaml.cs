@@ -30,5 +30,34 @@ namespace Thorlabs.PMGUI.Graph.Views
         {
             this.viewModel.SelectGraphView((bool)e.NewValue);
         }
+
+        /// <summary>
+        /// Event to handle the Save button click: writes the graph trace as the statistics view writes its
+        /// histogram, with the positions while a four-quadrant sensor shows positions.
+        /// </summary>
+        private void SaveScopeData(object sender, RoutedEventArgs e)
+        {
+            if (this.viewModel.Source == null)
+                return;
+            // The live graph is paused while saving and resumed afterwards.
+            bool pause = this.viewModel.SelectedChartMode == (int)StatisticsScopeManager.StatisticsScopeChartMode.Scope && this.viewModel.Playing;
+            if (pause)
+                this.viewModel.Playing = false;
+            var saveDialog = new Microsoft.Win32.SaveFileDialog() { Filter = "CSV (*.csv)|*.csv", FileName = "sample" };
+            if (System.IO.Directory.Exists(this.viewModel.SelectedDirectoryPath))
+                saveDialog.InitialDirectory = this.viewModel.SelectedDirectoryPath;
+            if (saveDialog.ShowDialog() == true)
+            {
+                this.viewModel.SelectedDirectoryPath = System.IO.Path.GetDirectoryName(saveDialog.FileName);
+                if (!this.viewModel.HideCSVsettings && !this.viewModel.LoggingStarted)
+                    SelectCSVFormat();
+                if (this.viewModel.IsPositionDataDisplayed)
+                    CSVCreator.Save4QScopeData(saveDialog.FileName, this.viewModel, this.logger);
+                else
+                    CSVCreator.SaveScopeData(saveDialog.FileName, this.viewModel, this.logger);
+            }
+            if (pause)
+                this.viewModel.Playing = true;
+        }
     }
 }

@@ -668,7 +668,7 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
         public void CalculateAndSetDataZoomIn(double xPosition, double rectangleWidthZoom)
         {
             ChartManager.CalculateAndSetDataZoomIn(this.Data, helperList, maxMeasurementsPerFile, TimeBetweenMeasurementsInSeconds, arraySize, ref amountOfItemsToCompressBeforeAddingANewValue,
-                this.actualSettings, ref keepUpdatingData, xPosition, rectangleWidthZoom, usedDelimiter, formatProvider, FileType.PM400, IsSingleCSVNotPM400File, this.actualSettings.Path, MonitoringStartTime);
+                this.actualSettings, ref keepUpdatingData, xPosition, rectangleWidthZoom, usedDelimiter, formatProvider, FileType.Monitoring, IsSingleCSVNotPM400File, this.actualSettings.Path, MonitoringStartTime);
         }
 
         #endregion
@@ -686,7 +686,7 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
             var oldXEnd = MeasurementFileLoader.DetermineTimeValueGivenARelativePointInTime(Data, xPosition + width);
 
             ChartManager.CalculateAndSetDataPanningLeft(Data, helperList, maxMeasurementsPerFile, TimeBetweenMeasurementsInSeconds, arraySize, amountOfItemsToCompressBeforeAddingANewValue,
-                actualSettings, this.MonitoringStartTime, ref keepUpdatingData, usedDelimiter, formatProvider, FileType.PM400, IsSingleCSVNotPM400File, actualSettings.Path, default);
+                actualSettings, this.MonitoringStartTime, ref keepUpdatingData, usedDelimiter, formatProvider, FileType.Monitoring, IsSingleCSVNotPM400File, actualSettings.Path, default);
 
             return ChartManager.GetNewStartPositionAndNewRectangleWidth(this.Data.ToList(), oldXStart, oldXEnd);
         }
@@ -703,7 +703,7 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
             var newXEndDate = MeasurementFileLoader.DetermineTimeValueGivenARelativePointInTime(this.Data, xPosition + width);
 
             ChartManager.CalculateAndSetDataPanningRight(this.Data, helperList, this.maxMeasurementsPerFile, this.TimeBetweenMeasurementsInSeconds, this.arraySize, this.amountOfItemsToCompressBeforeAddingANewValue,
-                this.actualSettings, this.LastMeasurementTime, ref this.keepUpdatingData, usedDelimiter, formatProvider, FileType.PM400, IsSingleCSVNotPM400File, actualSettings.Path, MonitoringStartTime);
+                this.actualSettings, this.LastMeasurementTime, ref this.keepUpdatingData, usedDelimiter, formatProvider, FileType.Monitoring, IsSingleCSVNotPM400File, actualSettings.Path, MonitoringStartTime);
             return ChartManager.GetNewStartPositionAndNewRectangleWidth(this.Data.ToList(), newXStartDate, newXEndDate);
         }
 
@@ -723,7 +723,7 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
 
             ChartManager.CalculateAndSetDataZoomedOut(this.Data, this.DataZoomedOut, this.helperList, this.helperListZoomedOutData, this.amountOfItemsToCompressBeforeAddingANewValueZoomedOutData, this.maxMeasurementsPerFile,
                 this.TimeBetweenMeasurementsInSeconds, this.arraySize, ref this.amountOfItemsToCompressBeforeAddingANewValue, this.actualSettings, this.MonitoringStartTime, this.LastMeasurementTime, ref this.isZoomedIn,
-                ref this.keepUpdatingData, xPosition, width, usedDelimiter, formatProvider, FileType.PM400, IsSingleCSVNotPM400File, actualSettings.Path, default);
+                ref this.keepUpdatingData, xPosition, width, usedDelimiter, formatProvider, FileType.Monitoring, IsSingleCSVNotPM400File, actualSettings.Path, default);
 
             return ChartManager.GetNewStartPositionAndNewRectangleWidth(Data.ToList(), oldXStart, oldXEnd);
         }

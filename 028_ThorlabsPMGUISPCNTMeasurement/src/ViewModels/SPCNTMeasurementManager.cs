@@ -302,8 +302,10 @@ namespace Thorlabs.PMGUI.SPCNTMeasurement.ViewModels
                 {
                     object reading = measurement.ObjectType.GetProperty(measurement.Binding)?.GetValue(spcnt, null);
                     double value = reading is LimitedDoubleData limited ? limited.Value : Convert.ToDouble(reading, CultureInfo.InvariantCulture);
-                    measurement.Value = spcnt.FormatMeasurementValue(value, measurement.BaseUnit ?? "", out prefix);
-                    measurement.Unit = prefix + measurement.BaseUnit;
+                    // Min/max hold counts in Counts mode, so they take the device's unit, not their BaseUnit.
+                    string cardUnit = measurement.Binding == nameof(SPCNT.MinFrequency) || measurement.Binding == nameof(SPCNT.MaxFrequency) ? unit : measurement.BaseUnit ?? "";
+                    measurement.Value = spcnt.FormatMeasurementValue(value, cardUnit, out prefix);
+                    measurement.Unit = prefix + cardUnit;
                 }
             }
         }

@@ -324,13 +324,14 @@ namespace Thorlabs.PMGUI.WavelengthMeterMeasurement.ViewModels
                 WarningMessage = wlMeter.HasWarningMessage ? wlMeter.WarningMessage : "";
 
                 // Each card reads the property its Binding names on its ObjectType; the meter's
-                // units (nm, mW, mm, %) take no prefix.
+                // units (nm, mW, mm, %) take no prefix. The wavelength card's value is in the
+                // selected measurement type, so it takes the meter's MeasurementUnit.
                 foreach (Info measurement in MeasurementsToShow)
                 {
                     object reading = measurement.ObjectType.GetProperty(measurement.Binding)?.GetValue(wlMeter, null);
                     double value = reading is LimitedDoubleData limited ? limited.Value : Convert.ToDouble(reading, CultureInfo.InvariantCulture);
                     measurement.Value = value.ToString("F3");
-                    measurement.Unit = measurement.BaseUnit;
+                    measurement.Unit = measurement.Binding == nameof(WavelengthMeter.WavelengthMeter.WavelengthMonitor) ? wlMeter.MeasurementUnit : measurement.BaseUnit;
                 }
             }
         }
