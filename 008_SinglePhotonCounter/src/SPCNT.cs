@@ -284,6 +284,7 @@ namespace SinglePhotonCounter
                 // The settings are read before the worker starts, so this is the only direct
                 // device access that is not routed through the command queue.
                 readDeviceSettings();
+                ChangeBinWidth(BinLength.Value);
                 ThreadStart start = new ThreadStart(UpdateWorkerThread);
                 worker = new Thread(start);
                 worker.Start();
@@ -1156,8 +1157,7 @@ namespace SinglePhotonCounter
 
         // Converts a bin count to Hz using BinWidth in ms. Example: 250 counts in a 500 ms bin
         // gives 250 × 1000 / 500 = 500 Hz. BinWidth is set to 0 by readDeviceSettings and is only
-        // updated after a successful ChangeBinWidth, so until then the division by zero yields
-        // Infinity or NaN instead of throwing.
+        // updated after a successful ChangeBinWidth, which Initialize queues before the first read.
         private double convertCountToFrequency(int countVal)
         {
             return (double)countVal * 1000.0f / BinWidth;

@@ -49,7 +49,7 @@ namespace Infragistics.Controls.Editors
     }
 
     /// <summary>
-    /// Base of the value editors: Value is held as ValueType, else as the type of the last value it held
+    /// Base of the value editors: Value is held as the ValueType given, else as the type of the last value it held
     /// (text is parsed with FormatProvider, else with the editor's Language; empty text clears it; a value
     /// that does not convert is refused) and every change raises ValueChanged.
     /// </summary>
@@ -124,6 +124,12 @@ namespace Infragistics.Controls.Editors
             ValueInput input = (ValueInput)d;
             Type valueType = input.ValueType ?? input.heldType;
 
+            // A ValueType not given yields to the type of the value held, or of a value (not text) brought first.
+            if (DependencyPropertyHelper.GetValueSource(input, ValueTypeProperty).BaseValueSource == BaseValueSource.Default)
+            {
+                valueType = input.heldType ?? (value is string ? input.ValueType : value?.GetType());
+            }
+
             if (value == null || valueType == null)
             {
                 return value;
@@ -174,7 +180,7 @@ namespace Infragistics.Controls.Editors
     }
 
     /// <summary>
-    /// Numeric editor; its value is a double unless ValueType says otherwise.
+    /// Numeric editor; typed text is a double until ValueType or a value brought says otherwise.
     /// </summary>
     public class XamNumericInput : XamMaskedInput
     {

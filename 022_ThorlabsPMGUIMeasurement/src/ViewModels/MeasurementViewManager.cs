@@ -1,5 +1,10 @@
 using Prism.Events;
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
 using System.Windows.Threading;
 using Powermeter;
 using Thorlabs.PMGUI.BaseDevice;
@@ -10,15 +15,28 @@ namespace Thorlabs.PMGUI.Measurement.ViewModels
 {
     /// <summary>
     /// Shared view model of the measurement, full-screen and visual-fault-laser views: the reading
-    /// of the selected power meter's sensor and the state of the two overlay views.
+    /// of the selected power meter's sensor, the measurement cards chosen for the meter and the state
+    /// of the two overlay views.
     /// </summary>
     public class MeasurementViewManager : BaseMainViewManager
     {
         private readonly IMessenger logger;
         private readonly IEventAggregator eventAggregator;
         private readonly DispatcherTimer timer;
+        private readonly MeasurementViewSettings settings;
+        private Sensor offeredSensor;
 
         #region Properties
+        /// <summary>
+        /// The cards shown, in the saved order.
+        /// </summary>
+        public ObservableCollection<Info> MeasurementsToShow { get; set; }
+
+        /// <summary>
+        /// The measurements the selected sensor offers, from its [Measurement] attributes.
+        /// </summary>
+        public ObservableCollection<Info> MeasurementsToSelect { get; set; }
+
         private string measurementValue = "--";
         public string MeasurementValue
         {
@@ -161,11 +179,20 @@ namespace Thorlabs.PMGUI.Measurement.ViewModels
         {
             this.eventAggregator = eventAggregator;
             this.logger = logger;
+            MeasurementsToShow = new ObservableCollection<Info>();
+            MeasurementsToSelect = new ObservableCollection<Info>();
+            settings = new MeasurementViewSettings();
+            settings.FullClassNameWithDll = typeof(MeasurementViewSettings).ToString() + "," + typeof(MeasurementViewSettings).Assembly.GetName().Name;
+            settings.UniqueIdentifier = "None";
             eventAggregator.GetEvent<DeviceChange>()?.Subscribe(DeviceChangeMethod);
+            eventAggregator.GetEvent<UpdateSettings>()?.Subscribe(UpdateManagerSettings);
 
             timer = new DispatcherTimer();
             timer.Tick += new EventHandler(DispatcherTimerTick);
             timer.Interval = TimeSpan.FromMilliseconds(250);
+
+            // Any reply arrives through UpdateSettings, subscribed above.
+            eventAggregator.GetEvent<UpdateSettingRequest>().Publish(settings);
         }
 
         /// <summary>
@@ -193,6 +220,10 @@ namespace Thorlabs.PMGUI.Measurement.ViewModels
             MeasurementUnit = "";
             PositionX = "";
             PositionY = "";
+            // The next tick offers the new meter's sensor measurements and restores its cards.
+            offeredSensor = null;
+            MeasurementsToShow.Clear();
+            MeasurementsToSelect.Clear();
 
             if (Source != null)
             {
@@ -200,6 +231,78 @@ namespace Thorlabs.PMGUI.Measurement.ViewModels
             }
 
             DeviceChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Takes the saved selections, whole or as one entry of the loaded list, and shows the
+        /// selected meter's.
+        /// </summary>
+        public void UpdateManagerSettings(object newSettings)
+        {
+            MeasurementViewSettings loaded = newSettings as MeasurementViewSettings ?? (newSettings as List<object>)?.OfType<MeasurementViewSettings>().FirstOrDefault();
+            if (loaded != null)
+            {
+                settings.FoundDevices = loaded.FoundDevices;
+                RestoreSelectedMeasurements();
+            }
+        }
+
+        /// <summary>
+        /// Offers the [Measurement] properties of the sensor that are meant for this view; a
+        /// limited value the sensor does not hold is left out.
+        /// </summary>
+        private void OfferSensorMeasurements(PMDevice powerMeter, Sensor sensor)
+        {
+            foreach (PropertyInfo property in sensor.GetType().GetProperties())
+            {
+                foreach (MeasurementAttribute attribute in property.GetCustomAttributes<MeasurementAttribute>())
+                {
+                    if (attribute.UseForMeasurementView && (attribute.PropertyType != typeof(LimitedDoubleData) || property.GetValue(sensor, null) != null))
+                    {
+                        MeasurementsToSelect.Add(new Info
+                        {
+                            SourceID = powerMeter.UniqueIdentifier,
+                            KeyName = attribute.Name,
+                            Name = LocalizationProvider.GetLocalizedValue(attribute.Name),
+                            Binding = attribute.Binding,
+                            BaseUnit = attribute.Unit
+                        });
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Ticks the meter's saved measurements that its sensor offers and shows their cards in the
+        /// saved order.
+        /// </summary>
+        private void RestoreSelectedMeasurements()
+        {
+            MeasurementCards.Restore(MeasurementsToSelect, MeasurementsToShow, settings.FoundDevices.Find(d => d.SourceID == (Source as PMDevice)?.UniqueIdentifier)?.SelectedMeasurements);
+        }
+
+        /// <summary>
+        /// The check box has already set IsSelected: the card is added or removed, and the meter's
+        /// selection is saved by its unique identifier; saved measurements its present sensor does not
+        /// offer are kept for the sensor that does.
+        /// </summary>
+        public void SelectMeasurement(Info measurement)
+        {
+            if (measurement == null || !(Source is PMDevice powerMeter))
+                return;
+
+            MeasurementCards.Toggle(measurement, MeasurementsToShow);
+
+            MeasurementDeviceSettings deviceSettings = settings.FoundDevices.Find(d => d.SourceID == powerMeter.UniqueIdentifier);
+            if (deviceSettings == null)
+            {
+                deviceSettings = new MeasurementDeviceSettings { SourceID = powerMeter.UniqueIdentifier };
+                settings.FoundDevices.Add(deviceSettings);
+            }
+
+            deviceSettings.SelectedMeasurements = deviceSettings.SelectedMeasurements.Where(k => !MeasurementsToSelect.Any(m => m.KeyName == k))
+                .Concat(MeasurementsToShow.Select(m => m.KeyName)).ToList();
+            eventAggregator.GetEvent<SaveSettings>().Publish(settings);
         }
 
         /// <summary>
@@ -213,6 +316,7 @@ namespace Thorlabs.PMGUI.Measurement.ViewModels
         /// <summary>
         /// Shows the sensor's main value in the prefixed unit of its range, as
         /// MeasurementUnitViewCalculation formats it. A four-quadrant sensor also gives its beam position.
+        /// A new sensor, after a device or sensor change, brings its own measurements and the saved cards.
         /// </summary>
         private void DispatcherTimerTick(object sender, EventArgs e)
         {
@@ -229,6 +333,41 @@ namespace Thorlabs.PMGUI.Measurement.ViewModels
                 {
                     PositionX = fourQ.PosXMeasurementValue.Value.ToString("F3");
                     PositionY = fourQ.PosYMeasurementValue.Value.ToString("F3");
+                }
+
+                if (sensor != offeredSensor)
+                {
+                    offeredSensor = sensor;
+                    MeasurementsToSelect.Clear();
+                    OfferSensorMeasurements(powerMeter, sensor);
+                    RestoreSelectedMeasurements();
+                }
+
+                // Each card reads the property its Binding names on the sensor. Ratio is text; Max
+                // and Min have no unit of their own and are in the unit of the main reading.
+                foreach (Info measurement in MeasurementsToShow)
+                {
+                    object reading = sensor.GetType().GetProperty(measurement.Binding)?.GetValue(sensor, null);
+                    if (reading is string text)
+                    {
+                        measurement.Value = text;
+                        continue;
+                    }
+
+                    double cardValue = reading is LimitedDoubleData limited ? limited.Value : Convert.ToDouble(reading, CultureInfo.InvariantCulture);
+                    if (string.IsNullOrEmpty(measurement.BaseUnit))
+                    {
+                        MeasurementUnitViewCalculation.FormatMeasurementValueUnit(powerMeter, cardValue, out value, out unit);
+                    }
+                    else
+                    {
+                        string prefix = MathRanges.ComputeMeasurementUnitPrefix(cardValue, measurement.BaseUnit);
+                        value = (cardValue * MathRanges.GetFactorFromPrefix(prefix)).ToString("F3", CultureInfo.InvariantCulture);
+                        unit = prefix + measurement.BaseUnit;
+                    }
+
+                    measurement.Value = value;
+                    measurement.Unit = unit;
                 }
             }
         }

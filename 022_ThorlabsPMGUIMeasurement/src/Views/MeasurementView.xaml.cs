@@ -16,8 +16,11 @@ namespace Thorlabs.PMGUI.Measurement.Views
         /// </summary>
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(MeasurementView));
 
+        private readonly MeasurementViewManager viewModel;
+
         public MeasurementView(MeasurementViewManager viewModel)
         {
+            this.viewModel = viewModel;
             DataContext = viewModel;
             InitializeComponent();
             Title = LocalizationProvider.GetLocalizedValue("Measurement");
@@ -28,6 +31,11 @@ namespace Thorlabs.PMGUI.Measurement.Views
         {
             get { return (string)GetValue(TitleProperty); }
             set { SetValue(TitleProperty, value); }
+        }
+
+        private void MeasurementToggled(object sender, RoutedEventArgs e)
+        {
+            viewModel.SelectMeasurement((sender as FrameworkElement)?.DataContext as Info);
         }
     }
 }

@@ -228,22 +228,7 @@ namespace Thorlabs.PMGUI.SPCNTMeasurement.ViewModels
         /// </summary>
         private void RestoreSelectedMeasurements()
         {
-            MeasurementsToShow.Clear();
-            SPCNTMeasurementDeviceSettings deviceSettings = settings.FoundDevices.Find(d => d.SourceID == (Source as SPCNT)?.SerialNumber);
-            foreach (Info measurement in MeasurementsToSelect)
-            {
-                measurement.IsSelected = false;
-            }
-
-            foreach (string keyName in deviceSettings?.SelectedMeasurements ?? Enumerable.Empty<string>())
-            {
-                Info measurement = MeasurementsToSelect.FirstOrDefault(m => m.KeyName.Equals(keyName));
-                if (measurement != null)
-                {
-                    measurement.IsSelected = true;
-                    MeasurementsToShow.Add(measurement);
-                }
-            }
+            MeasurementCards.Restore(MeasurementsToSelect, MeasurementsToShow, settings.FoundDevices.Find(d => d.SourceID == (Source as SPCNT)?.SerialNumber)?.SelectedMeasurements);
         }
 
         /// <summary>
@@ -255,10 +240,7 @@ namespace Thorlabs.PMGUI.SPCNTMeasurement.ViewModels
             if (measurement == null || !(Source is SPCNT spcnt))
                 return;
 
-            if (measurement.IsSelected && !MeasurementsToShow.Contains(measurement))
-                MeasurementsToShow.Add(measurement);
-            else if (!measurement.IsSelected)
-                MeasurementsToShow.Remove(measurement);
+            MeasurementCards.Toggle(measurement, MeasurementsToShow);
 
             SPCNTMeasurementDeviceSettings deviceSettings = settings.FoundDevices.Find(d => d.SourceID == spcnt.SerialNumber);
             if (deviceSettings == null)

@@ -262,22 +262,7 @@ namespace Thorlabs.PMGUI.WavelengthMeterMeasurement.ViewModels
         /// </summary>
         private void RestoreSelectedMeasurements()
         {
-            MeasurementsToShow.Clear();
-            WavelengthMeterMeasurementDeviceSettings deviceSettings = settings.FoundDevices.Find(d => d.SourceID == (Source as WavelengthMeter.WavelengthMeter)?.SerialNumber);
-            foreach (Info measurement in MeasurementsToSelect)
-            {
-                measurement.IsSelected = false;
-            }
-
-            foreach (string keyName in deviceSettings?.SelectedMeasurements ?? Enumerable.Empty<string>())
-            {
-                Info measurement = MeasurementsToSelect.FirstOrDefault(m => m.KeyName.Equals(keyName));
-                if (measurement != null)
-                {
-                    measurement.IsSelected = true;
-                    MeasurementsToShow.Add(measurement);
-                }
-            }
+            MeasurementCards.Restore(MeasurementsToSelect, MeasurementsToShow, settings.FoundDevices.Find(d => d.SourceID == (Source as WavelengthMeter.WavelengthMeter)?.SerialNumber)?.SelectedMeasurements);
         }
 
         /// <summary>
@@ -289,10 +274,7 @@ namespace Thorlabs.PMGUI.WavelengthMeterMeasurement.ViewModels
             if (measurement == null || !(Source is WavelengthMeter.WavelengthMeter wlMeter))
                 return;
 
-            if (measurement.IsSelected && !MeasurementsToShow.Contains(measurement))
-                MeasurementsToShow.Add(measurement);
-            else if (!measurement.IsSelected)
-                MeasurementsToShow.Remove(measurement);
+            MeasurementCards.Toggle(measurement, MeasurementsToShow);
 
             WavelengthMeterMeasurementDeviceSettings deviceSettings = settings.FoundDevices.Find(d => d.SourceID == wlMeter.SerialNumber);
             if (deviceSettings == null)
