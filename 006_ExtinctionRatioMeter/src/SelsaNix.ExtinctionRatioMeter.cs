@@ -870,9 +870,8 @@ namespace ExtinctionRatioMeter
         {
             string resultStr;
 
-            // This test looks at the unscaled value, so any value under 999.99 is printed with no
-            // decimals at all.
-            if (Math.Abs(value) < 999.99)
+            // A mantissa of 999.99 or more is printed with no decimals at all.
+            if (Math.Abs(mantisse) >= 999.99)
             {
                 // Numbers are formatted in the UI culture chosen through WPFLocalizeExtension, so
                 // the decimal separator follows the UI language.
