@@ -148,7 +148,7 @@ namespace Powermeter
           double num = sum1 + sum2 + sum3 + sum4;
           this.PosXMeasurementValue.Value = (sum1 + sum3 - (sum2 + sum4)) / num;
           this.PosYMeasurementValue.Value = (sum1 + sum2 - (sum3 + sum4)) / num;
-          if (this.PowerMeter is PMAnalog && this.device.IsUsingTLPMDriver() && (this.AnalogVoltageValue != null && this.AnalogResponsivity != null && (this.AnalogResponsivity != null && this.YSlope != null)))
+          if (this.PowerMeter is PMAnalog && this.device.IsUsingTLPMDriver() && (this.AnalogVoltageValue2 != null && this.AnalogResponsivity != null && (this.AnalogVoltageValue3 != null && this.YSlope != null)))
           {
             // The position is unitless here, so it is multiplied by the slope without the factor
             // of 1000 used in FourQPM5020.
