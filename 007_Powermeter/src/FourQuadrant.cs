@@ -243,6 +243,8 @@ namespace Powermeter {
 			if (!areHelperListValid) {
 				MainHelperList.Clear();
 				SubHelperList.Clear();
+				MainPositionsHelperList.Clear();
+				SubPositionsHelperList.Clear();
 				areHelperListValid = true;
 				return;
 			}
