@@ -84,12 +84,12 @@ namespace Powermeter
                 {
                     AdapterTypes.Add(new KeyDouble() { Key = "Thermal 4Q", Value = 4 });
                 }
-                AdapterType = AdapterTypes[1];
             }
             else
             {
                 AdapterTypes.Add(new KeyDouble() { Key = "Photodiode", Value = 1 });
                 AdapterTypes.Add(new KeyDouble() { Key = "Thermopile", Value = 2 });
+                AdapterType = AdapterTypes[1];
                 if (!(powerMeter is PM100A || powerMeter is PM101))
                 {
                     AdapterTypes.Add(new KeyDouble() { Key = "Pyro", Value = 3 });
@@ -109,9 +109,9 @@ namespace Powermeter
             ThermopileResponsivity = new LimitedDouble();
             Wavelength = new LimitedDouble();
 
-            // Reads AdapterType.Key, so every path above must have assigned AdapterType or this
-            // throws on null.
-            OldAdapterType = AdapterType.Key;
+            // Meters whose list has no "Thermal 4Q" entry (e.g. PM100A, PM101, PM103) leave
+            // AdapterType null here, so OldAdapterType stays empty.
+            OldAdapterType = AdapterType?.Key ?? string.Empty;
         }
 
         public override void UpdateMeasurementValues()
