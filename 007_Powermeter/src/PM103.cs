@@ -979,7 +979,7 @@ namespace Powermeter
                         int.TryParse(split[2], out build);
                     }
 
-                    SupportsPM103ENewFeaturesVersion_1_0_3 = (major >= 1 && minor >= 0 && build >= 3);
+                    SupportsPM103ENewFeaturesVersion_1_0_3 = (major > 1 || (major == 1 && (minor > 0 || build >= 3)));
                     SupportsPM103NewFeaturesVersion_1_3_1 = SupportsPM103ENewFeaturesVersion_1_0_3;
                     return;
                 }
@@ -1006,7 +1006,7 @@ namespace Powermeter
                         int.TryParse(split[2], out build);
                     }
 
-                    SupportsPM103ENewFeaturesVersion_1_0_4 = (major >= 1 && minor >= 0 && build >= 4);
+                    SupportsPM103ENewFeaturesVersion_1_0_4 = (major > 1 || (major == 1 && (minor > 0 || build >= 4)));
                     // The flags cascade downward: support for 1.0.4 implies 1.0.3, which implies
                     // 1.3.1. This method therefore overwrites whatever the earlier checks stored.
                     SupportsPM103ENewFeaturesVersion_1_0_3 = SupportsPM103ENewFeaturesVersion_1_0_4;
@@ -1039,7 +1039,7 @@ namespace Powermeter
 
                     // For non-network units only; network units get this flag from the PM103E
                     // checks.
-                    SupportsPM103NewFeaturesVersion_1_3_1 = (major >= 1 && minor >= 3 && build >= 1);
+                    SupportsPM103NewFeaturesVersion_1_3_1 = (major > 1 || (major == 1 && (minor > 3 || (minor == 3 && build >= 1))));
                     return;
                 }
             }
