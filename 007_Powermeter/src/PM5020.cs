@@ -1073,10 +1073,10 @@ Unit = "", ControlType = "ToggleButtonInfoSpecial", ClassType = typeof(PMDevice)
 
     protected void GetCalibrationType(Sensor sens)
     {
-        // Nothing is loaded when there is no calibration data, all slots are already loaded, or
-        // the Sensor property's list is empty. In that case PulseModeChangeDone is only set back
+        // Nothing is loaded when there is no calibration data or all slots are already loaded.
+        // In that case PulseModeChangeDone is only set back
         // to true.
-        if (sens.CalibrationData == null || sens.CalibrationData.UserCalibrations.Count == sens.CalibrationData.MaxCalibrations || Sensor.CalibrationData.UserCalibrations.Count == 0)
+        if (sens.CalibrationData == null || sens.CalibrationData.UserCalibrations.Count == sens.CalibrationData.MaxCalibrations)
         {
             if (sens.CalibrationData != null)
             {
@@ -1326,12 +1326,14 @@ Unit = "", ControlType = "ToggleButtonInfoSpecial", ClassType = typeof(PMDevice)
 
             if (parts.Length > 2)
             {
+                int major;
+                Int32.TryParse(parts[0], out major);
                 int num;
-                // Only the middle part of the firmware string is checked: "1.2.0" gives 2 and
-                // passes, "2.0.5" gives 0 and fails. Fewer than three dot-separated parts always
+                // The major and middle parts of the firmware string are checked: "1.2.0" and
+                // "2.0.5" pass, "1.1.0" fails. Fewer than three dot-separated parts always
                 // gives false.
                 Int32.TryParse(parts[1], out num);
-                return num > 0;
+                return major > 1 || (major == 1 && num >= 2);
             }
         }
 
@@ -1354,10 +1356,10 @@ Unit = "", ControlType = "ToggleButtonInfoSpecial", ClassType = typeof(PMDevice)
 
                 int num2;
                 Int32.TryParse(parts[2], out num2);
-                // Each part is tested on its own, so 1.4.1 and 2.5.3 pass, while 1.5.0 fails on
-                // the third part and 2.0.1 fails on the second part; 1.3.9 fails too. A part that
+                // The parts are compared in order, so 1.4.1, 1.5.0, 2.0.1 and 2.5.3 pass, while
+                // 1.4.0 and 1.3.9 fail. A part that
                 // does not parse counts as 0.
-                SupportsPM5020NewFeaturesVersion_1_4_1 = (num >= 1) && (num1 >= 4) && (num2 > 0);
+                SupportsPM5020NewFeaturesVersion_1_4_1 = (num > 1) || (num == 1 && (num1 > 4 || (num1 == 4 && num2 >= 1)));
                 return;
             }
         }
