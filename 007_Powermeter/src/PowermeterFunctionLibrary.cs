@@ -52,7 +52,7 @@ namespace Powermeter
 			{
 				result = double.NegativeInfinity;
 			}
-			else if (resultAsString.Trim().Equals("inf.") || resultAsString.Trim().Equals("inf"))
+			else if (resultAsString.Trim().Equals("inf.") || resultAsString.Trim().Equals("inf") || resultAsString.Trim().Equals("+inf.") || resultAsString.Trim().Equals("+inf"))
 			{
 				result = double.PositiveInfinity;
 			}

@@ -14,6 +14,7 @@ namespace PMGUI.Tests
         {
             Assert.Equal(0.0015, PowermeterFunctionLibrary.getMeasurementFromResponse("1.5E-3"));
             Assert.Equal(double.NegativeInfinity, PowermeterFunctionLibrary.getMeasurementFromResponse("-inf"));
+            Assert.Equal(double.PositiveInfinity, PowermeterFunctionLibrary.getMeasurementFromResponse("+inf"));
             Assert.True(double.IsNaN(PowermeterFunctionLibrary.getMeasurementFromResponse("0")));
             Assert.True(double.IsNaN(PowermeterFunctionLibrary.getMeasurementFromResponse("nan")));
         }
