@@ -92,9 +92,9 @@ namespace Powermeter
             }
             this.PyrosensorResponsivity = new LimitedDouble();
             this.Wavelength = new LimitedDouble();
-            // AdapterType must be set by one of the branches above; for PM102, PM100A and PM101
-            // nothing here assigns it.
-            OldAdapterType = AdapterType.Key;
+            // AdapterType may be set by one of the branches above; for PM102, PM100A and PM101
+            // nothing here assigns it, so it stays null and OldAdapterType stays empty.
+            OldAdapterType = AdapterType?.Key ?? string.Empty;
         }
 
         public override bool updateWavelengthOrResponsivity(bool sendSettingsToGUI = true)

@@ -170,9 +170,8 @@ namespace Powermeter
             }
             PyrosensorResponsivity = new LimitedDouble();
             Wavelength = new LimitedDouble();
-            // This throws if no branch above assigned AdapterType, which is the case for PM102,
-            // PM100A and PM101.
-            OldAdapterType = AdapterType.Key;
+            // AdapterType is null for PM102, PM100A and PM101, so OldAdapterType stays empty.
+            OldAdapterType = AdapterType?.Key ?? string.Empty;
         }
         public string OldAdapterType { get; set; } = string.Empty;
         public override string WavelengthRange { get; set; }
