@@ -1147,8 +1147,9 @@ namespace Powermeter
             return false;
         }
         /// <summary>
-        /// Reads analog output 2 and mirrors its slope and voltage limits into the UI. The result
-        /// is always false, so a change here never marks the settings as changed.
+        /// Reads the analog output of this channel (6 for channel 2, otherwise 2) and mirrors its
+        /// slope and voltage limits into the UI. The result is always false, so a change here never
+        /// marks the settings as changed.
         /// </summary>
         public virtual bool updateAnalogResp()
         {
@@ -1159,10 +1160,11 @@ namespace Powermeter
 
 
                     double analogresp;
-                    device.getAnalogOutputSlope((short)PowermeterFunctionLibrary.analogRespIdentifiers.TLPM_ATTR_SET_VAL, out analogresp, (ushort)2);
+                    ushort outputid = (ushort)(this.ChannelIndex == 2 ? 6 : 2);
+                    device.getAnalogOutputSlope((short)PowermeterFunctionLibrary.analogRespIdentifiers.TLPM_ATTR_SET_VAL, out analogresp, outputid);
                     double min;
                     double max;
-                    device.getAnalogOutputVoltageRange(out min, out max, (ushort)2);
+                    device.getAnalogOutputVoltageRange(out min, out max, outputid);
 
                     Common.FireActionOnUI(() =>
                     {
@@ -2357,8 +2359,7 @@ namespace Powermeter
         /// <param name="attenuation">Attenuation value that should be set.</param>
         public virtual void SetAttenuation(double attenuation)
         {
-            // The device write is queued and always addresses channel 1, regardless of this
-            // sensor's ChannelIndex.
+            // The device write is queued and addresses this sensor's ChannelIndex.
             Attenuation.Value = attenuation;
             PowerMeter.actionQueue.Enqueue(
                 () =>
@@ -2367,7 +2368,7 @@ namespace Powermeter
                     // Cached ranges include the attenuation factor, so they are dropped before the
                     // new value is sent.
                     MeasurementValueRangesForCompute.Clear();
-                    device?.setAttenuation(attenuation, (ushort)1);
+                    device?.setAttenuation(attenuation, ChannelIndex);
                     updateSettings();
                 });
         }
