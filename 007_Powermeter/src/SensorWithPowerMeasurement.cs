@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -282,7 +283,7 @@ namespace Powermeter
                     Thorlabs.PMGUI.BaseDevice.Common.FireAsyncActionOnUI(() =>
                     {
                         double valVis;
-                        if (double.TryParse(resp.ToString(), out valVis))
+                        if (double.TryParse(resp.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out valVis))
                         {
                             this.HeadTemperatureCelsius = Math.Round(valVis, 3);
                             // Celsius to Fahrenheit. For example, 25 °C gives 9·25/5 + 32 = 77 °F.
