@@ -103,8 +103,7 @@ namespace Powermeter
             else if (powerMeter is PM103)
             {
                 // PM103 gets no default selection here, so AdapterType stays null until
-                // SetAdapterType or the user sets it, and the OldAdapterType assignment below
-                // reads Key from null.
+                // SetAdapterType or the user sets it, and OldAdapterType stays empty.
                 AdapterTypes.Add(new KeyDouble() { Key = "Photodiode", Value = 1 });
                 AdapterTypes.Add(new KeyDouble() { Key = "Pyro", Value = 3 });
             }
@@ -129,7 +128,7 @@ namespace Powermeter
 
             ThermopileResponsivity = new LimitedDouble();
             Wavelength = new LimitedDouble();
-            OldAdapterType = AdapterType.Key;
+            OldAdapterType = AdapterType?.Key ?? string.Empty;
         }
         #endregion Constructor
 
