@@ -127,7 +127,10 @@ namespace Powermeter
         /// <returns>A boolean corresponding to the status of the initialization.</returns>
         public override bool InitializeSensor(ushort channel = 1)
         {
-            this.InitSensor(this.ResourceName);
+            if (!this.InitSensor(this.ResourceName))
+            {
+                return false;
+            }
             // Listed as channel 1's sensor, as PMDevice's InitializeSensor and InitializeAllSensors list a real one.
             this.SensorList.Clear();
             this.SensorList.Add(this.Sensor);
