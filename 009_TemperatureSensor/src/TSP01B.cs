@@ -590,7 +590,7 @@ namespace TemperatureSensor
                     int.TryParse(vitems[1], out minor);
                     int revision;
                     int.TryParse(vitems[2], out revision);
-                    SupportHeater = major >= 1 && minor >= 1 && revision >= 0;
+                    SupportHeater = major > 1 || (major == 1 && minor >= 1 && revision >= 0);
                     return;
                 }
             }
