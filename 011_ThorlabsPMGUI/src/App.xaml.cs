@@ -88,13 +88,15 @@ namespace Thorlabs.PMGUI
 
                     bootstrapper.Container.Resolve<DeviceManager>().GetCommandLineInfo();
                 }
-                catch
+                catch (Exception ex)
                 {
                     splashScreen?.Dispatcher.Invoke(new Action(() =>
                     {
                         Dispatcher.CurrentDispatcher.InvokeShutdown();
                         splashScreen.Close();
                     }));
+                    MessageBox.Show(ex.ToString(), "Startup error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    Shutdown();
                     return;
                 }
             }
