@@ -58,6 +58,31 @@ namespace PMGUI.Tests
         }
 
         [Fact]
+        public void AnUnreadableSettingsFileIsReleasedSoTheNextSaveReplacesIt()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, "<ArrayOfAnyType>");
+                var events = new EventAggregator();
+                var manager = new SettingsManager(events, new Messenger());
+                manager.LoadSettings(path);
+                events.GetEvent<SaveSettings>().Publish(Setting("Dev1", 4));
+                manager.SaveSettings();
+
+                var nextStart = new EventAggregator();
+                object loaded = null;
+                nextStart.GetEvent<UpdateSettings>().Subscribe(payload => loaded = payload);
+                new SettingsManager(nextStart, new Messenger()).LoadSettings(path);
+                Assert.Equal(new[] { 4 }, Assert.IsType<List<object>>(loaded).Cast<StartTestSettings>().Select(s => s.Value));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void ARequestGetsTheEntryOfItsIdentifierOrTheNoneEntryOfItsType()
         {
             var events = new EventAggregator();

@@ -169,7 +169,15 @@ namespace Thorlabs.PMGUI.ViewModels
                     // arrays; their FullClassNameWithDll text gives the types for the second pass.
                     XmlSerializer getSetting = new XmlSerializer(serializableList.GetType());
                     TextReader tr = new StreamReader(path);
-                    var loadedList = getSetting.Deserialize(XmlReader.Create(tr, readerSettings)) as List<object>;
+                    List<object> loadedList;
+                    try
+                    {
+                        loadedList = getSetting.Deserialize(XmlReader.Create(tr, readerSettings)) as List<object>;
+                    }
+                    finally
+                    {
+                        tr.Close();
+                    }
 
                     if (loadedList != null)
                 {
@@ -203,8 +211,14 @@ namespace Thorlabs.PMGUI.ViewModels
                     StreamReader sr = new StreamReader(path);
 
                     serializableList.Clear();
-                    serializableList = serializer.Deserialize(XmlReader.Create(sr, readerSettings)) as List<object>;
-                    sr.Close();
+                    try
+                    {
+                        serializableList = serializer.Deserialize(XmlReader.Create(sr, readerSettings)) as List<object>;
+                    }
+                    finally
+                    {
+                        sr.Close();
+                    }
 
                     // The whole loaded list is published at once, whereas
                     // UpdateSettingRequestMethod publishes single entries.
