@@ -39,6 +39,24 @@ namespace PMGUI.Tests
         }
 
         [Fact]
+        public void ForceWriteOverALongerFileLeavesOnlyTheNewContent()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, new byte[4096]);
+            var file = new DFU_File(path, true);
+            byte[] payload = Encoding.ASCII.GetBytes(":00000001FF\r\n");
+            file.Write(payload, 0, payload.Length);
+            file.WriteSufix(0x1313, 0x80FE, 0x0130);
+            file.Close();
+
+            Assert.Equal(payload.Length + 16, (int)new FileInfo(path).Length);
+            var read = new DFU_File(path);
+            Assert.True(read.ReadSufix().IsValid);
+            read.Close();
+            File.Delete(path);
+        }
+
+        [Fact]
         public void DeviceExceptionCarriesTheDescriptionOfItsCode()
         {
             Assert.Equal("Could not find any DFU device with given PID/VID (VISA text)",

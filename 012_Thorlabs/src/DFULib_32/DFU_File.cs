@@ -127,9 +127,9 @@ namespace Thorlabs.DFULib_32
             {
                 FInfo = null;
                 WriteCRC = new ANSI_X366_CRC();
-                // OpenOrCreate does not truncate, so an existing longer file keeps its old bytes
-                // past whatever is written.
-                DFU_FileStream = File.Open(path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None);
+                // Create truncates an existing file, so no old bytes remain past whatever is
+                // written.
+                DFU_FileStream = File.Open(path, FileMode.Create, FileAccess.Write, FileShare.None);
             }
             Path = path;
         }
