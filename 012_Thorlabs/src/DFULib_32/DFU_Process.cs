@@ -274,9 +274,9 @@ namespace Thorlabs.DFULib_32
                                 if ((this.VID == 0 || this.VID == device_vid) && (this.PID == 0 || this.PID == device_pid))
                                 {
                                     // As in FindDFU_ModeDevices, the handler gets a device that is
-                                    // closed once the loop moves on or ends. Only the last one is
-                                    // closed by the finally block. Devices matched earlier are not
-                                    // closed here.
+                                    // closed once the loop moves on or ends. Each device is closed
+                                    // at the end of its iteration, or by the finally block if the
+                                    // loop is left early.
                                     this.Issuer.OnFoundDFURuntimeDevice(device_pid, device_vid, device);
                                 }
                             }
@@ -287,6 +287,9 @@ namespace Thorlabs.DFULib_32
                                     this.Issuer.OnFoundDFURuntimeDevice(device_pid, device_vid, device);
                                 }
                             }
+
+                            device.Close();
+                            device = null;
                         }
                     }
                     finally
@@ -328,6 +331,9 @@ namespace Thorlabs.DFULib_32
                             device.Detach(0);
 
                             resetIssued = true;
+
+                            device.Close();
+                            device = null;
                         }
                     }
                     finally
