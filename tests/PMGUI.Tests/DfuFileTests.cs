@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Thorlabs.DFULib_32;
 using Thorlabs.HexLib_32;
@@ -86,6 +88,22 @@ namespace PMGUI.Tests
             using (FileStream s = HexFile(":020000021000EC\r\n:0400100001020304E2\r\n:00000001FF\r\n"))
             using (var reader = new IntelHEX_Reader(s))
                 Assert.Equal(new byte[] { 2, 3 }, reader.ReadHexFile(0x10011, 2));
+        }
+
+        [Fact]
+        public void IntelHexReadsLongRecordsHighLinearAddressesAndRangesEndingAtTheLastByte()
+        {
+            using (FileStream s = HexFile(":0400000001020304F2\r\n:00000001FF\r\n"))
+            using (var reader = new IntelHEX_Reader(s))
+                Assert.Equal(new byte[] { 3, 4 }, reader.ReadHexFile(2, 2));
+            using (FileStream s = HexFile(":0200000480007A\r\n:0400000001020304F2\r\n:00000001FF\r\n"))
+            using (var reader = new IntelHEX_Reader(s))
+                Assert.Equal(new byte[] { 2, 3 }, reader.ReadHexFile(0x80000001, 2));
+            byte[] record = new byte[] { 128, 0, 0, 0 }.Concat(Enumerable.Range(0, 128).Select(i => (byte)i)).ToArray();
+            string line = ":" + BitConverter.ToString(record).Replace("-", "") + ((byte)-record.Sum(b => b)).ToString("X2") + "\r\n";
+            using (FileStream s = HexFile(line + ":00000001FF\r\n"))
+            using (var reader = new IntelHEX_Reader(s))
+                Assert.Equal(new byte[] { 120, 121, 122, 123 }, reader.ReadHexFile(120, 4));
         }
 
         [Fact]

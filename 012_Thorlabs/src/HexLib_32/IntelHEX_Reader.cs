@@ -36,9 +36,9 @@ namespace Thorlabs.HexLib_32
         public IntelHEX_Reader(FileStream stream) : base(stream)
         {
             this.UpperAddressBytes = 0;
-            // Holds the data bytes of the current record; bytes beyond 100 are checksummed but not
-            // stored.
-            this.RecordData = new byte[100];
+            // Holds the data bytes of the current record; the one-byte length field allows at most
+            // 255.
+            this.RecordData = new byte[256];
             this.ResultIndex = 0;
             this.FoundStart = false;
             this.HexByteBuf = new char[5];
@@ -60,7 +60,7 @@ namespace Thorlabs.HexLib_32
                             throw new HEX_ReaderException(HEX_ReaderException.Code.INV_RECORT_FORMAT, line);
                         }
                         // Linear: 0x0800 becomes base 0x08000000.
-                        UpperAddressBytes = (ulong)((((RecordData[0] << 8) | RecordData[1])) << 16);
+                        UpperAddressBytes = ((ulong)((RecordData[0] << 8) | RecordData[1])) << 16;
                         break;
                     }
 
@@ -89,7 +89,7 @@ namespace Thorlabs.HexLib_32
                             FoundStart = true;
                             // Range also ends inside this record; the copy is limited to length
                             // bytes.
-                            if (((start + length) >= str) && (start + length) < (str + record.Length))
+                            if (((start + length) >= str) && (start + length) <= (str + record.Length))
                             {
                                 copyLength = length;
                                 finish = true;
