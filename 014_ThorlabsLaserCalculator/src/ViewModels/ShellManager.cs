@@ -54,9 +54,17 @@ namespace Thorlabs.LaserCalculator.ViewModels
             }
 
             // Opening a StreamWriter on the path truncates the file to zero length; if the try
-            // block failed, logFilePath may still be the folder path and this throws.
-            var w = new StreamWriter(logFilePath);
-            w.Close();
+            // block failed, logFilePath may still be the folder path and opening it throws, which
+            // is caught here.
+            try
+            {
+                var w = new StreamWriter(logFilePath);
+                w.Close();
+            }
+            catch (Exception e)
+            {
+                logger.Log(e.Message, Category.Debug, Priority.None);
+            }
 
             // The callback is set last so that messages logged during setup do not write to a file
             // that is not ready yet.

@@ -99,12 +99,20 @@ namespace Thorlabs.PMScriptWriter.ViewModels
                 logger.Log(ex.Message, Category.Debug, Priority.None);
             }
 
-            // This runs even when setup above failed, so the path may still be the folder itself,
-            // and a failure here is not caught.
-            new StreamWriter(logFilePath).Close();
-            // Only now do log calls also append to the file, so messages logged earlier in the
-            // constructor reach only the logger's default handling.
-            logger.Callback = Log;
+            // When setup above failed, the path may still be the folder itself; then opening it
+            // throws, no callback is set and later log calls reach only the logger's default
+            // handling.
+            try
+            {
+                new StreamWriter(logFilePath).Close();
+                // Only now do log calls also append to the file, so messages logged earlier in the
+                // constructor reach only the logger's default handling.
+                logger.Callback = Log;
+            }
+            catch (Exception ex)
+            {
+                logger.Log(ex.Message, Category.Debug, Priority.None);
+            }
 
             try
             {
