@@ -469,11 +469,16 @@ namespace Thorlabs.LaserCalculator.Views
                     // Value is too high
                     viewModel.PowerWatt2Input = currentValue.ToString("G5", numbInfo).ToLower();
                 }
+                else if (viewModel.PowerWatt2Input.ToLower().Contains('e'))
+                {
+                    // Input in exponent form keeps its significant digits, so small powers are
+                    // not rounded away.
+                    viewModel.PowerWatt2Input = currentValue.ToString("G5", numbInfo).ToLower();
+                }
                 else
                 {
-                    // Values up to 1000 are written with two decimals and no exponent, so after
-                    // this the buttons step by 1. Stepping "1e-3" down gives -0.999, which is
-                    // written as "-1.00".
+                    // Other values up to 1000 are written with two decimals and no exponent, so
+                    // after this the buttons step by 1.
                     viewModel.PowerWatt2Input = currentValue.ToString("F2", numbInfo);
                 }
 
@@ -507,6 +512,10 @@ namespace Thorlabs.LaserCalculator.Views
                 if (currentValue > 1000)
                 {
                     // Value is too high
+                    viewModel.PowerWatt2Input = currentValue.ToString("G5", numbInfo).ToLower();
+                }
+                else if (viewModel.PowerWatt2Input.ToLower().Contains('e'))
+                {
                     viewModel.PowerWatt2Input = currentValue.ToString("G5", numbInfo).ToLower();
                 }
                 else
@@ -595,6 +604,10 @@ namespace Thorlabs.LaserCalculator.Views
                     // Value is too high
                     viewModel.PhotonFluxInput = currentValue.ToString("G5", numbInfo).ToLower();
                 }
+                else if (viewModel.PhotonFluxInput.ToLower().Contains('e'))
+                {
+                    viewModel.PhotonFluxInput = currentValue.ToString("G5", numbInfo).ToLower();
+                }
                 else
                 {
                     viewModel.PhotonFluxInput = currentValue.ToString("F2", numbInfo);
@@ -628,6 +641,10 @@ namespace Thorlabs.LaserCalculator.Views
                 if (currentValue > 1000)
                 {
                     // Value is too high
+                    viewModel.PhotonFluxInput = currentValue.ToString("G5", numbInfo).ToLower();
+                }
+                else if (viewModel.PhotonFluxInput.ToLower().Contains('e'))
+                {
                     viewModel.PhotonFluxInput = currentValue.ToString("G5", numbInfo).ToLower();
                 }
                 else
