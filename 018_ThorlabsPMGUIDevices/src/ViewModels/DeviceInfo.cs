@@ -533,6 +533,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
                         // retries through NI-VISA. If that also throws, the outer handler reports
                         // the terminal closed.
                         logger.SaveOnLogfile(e.ToString());
+                        tlVisaDev?.Dispose();
                         tlVisaDev = null;
                         // Try to open it as NI-Visa
                         var rmSession = new ResourceManager();
