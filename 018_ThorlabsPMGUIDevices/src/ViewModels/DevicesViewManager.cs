@@ -1210,10 +1210,10 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
                         cmd = string.Format("SENS{0}:CORR:POW:PDI:RESP?", channelNumber);
                     WriteRaw(device, cmd + " MIN");
                     minText = ReadRaw(device);
-                    Double minReponsivity = System.Convert.ToDouble(minText);
+                    Double minReponsivity = System.Convert.ToDouble(minText, System.Globalization.CultureInfo.InvariantCulture);
                     WriteRaw(device, cmd + " MAX");
                     maxText = ReadRaw(device);
-                    Double maxReponsivity = System.Convert.ToDouble(maxText);
+                    Double maxReponsivity = System.Convert.ToDouble(maxText, System.Globalization.CultureInfo.InvariantCulture);
 
                     //A/W
                     minReponsivity = minReponsivity < 0.001 ? 0.001 : minReponsivity;
@@ -1233,10 +1233,10 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
                         cmd = string.Format("SENS{0}:CORR:POW:THER:RESP?", channelNumber);
                     WriteRaw(device, cmd + " MIN");
                     minText = ReadRaw(device);
-                    Double minReponsivity = System.Convert.ToDouble(minText);
+                    Double minReponsivity = System.Convert.ToDouble(minText, System.Globalization.CultureInfo.InvariantCulture);
                     WriteRaw(device, cmd + " MAX");
                     maxText = ReadRaw(device);
-                    Double maxReponsivity = System.Convert.ToDouble(maxText);
+                    Double maxReponsivity = System.Convert.ToDouble(maxText, System.Globalization.CultureInfo.InvariantCulture);
 
                     //V/W
                     minReponsivity = minReponsivity < 0.001 ? 0.001 : minReponsivity;
@@ -1254,10 +1254,10 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
                         cmd = string.Format("SENS{0}:CORR:ENER:PYRO:RESP?", channelNumber);
                     WriteRaw(device, cmd + " MIN");
                     minText = ReadRaw(device);
-                    Double minReponsivity = System.Convert.ToDouble(minText);
+                    Double minReponsivity = System.Convert.ToDouble(minText, System.Globalization.CultureInfo.InvariantCulture);
                     WriteRaw(device, cmd + " MAX");
                     maxText = ReadRaw(device);
-                    Double maxReponsivity = System.Convert.ToDouble(maxText);
+                    Double maxReponsivity = System.Convert.ToDouble(maxText, System.Globalization.CultureInfo.InvariantCulture);
 
                     //V/J
                     minReponsivity = minReponsivity < 0.001 ? 0.001 : minReponsivity;
@@ -1322,6 +1322,8 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
             #endregion
             try
             {
+                string[] resrcParts = resrceName.Split(new char[] { ';' });
+                resrceName = resrcParts[0];
                 device = new(resrceName, 0, 2500);
                 info.HasSensor = false;
                 info.SensorName = LocalizationProvider.GetLocalizedValue("NoSensorConnected");
@@ -1337,13 +1339,11 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
                     device.SetAttribute(TLVisaConstants.VI_ATTR_TERMCHAR_EN, (uint)1);
                     string password = "";
                     // Network resources may carry a key after ';' as "<resource>;<key>". The part
-                    // before ';' is what is opened next time; the key goes into the hostname
+                    // before ';' is what is opened; the key goes into the hostname
                     // attribute, or 0 when it is empty.
-                    if (resrceName.Contains(";"))
+                    if (resrcParts.Length > 1)
                     {
-                        string[] parts = resrceName.Split(new char[] { ';' });
-                        resrceName = parts[0];
-                        password = parts[1];
+                        password = resrcParts[1];
                         if (password == string.Empty)
                         {
                             device.SetAttribute(TLVisaConstants.VI_ATTR_TCPIP_HOSTNAME, (uint)0);
@@ -2312,7 +2312,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
                                 {
                                     if (!String.IsNullOrEmpty((vsDev as Powermeter.PMDevice).SensorName))
                                         sensorType = (vsDev as Powermeter.PMDevice).SensorName;
-                                    else
+                                    else if ((vsDev as Powermeter.PMDevice).Sensor is not null)
                                         sensorType = (vsDev as Powermeter.PMDevice).Sensor.Name;
                                 }
 
