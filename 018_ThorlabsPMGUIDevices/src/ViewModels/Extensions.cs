@@ -14,7 +14,7 @@ namespace Thorlabs.PMGUI.Devices.ViewModels
             {
                 // Each Move raises a move notification, so bound views shift items instead of
                 // resetting.
-                collection.Move(collection.IndexOf(items[i]), i);
+                collection.Move(collection.Skip(i).ToList().IndexOf(items[i]) + i, i);
             }
         }
     }
