@@ -661,9 +661,8 @@ namespace Thorlabs.PMGUI.Devices.Views
 		}
 		private void MoveDown(object sender, RoutedEventArgs e)
 		{
-			// With nothing selected, SelectedIndex is -1 and passes this check, which then makes
-			// the Source indexer throw.
-			if (sender is Button && PopupSpecialControl != null && PopupSpecialControl.IsOpen && ActualView.SelectedIndex < Source.Count - 1)
+			// Runs only while the popup is open and an entry other than the last is selected.
+			if (sender is Button && PopupSpecialControl != null && PopupSpecialControl.IsOpen && ActualView.SelectedIndex >= 0 && ActualView.SelectedIndex < Source.Count - 1)
 			{
 				BindKeyDouble d = Source[ActualView.SelectedIndex];
 				int selectedIndex = ActualView.SelectedIndex;
