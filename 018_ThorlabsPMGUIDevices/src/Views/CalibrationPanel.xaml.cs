@@ -330,8 +330,11 @@ namespace Thorlabs.PMGUI.Devices.Views
                     this.ClosePanel();
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                this.WaitPanel.Visibility = Visibility.Collapsed;
+                this.logger?.SaveOnLogfile("apply calibration failed: " + ex.Message);
+                MessageBox.Show(System.Windows.Application.Current.MainWindow, ex.Message, "Optical Parameter Monitor", MessageBoxButton.OK, MessageBoxImage.Hand);
             }
         }
 
