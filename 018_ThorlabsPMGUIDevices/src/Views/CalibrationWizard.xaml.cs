@@ -457,7 +457,7 @@ namespace Thorlabs.PMGUI.Devices.Views
             {
                 if (actualStep.Index == WizardSteps[i].Index)
                 {
-                    tempStep = i - 1;
+                    tempStep = Math.Max(i - 1, 0);
                     break;
                 }
             }
@@ -896,7 +896,7 @@ namespace Thorlabs.PMGUI.Devices.Views
         {
             var xamRefInput = sender as XamNumericInput;
 
-            if (xamRefInput != null && actualStep != null)
+            if (xamRefInput?.Value != null && actualStep != null)
                 actualStep.Reference = (double)xamRefInput.Value;
         }
 
@@ -1147,6 +1147,7 @@ namespace Thorlabs.PMGUI.Devices.Views
             if (WavesAndCorrFactors.Count == 0)
             {
                 factor = 1f;
+                actualUsedCorrectionFactor = factor;
                 return;
             }
 
@@ -1229,7 +1230,7 @@ namespace Thorlabs.PMGUI.Devices.Views
 
             if (this.ImgPass != null && this.Message != null && this.correctionFactorDisplay != null && actualStep != null && actualStep.IsValid && actualStep.Index > 2 && actualStep.Index < 11)
             {
-                if (actualStep.Wavelength == (double)wavelenghtInput.Value)
+                if (wavelenghtInput.Value == null || actualStep.Wavelength == (double)wavelenghtInput.Value)
                     return;
 
                 actualStep.CorrectionFactor = 0;
@@ -1254,7 +1255,7 @@ namespace Thorlabs.PMGUI.Devices.Views
 
             if (this.ImgPass != null && this.Message != null && this.correctionFactorDisplay != null && actualStep != null && actualStep.IsValid && actualStep.Index > 2 && actualStep.Index < 11)
             {
-                if (actualStep.CorrectionFactor == (double)referenceInput.Value)
+                if (referenceInput.Value == null || actualStep.CorrectionFactor == (double)referenceInput.Value)
                     return;
 
                 actualStep.CorrectionFactor = 0;
