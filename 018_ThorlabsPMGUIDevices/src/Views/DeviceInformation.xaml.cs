@@ -938,9 +938,17 @@ namespace Thorlabs.PMGUI.Devices.Views
                 {
                     btn.IsEnabled = false;
                 }
+                var terminalDev = actualTerminalDev;
                 Task.Run(() =>
                 {
-                    actualTerminalDev.Disconnect();
+                    try
+                    {
+                        terminalDev.Disconnect();
+                    }
+                    catch (Exception ex)
+                    {
+                        viewModel.GetLogger().SaveOnLogfile("Close terminal: " + ex.ToString());
+                    }
                     Application.Current?.Dispatcher.Invoke(() =>
                     {
                         if (btn != null)
