@@ -96,6 +96,11 @@ namespace Thorlabs.PMGUI.Help.Views
                 return;
             }
             semaphore.Release();
+            if (args.Error != null)
+            {
+                logger.SaveOnLogfile(args.Error.ToString());
+                return;
+            }
             if (extension.Equals(".zip"))
             {
                 //Extract and Start EXE
