@@ -235,8 +235,8 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                         {
                             // If the minimum lies below its lower multiple of ten, it moves down
                             // by the whole distance plus one. After that, values in (0,5) snap to
-                            // 0, negatives are kept, and other values drop to a multiple of 5. For
-                            // example 23.7 becomes 20.
+                            // 0, negatives are rounded down to a whole number, and other values
+                            // drop to a multiple of 5. For example 23.7 becomes 20.
                             double tmpMinY = Math.Floor(minYRound / 10.0) * 10.0;
                             if (minYRound < tmpMinY)
                             {
@@ -253,7 +253,7 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                             }
                             else if (minYRound < 0)
                             {
-                                tmp = minYRound;
+                                tmp = Math.Floor(minYRound);
                             }
                             else
                             {
@@ -362,6 +362,10 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                             {
                                 mod = (tmp + 10) / 100.0;
                             }
+                            else
+                            {
+                                mod = mod / 100.0;
+                            }
 
                             tmpMinX += mod;
                         }
@@ -382,6 +386,10 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                             if (mod > tmp)
                             {
                                 mod = (tmp + 10) / 100.0;
+                            }
+                            else
+                            {
+                                mod = mod / 100.0;
                             }
 
                             tmpMaxX += mod;
@@ -855,10 +863,9 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                                     val2 = Double.NaN;
                                 }
 
-                                // Unlike the other uncompressed cases, two-channel rows are only
-                                // collected into the list here. No averaged pair is built for them
-                                // in this branch.
-                                timeValue2Pairs.Add(new Tuple<float, double, double>(lastMilliseconds, val1, val2));
+                                // As in the other uncompressed cases, each two-channel row becomes
+                                // one chart point in this branch.
+                                avgTimeValue2Pair = new Tuple<double, double, double>(lastMilliseconds, val1, val2);
                             }
                             else if (results.Length == 4 && hasPositionData)
                             {
@@ -980,7 +987,7 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                     }
                     else if (minYRound < 0)
                     {
-                        tmp1 = minYRound;
+                        tmp1 = Math.Floor(minYRound);
                     }
                     else
                     {
@@ -1146,6 +1153,10 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
                     if (mod > tmp)
                     {
                         mod = (tmp + 10) / 100.0;
+                    }
+                    else
+                    {
+                        mod = mod / 100.0;
                     }
 
                     tmpMaxX += mod;
