@@ -1442,9 +1442,9 @@ namespace Thorlabs.PMGUI.LoadedData.ViewModels
             }
             else
             {
-                // A lowercase "m" is taken to mean a month-name date such as "Jan 5 2024 3:04:05
+                // Any letter is taken to mean a month-name date such as "Jan 5 2024 3:04:05
                 // PM". Otherwise the day-first dotted format is used.
-                if (date.Contains('m'))
+                if (date.Any(char.IsLetter))
                 {
                     return DateTime.ParseExact(date, "MMM d yyyy h:mm:ss tt", CultureInfo.InvariantCulture);
                 }
