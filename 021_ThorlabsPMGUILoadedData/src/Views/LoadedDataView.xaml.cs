@@ -2753,7 +2753,7 @@ namespace Thorlabs.PMGUI.LoadedData.Views
                             }
                             if (e.NewRange.Maximum == 1)
                             {
-                                UpdateChartRectWindow(1 - newXBond, ChartOne.ActualWindowRect.Width, ChartOne.ActualWindowRect.Y, ChartOne.ActualWindowRect.Height);
+                                UpdateChartRectWindow(1 - newXBond, newXBond, ChartOne.ActualWindowRect.Y, ChartOne.ActualWindowRect.Height);
                             }
 
                             EnableChartsInteraction();
@@ -2805,11 +2805,11 @@ namespace Thorlabs.PMGUI.LoadedData.Views
 
                             if (e.NewRange.Minimum == 0)
                             {
-                                UpdateChartRectWindow(0, newWidth, ChartOne.ActualWindowRect.Y, ChartOne.ActualWindowRect.Height);
+                                UpdateChartRectWindow(0, newXWidth, ChartOne.ActualWindowRect.Y, ChartOne.ActualWindowRect.Height);
                             }
                             if (e.NewRange.Maximum == 1)
                             {
-                                UpdateChartRectWindow(1 - newWidth, newWidth, ChartOne.ActualWindowRect.Y, ChartOne.ActualWindowRect.Height);
+                                UpdateChartRectWindow(1 - newXWidth, newXWidth, ChartOne.ActualWindowRect.Y, ChartOne.ActualWindowRect.Height);
                             }
 
                             EnableChartsInteraction();
