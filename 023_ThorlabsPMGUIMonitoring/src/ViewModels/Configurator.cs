@@ -231,6 +231,7 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
                             DeviceName = availableMeasurement.DeviceName,
                             ParameterName = settings[i].ParameterName,
                             NameShownInGUI = nameShown,
+                            DeviceMode = settings[i].DeviceMode,
                             Unit = unit,
                             IsSelected = false
                         });
@@ -261,6 +262,7 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
                             DeviceName = availableMeasurement.DeviceName,
                             ParameterName = settings[i].ParameterName,
                             NameShownInGUI = nameShownInGUI,
+                            DeviceMode = settings[i].DeviceMode,
                             Unit = unit,
                             IsSelected = false
                         });
@@ -297,7 +299,19 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
                             else
                             {
                                 availMeasurm.DeviceMode = regNames[i].DeviceMode;
-                                availMeasurm.NameShownInGUI = LocalizationProvider.GetLocalizedValue(regNames[i].DeviceMode + regNames[i].ParameterName);
+                                string parameter = regNames[i].ParameterName;
+                                if (parameter.Contains("CH") && !availMeasurm.DeviceName.Contains("TSP"))
+                                {
+                                    availMeasurm.NameShownInGUI = parameter.Substring(0, 3) + " " + LocalizationProvider.GetLocalizedValue(regNames[i].DeviceMode + parameter.Substring(3));
+                                }
+                                else
+                                {
+                                    availMeasurm.NameShownInGUI = LocalizationProvider.GetLocalizedValue(regNames[i].DeviceMode + parameter);
+                                    if (string.IsNullOrEmpty(availMeasurm.NameShownInGUI))
+                                    {
+                                        availMeasurm.NameShownInGUI = parameter;
+                                    }
+                                }
                             }
                             break;
                         }
