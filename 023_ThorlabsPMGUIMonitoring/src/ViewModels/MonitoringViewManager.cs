@@ -269,7 +269,7 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
 
         public void RemakeDisplayMeasurements(List<LookUpTableItem> information)
         {
-            if (ActualMonitoringInfo != null)
+            if (ActualMonitoringInfo != null && information != null)
             {
                 // The refresh is paused while the collection is cleared and rebuilt, and resumed
                 // at the end.
