@@ -325,7 +325,7 @@ namespace Thorlabs.PMGUI.SharedResources
                 return false;
             }
 
-            if (Data.Count == 0 && DataWithPos.Count == 0)
+            if (Data.Count == 0 && DataCHs.Count == 0 && DataWithPos.Count == 0)
             {
                 return false;
             }
@@ -337,6 +337,11 @@ namespace Thorlabs.PMGUI.SharedResources
             {
                 firstTime = Data.First().Item1;
                 secondTime = Data.Last().Item1;
+            }
+            else if (DataCHs.Count > 0)
+            {
+                firstTime = DataCHs.First().Item1;
+                secondTime = DataCHs.Last().Item1;
             }
             else if (DataWithPos.Count > 0)
             {
@@ -500,7 +505,7 @@ namespace Thorlabs.PMGUI.SharedResources
                 return false;
             }
 
-            if ((Data.Count == 0 && DataWithPos.Count == 0) || panRightCounter > 3)
+            if ((Data.Count == 0 && DataCHs.Count == 0 && DataWithPos.Count == 0) || panRightCounter > 3)
             {
                 return false;
             }
