@@ -2804,7 +2804,7 @@ namespace Powermeter
         /// <summary>
         /// Gets the  PNP device ID from the specified COM port identifier.
         /// </summary>
-        /// <param name="comportId">string with COM port id i.e. COM3</param>
+        /// <param name="comportId">string with COM port id i.e. 3</param>
         /// <returns>PNPDeviceID as string</returns>
         private string GetPNPDeviceID(string comportId)
         {
@@ -2816,9 +2816,9 @@ namespace Powermeter
                 foreach (ManagementObject queryObj in searcher.Get())
                 {
                     string caption = queryObj["Caption"].ToString();
-                    // The caption ends with the port in parentheses, so "5)" matches "(COM5)". It
-                    // would also match "(COM15)".
-                    if (!string.IsNullOrEmpty(caption) && caption.Contains(comportId + ")"))
+                    // The caption ends with the port in parentheses, so "COM5)" matches "(COM5)"
+                    // but not "(COM15)".
+                    if (!string.IsNullOrEmpty(caption) && caption.Contains("COM" + comportId + ")"))
                     {
                         pnpdeviceID = queryObj["PNPDeviceID"].ToString();
                         if (!string.IsNullOrEmpty(pnpdeviceID))

@@ -38,10 +38,10 @@ namespace Thorlabs.PMGUI.SharedResources
 			{
 				foreach (ManagementObject queryObj in searcher1.Get())
 				{
-					// A port matches when its Caption contains the id followed by ')', so id "3"
+					// A port matches when its Caption contains "COM", the id and ')', so id "3"
 					// matches "(COM3)". The first match wins, and "" is returned if no port
 					// matches.
-					if (queryObj["Caption"].ToString().Contains(comportId + ")"))
+					if (queryObj["Caption"].ToString().Contains("COM" + comportId + ")"))
 					{
 						return queryObj["PNPDeviceID"].ToString();
 					}
