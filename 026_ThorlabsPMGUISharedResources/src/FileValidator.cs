@@ -22,11 +22,11 @@ namespace Thorlabs.PMGUI.SharedResources {
             string fullPath = dirPath + @"\" + fileName + ".csv";
 
             // Max Path Length is 260. This includes the directory structure, the file name, and the extension
-            int dirLen = fullPath.Length - 5;
+            int dirLen = dirPath.Length;
             int extraCharForBackSlash = 1; // for the back slash, when constructing the full path
             int STRIP_NAME_EXTRA_CHAR = 11; // The strip image name is appended with extra 11 characters
             // With a 100-character dirPath and a 70-character fileName, fullPath is 175 long,
-            // dirLen is 170 and the sum is 170 + 1 + 70 + 11 = 252, so the path is accepted.
+            // dirLen is 100 and the sum is 100 + 1 + 70 + 11 = 182, so the path is accepted.
             if (dirLen + extraCharForBackSlash + fileName.Length + STRIP_NAME_EXTRA_CHAR > 260) // 260 is the max path length.
             {
                 logger.DisplayOnMessageBox(LocalizationProvider.GetLocalizedValue("PathTooLong"), true, Prism.Logging.Category.Warn);
