@@ -3751,7 +3751,7 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
 							 MaxRecordSamples = actualsettings.MaxRecordSamples;
 							 MaxRecordSeconds = actualsettings.MaxRecordSeconds;
 							 SelectedStopAcquisitioType = actualsettings.ActivateSamples;
-							 SelectedRecordStopAcquisitioType = actualsettings.ActivateSamples;
+							 SelectedRecordStopAcquisitioType = actualsettings.ActivateRecordSamples;
 							 ComputeIntervalUpdateDirect();
 						 }
 						 else
@@ -4892,13 +4892,14 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
                             DateTime time1 = this.LastMeasAndPositions.First().Item1;
                             int maxRecordPoints = 0;
                             double maxSecondsFounds = 0;
-                            // First pass sizes the window: it counts the samples from firstTime on
-                            // and keeps the time of the last one counted. The second pass stops
-                            // once it goes past that time.
+                            // First pass sizes the window: it counts the samples from firstTime to
+                            // secondTime, then past secondTime only while fewer than 5000 are
+                            // counted, and keeps the time of the last one counted. The second pass
+                            // stops once it goes past that time.
                             foreach (Tuple<DateTime, double, float, float> temp in this.LastMeasAndPositions)
                             {
                                 double refreshPower = (temp.Item1 - time1).TotalSeconds;
-                                if (refreshPower >= firstTime)
+                                if (refreshPower >= firstTime && refreshPower <= secondTime)
                                 {
                                     maxRecordPoints++;
                                     maxSecondsFounds = refreshPower;
@@ -5238,7 +5239,7 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
                             foreach (Tuple<DateTime, double> temp in this.LastMeasurements)
                             {
                                 double refreshPower = (temp.Item1 - time1).TotalSeconds;
-                                if (refreshPower >= firstTime)
+                                if (refreshPower >= firstTime && refreshPower <= secondTime)
                                 {
                                     maxRecordPoints++;
                                     maxSecondsFounds = refreshPower;
