@@ -189,7 +189,7 @@ namespace Thorlabs.PMGUI.SharedResources
 			},
 			new KeyString()
 			{
-				Key = 1,
+				Key = 2,
 				Value = "Time (s)",
 			},
 		};
@@ -334,6 +334,10 @@ namespace Thorlabs.PMGUI.SharedResources
 						this.IsFourQSensor = true;
 						this.UpdateAllStatisticRange = true;
 						this.IsPositionDataDisplayed = this.fourQSensor.DisplayMode;
+					}
+					else
+					{
+						this.IsFourQSensor = false;
 					}
 				}
 			}
