@@ -1134,7 +1134,7 @@ namespace Thorlabs.PMGUI.TSPgraph.ViewModels
 
                 if (LastMeasurements.Count > 0)
                 {
-                    EllapsedTime = LastMeasurements[0].Item1 - LastMeasurements[LastMeasurements.Count - 1].Item1;
+                    EllapsedTime = LastMeasurements[LastMeasurements.Count - 1].Item1 - LastMeasurements[0].Item1;
                 }
 
 
