@@ -457,12 +457,14 @@ namespace Thorlabs.PMGUI.Tuning.ViewModels {
                 return;
             }
             if (powerMeter.Sensor is Powermeter.FourQuadrant) {
+                if (fourQSensor != powerMeter.Sensor) {
+                    this.oldIDisplayMode = powerMeter.Sensor.DisplayMode;
+                }
                 fourQSensor = powerMeter.Sensor as Powermeter.FourQuadrant;
                 maxPixelPos = 6;
                 if (this.ZoomIn) {
                     maxPixelPos = 1;
                 }
-                this.oldIDisplayMode = powerMeter.Sensor.DisplayMode;
             }
             else {
                 fourQSensor = null;
