@@ -526,6 +526,7 @@ namespace Thorlabs.TLPM_32.Interop
 				else
 				{
 					PInvokePM100D.close(_handlePM100D);
+					_handlePM100D = new HandleRef(null, IntPtr.Zero);
 				}
 				// The TLPM handle is cleared in both modes so later calls cannot reach a closed
 				// session.
