@@ -626,9 +626,9 @@ namespace Thorlabs.TLPMX_32.Interop
             else
             {
                 // The older driver has no channel argument and exposes the two AUX inputs as
-                // separate calls, so channel 0 and channel 2 both read AD0 and every other value,
-                // including 1 and out-of-range numbers, reads AD1.
-                if (Channel == 0 || Channel == 2)
+                // separate calls, so channel 0 and channel 1 both read AD0 and every other value,
+                // including 2 and out-of-range numbers, reads AD1.
+                if (Channel == 0 || Channel == 1)
                     ret = PInvokePM100D.measAuxAD0(_handle, out Voltage);
                 else
                     ret = PInvokePM100D.measAuxAD1(_handle, out Voltage);
