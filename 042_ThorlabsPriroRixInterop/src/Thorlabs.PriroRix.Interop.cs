@@ -39,6 +39,8 @@ namespace Thorlabs.PriroRix.Interop
                 this._handleRM = new HandleRef(this, handleRM);
             }
 
+            this._disposed = false;
+
             IntPtr handle;
             // The session is opened through the resource manager. The new handle is stored before
             // the status check, so the field is replaced even when the open fails.
@@ -46,8 +48,8 @@ namespace Thorlabs.PriroRix.Interop
             this._handle = new HandleRef(this, handle);
             PInvoke.TestForError(this._handle, retVal);
 
-            // Reached only when the open succeeded or returned a warning. From here on, Dispose
-            // closes both handles.
+            // Reached only when the open succeeded or returned a warning. Dispose closes both
+            // handles.
             this._disposed = false;
         }
 
@@ -87,7 +89,8 @@ namespace Thorlabs.PriroRix.Interop
                 IntPtr viList;
                 // The search writes the first matching descriptor into desc and returns the total
                 // match count, plus a find-list handle used for the remaining descriptors.
-                PInvoke.TL_viFindRsrc(this._handleRM, expresionToFind, out viList, out countDevices, desc);
+                int retVal = PInvoke.TL_viFindRsrc(this._handleRM, expresionToFind, out viList, out countDevices, desc);
+                PInvoke.TestForError(this._handleRM, retVal);
 
                 // With no match, no descriptor is added and the empty list is returned.
                 if (countDevices == 0)
@@ -159,7 +162,8 @@ namespace Thorlabs.PriroRix.Interop
                 StringBuilder desc = new StringBuilder(256);
                 IntPtr viList;
                 // Only the count is used. The first descriptor written into desc is discarded.
-                PInvoke.TL_viFindRsrc(this._handleRM, expresionToFind, out viList, out countDevices, desc);
+                int retVal = PInvoke.TL_viFindRsrc(this._handleRM, expresionToFind, out viList, out countDevices, desc);
+                PInvoke.TestForError(this._handleRM, retVal);
             }
             catch (ExternalException e)
             {
@@ -496,8 +500,9 @@ namespace Thorlabs.PriroRix.Interop
         /// </summary>
         private HandleRef _handle;
         /// <summary>
-        /// Starts true and is cleared only at the end of a constructor or Open. If the open step
-        /// throws before that point, Dispose and the finalizer close nothing. Field initializers
+        /// Starts true. The session constructor clears it once the resource manager is open; the
+        /// other constructor and Open clear it at the end, and if their open step throws before
+        /// that point, Dispose and the finalizer close nothing. Field initializers
         /// run before the constructor body.
         /// </summary>
         private bool _disposed = true;
