@@ -42,7 +42,7 @@ namespace Powermeter
 
     public FourQPM5020(PMDevice powerMeter, TLPMX device, ushort chIndex, IMessenger logger) : base(powerMeter, device, chIndex, logger)
     {
-      this.AnalogVoltageValue = (LimitedDoubleData) null;
+      this.AnalogVoltageValue = null;
       this.MaxOutputSource = new ObservableCollection<KeyDouble>();
       this.MaxOutputSource.Add(new KeyDouble()
       {

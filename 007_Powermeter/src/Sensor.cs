@@ -1742,7 +1742,7 @@ namespace Powermeter
             {
                 logger.DisplayOnStatusBar("BeamDiameterNaN", Prism.Logging.Category.Info);
                 logger.SaveOnLogfile(PowerMeter.CustomName + " : beam diameter is not valid, set to 1.0." + beamDiameter.ToString());
-                device?.setBeamDia((double)1.0, ChannelIndex);
+                device?.setBeamDia(1.0, ChannelIndex);
                 beamDiameter = GetBeamDiameterFromDevice((short)PowermeterFunctionLibrary.wavelengthIdentifier.TLPM_ATTR_SET_VAL);
             }
             BeamArea = Math.Pow(beamDiameter / 2, 2) * Math.PI;

@@ -30,8 +30,8 @@ namespace Powermeter
         /// Intended range of a user correction factor; nothing in this class checks values against
         /// it.
         /// </summary>
-        public double MinCorrectionFactor { get; } = (double)0.8;
-        public double MaxCorrectionFactor { get; } = (double)1.2;
+        public double MinCorrectionFactor { get; } = 0.8;
+        public double MaxCorrectionFactor { get; } = 1.2;
 
         #region Data
 

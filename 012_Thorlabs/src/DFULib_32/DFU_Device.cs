@@ -968,7 +968,7 @@ namespace Thorlabs.DFULib_32
       {
         // VISA status for a missing resource becomes NO_SUCH_DEVICE; everything unlisted becomes
         // GENERIC_ERR.
-        case unchecked((int)0xBFFF0011):
+        case (int)ViStatus.ERROR_RSRC_NFOUND:
           throw new DFU_DeviceException(DFU_DeviceException.Code.NO_SUCH_DEVICE, ex.Message);
         case unchecked((int)0xBFFF0200):
           throw new DFU_DeviceException(DFU_DeviceException.Code.ENDPOINT_STALL_ERR, ex.Message);

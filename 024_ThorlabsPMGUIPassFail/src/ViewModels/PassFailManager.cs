@@ -1102,8 +1102,8 @@ namespace Thorlabs.PMGUI.PassFail.ViewModels
             // position rather than the KeyString key.
             if (powerMeter.Sensor.MeasurementUnit == "dBm")
             {
-                LimitMinUnits.Add(new KeyString { Key = (int)3, Value = powerMeter.Sensor.MeasurementUnit });
-                LimitMaxUnits.Add(new KeyString { Key = (int)3, Value = powerMeter.Sensor.MeasurementUnit });
+                LimitMinUnits.Add(new KeyString { Key = 3, Value = powerMeter.Sensor.MeasurementUnit });
+                LimitMaxUnits.Add(new KeyString { Key = 3, Value = powerMeter.Sensor.MeasurementUnit });
                 SelectedLimitMinUnit = 0;
                 SelectedLimitMaxUnit = 0;
             }
@@ -1113,12 +1113,12 @@ namespace Thorlabs.PMGUI.PassFail.ViewModels
                 // case falls back to key 3.
                 if (selected_unit_min == -1)
                 {
-                    selected_unit_min = (int)3;
+                    selected_unit_min = 3;
                 }
 
                 if (selected_unit_max == -1)
                 {
-                    selected_unit_max = (int)3;
+                    selected_unit_max = 3;
                 }
 
                 // Only prefixes that have an abbreviation are offered. Each entry's key is the
