@@ -4898,16 +4898,16 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
                             // stops once it goes past that time.
                             foreach (Tuple<DateTime, double, float, float> temp in this.LastMeasAndPositions)
                             {
-                                double refreshPower = (temp.Item1 - time1).TotalSeconds;
-                                if (refreshPower >= firstTime && refreshPower <= secondTime)
+                                double secondsFromStart = (temp.Item1 - time1).TotalSeconds;
+                                if (secondsFromStart >= firstTime && secondsFromStart <= secondTime)
                                 {
                                     maxRecordPoints++;
-                                    maxSecondsFounds = refreshPower;
+                                    maxSecondsFounds = secondsFromStart;
                                 }
-                                else if (refreshPower > secondTime && maxRecordPoints < 5000)
+                                else if (secondsFromStart > secondTime && maxRecordPoints < 5000)
                                 {
                                     maxRecordPoints++;
-                                    maxSecondsFounds = refreshPower;
+                                    maxSecondsFounds = secondsFromStart;
                                 }
                                 else if (maxRecordPoints > 0)
                                 {
@@ -4952,8 +4952,8 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
                             this.CompressedDataPos.ClearWithoutNotify();
                             foreach (Tuple<DateTime, double, float, float> temp in this.LastMeasAndPositions)
                             {
-                                double refreshPower = (temp.Item1 - time1).TotalSeconds;
-                                if (refreshPower >= firstTime)
+                                double secondsFromStart = (temp.Item1 - time1).TotalSeconds;
+                                if (secondsFromStart >= firstTime)
                                 {
                                     double localMinLightpower = double.MaxValue;
                                     double localMaxLightpower = double.MinValue;
@@ -5087,7 +5087,7 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
                                     }
                                 }
 
-                                if (refreshPower > maxSecondsFounds)
+                                if (secondsFromStart > maxSecondsFounds)
                                 {
                                     break;
                                 }
@@ -5238,16 +5238,16 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
                             double maxSecondsFounds = 0;
                             foreach (Tuple<DateTime, double> temp in this.LastMeasurements)
                             {
-                                double refreshPower = (temp.Item1 - time1).TotalSeconds;
-                                if (refreshPower >= firstTime && refreshPower <= secondTime)
+                                double secondsFromStart = (temp.Item1 - time1).TotalSeconds;
+                                if (secondsFromStart >= firstTime && secondsFromStart <= secondTime)
                                 {
                                     maxRecordPoints++;
-                                    maxSecondsFounds = refreshPower;
+                                    maxSecondsFounds = secondsFromStart;
                                 }
-                                else if (refreshPower > secondTime && maxRecordPoints < 5000)
+                                else if (secondsFromStart > secondTime && maxRecordPoints < 5000)
                                 {
                                     maxRecordPoints++;
-                                    maxSecondsFounds = refreshPower;
+                                    maxSecondsFounds = secondsFromStart;
                                 }
                                 else if (maxRecordPoints > 0)
                                 {
@@ -5288,8 +5288,8 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
                             this.CompressedData.ClearWithoutNotify();
                             foreach (Tuple<DateTime, double> temp in this.LastMeasurements)
                             {
-                                double refreshPower = (temp.Item1 - time1).TotalSeconds;
-                                if (refreshPower >= firstTime)
+                                double secondsFromStart = (temp.Item1 - time1).TotalSeconds;
+                                if (secondsFromStart >= firstTime)
                                 {
                                     double localMinLightpower = double.MaxValue;
                                     double localMaxLightpower = double.MinValue;
@@ -5438,7 +5438,7 @@ out localMinXPos, out localMinYPos, out localMaxXPos, out localMaxYPos);
                                     }
                                 }
 
-                                if (refreshPower > maxSecondsFounds)
+                                if (secondsFromStart > maxSecondsFounds)
                                 {
                                     break;
                                 }
