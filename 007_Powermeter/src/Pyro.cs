@@ -124,7 +124,7 @@ namespace Powermeter
         public bool SupportsAutoRange { get; set; }
 
         // holds the time since a sample was received from a sensor
-        protected Stopwatch jn = new Stopwatch();
+        protected Stopwatch timeSinceLastSample = new Stopwatch();
 
         // holds the time since values for measurement were updated
         protected Stopwatch watchLoggingUpdate = new Stopwatch();
@@ -218,7 +218,7 @@ namespace Powermeter
                 this.AnalogResponsivityUnits.Add(new Tuple<string, double>("GV/J", 1E9));
             }
 
-            jn.Start(); // Start counting time
+            timeSinceLastSample.Start(); // Start counting time
 
             if (this.PowerMeter.IsSerialDevice)
             {
@@ -664,16 +664,16 @@ namespace Powermeter
 
                     this.logger.DisplayOnStatusBar("", Category.Info, "");
                     // Start counting time
-                    jn.Restart();
+                    timeSinceLastSample.Restart();
                 }
             }
             else
             {
                 // measurement invalid: no pulse data received for a while
-                if (jn.Elapsed.TotalSeconds >= 5)
+                if (timeSinceLastSample.Elapsed.TotalSeconds >= 5)
                 {
                     this.logger.DisplayOnStatusBar("PulseDataInvalid", Category.Warn, this.PowerMeter.CustomName);
-                    jn.Restart();
+                    timeSinceLastSample.Restart();
                 }
             }
 

@@ -243,15 +243,15 @@ namespace Powermeter
                     }
 
                     logger.DisplayOnStatusBar("", Prism.Logging.Category.Info, "");
-                    jn.Restart();
+                    timeSinceLastSample.Restart();
                 }
             }
             else
             {
-                if (jn.Elapsed.TotalSeconds >= 5)
+                if (timeSinceLastSample.Elapsed.TotalSeconds >= 5)
                 {
                     logger.DisplayOnStatusBar("PulseDataInvalid", Prism.Logging.Category.Warn, PowerMeter.CustomName);
-                    jn.Restart();
+                    timeSinceLastSample.Restart();
                 }
             }
             // Above both the voltage limit and the largest measurable value, the reading is shown

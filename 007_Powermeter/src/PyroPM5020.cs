@@ -387,17 +387,17 @@ namespace Powermeter
                     }
 
                     this.logger.DisplayOnStatusBar(string.Empty, Prism.Logging.Category.Info, new string[] { string.Empty });
-                    this.jn.Restart();
+                    this.timeSinceLastSample.Restart();
                 }
             }
             else
             {
                 // If no pulse arrives for 5 s a warning is shown, and it is repeated at most every
                 // 5 s.
-                if (this.jn.Elapsed.TotalSeconds >= 5)
+                if (this.timeSinceLastSample.Elapsed.TotalSeconds >= 5)
                 {
                     this.logger.DisplayOnStatusBar("PulseDataInvalid", Prism.Logging.Category.Warn, new string[] { this.PowerMeter.CustomName });
-                    this.jn.Restart();
+                    this.timeSinceLastSample.Restart();
                 }
             }
 
