@@ -84,12 +84,12 @@ namespace Powermeter
                 {
                     AdapterTypes.Add(new KeyDouble() { Key = "Thermal 4Q", Value = 4 });
                 }
+                AdapterType = AdapterTypes[1];
             }
             else
             {
                 AdapterTypes.Add(new KeyDouble() { Key = "Photodiode", Value = 1 });
                 AdapterTypes.Add(new KeyDouble() { Key = "Thermopile", Value = 2 });
-                AdapterType = AdapterTypes[1];
                 if (!(powerMeter is PM100A || powerMeter is PM101))
                 {
                     AdapterTypes.Add(new KeyDouble() { Key = "Pyro", Value = 3 });
