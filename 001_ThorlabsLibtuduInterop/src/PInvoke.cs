@@ -219,11 +219,11 @@ namespace Thorlabs.Libtudu.Interop
         {
             if (8 == Marshal.SizeOf(typeof(IntPtr)))
             {
-                return PInvoke_64.libtuduGetListFromListIdGuid(out pptuduDList, numDevs, devInstIdStrArr, drvGuidStr, conState);
+                return PInvoke_64.libtuduGetListFromListIdGuid(out pptuduDList, numDevs, Array.ConvertAll(devInstIdStrArr, s => s.ToString()), drvGuidStr, conState);
             }
             else
             {
-                return PInvoke_32.libtuduGetListFromListIdGuid(out pptuduDList, numDevs, devInstIdStrArr, drvGuidStr, conState);
+                return PInvoke_32.libtuduGetListFromListIdGuid(out pptuduDList, numDevs, Array.ConvertAll(devInstIdStrArr, s => s.ToString()), drvGuidStr, conState);
             }
         }
 

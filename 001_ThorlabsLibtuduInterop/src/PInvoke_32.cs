@@ -58,11 +58,11 @@ namespace Thorlabs.Libtudu.Interop
         internal static extern int libtuduGetListFromIdGuid(out IntPtr pptuduDList, StringBuilder devInstIdStr, StringBuilder drvGuidStr, int conState);
 
         /// <summary>
-        /// StringBuilder[] is marshalled as an array of pointers to native character buffers. Each
-        /// builder's capacity sets the size of its buffer.
+        /// devInstIdStrArr is marshalled as an array of pointers to ANSI strings; the marshaller
+        /// takes no StringBuilder[], so the builders' texts are passed as strings.
         /// </summary>
         [DllImport("libTUDU_32.dll", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern int libtuduGetListFromListIdGuid(out IntPtr pptuduDList, int numDevs, StringBuilder[] devInstIdStrArr, StringBuilder drvGuidStr, int conState);
+        internal static extern int libtuduGetListFromListIdGuid(out IntPtr pptuduDList, int numDevs, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPStr)] string[] devInstIdStrArr, StringBuilder drvGuidStr, int conState);
 
         [DllImport("libTUDU_32.dll", CallingConvention = CallingConvention.Cdecl)]
         internal static extern int libtuduGetNumFoundDevices(HandleRef ptuduDList, out int numFound);

@@ -92,7 +92,7 @@ namespace Thorlabs.Libtudu.Interop
         /// library how many elements to read.
         /// </summary>
         [DllImport(PInvoke_64.dllName, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-        internal static extern int libtuduGetListFromListIdGuid(out IntPtr pptuduDList, int numDevs, StringBuilder[] devInstIdStrArr, [MarshalAs(UnmanagedType.LPStr)] StringBuilder drvGuidStr, int conState);
+        internal static extern int libtuduGetListFromListIdGuid(out IntPtr pptuduDList, int numDevs, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPStr)] string[] devInstIdStrArr, [MarshalAs(UnmanagedType.LPStr)] StringBuilder drvGuidStr, int conState);
 
         [DllImport(PInvoke_64.dllName, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
         internal static extern int libtuduGetNumFoundDevices([In] HandleRef ptuduDList, out int numFound);
