@@ -76,15 +76,15 @@ namespace Powermeter
             QFourVoltageValue = new LimitedDoubleData() { LowerBound = -100, Value = 0, UpperBound = 100 };
 
             // On a PM102 no photodiode or pyro entry is added, and the "Thermal 4Q" entry only
-            // exists under the TLPM driver; AdapterTypes[1] needs that second entry to be present.
+            // exists under the TLPM driver, so only then is it selected as the default.
             if (powerMeter is PM102)
             {
                 AdapterTypes.Add(new KeyDouble() { Key = "Thermopile", Value = 2 });
                 if (device.IsUsingTLPMDriver())
                 {
                     AdapterTypes.Add(new KeyDouble() { Key = "Thermal 4Q", Value = 4 });
+                    AdapterType = AdapterTypes[1];
                 }
-                AdapterType = AdapterTypes[1];
             }
             else
             {
@@ -109,8 +109,8 @@ namespace Powermeter
             ThermopileResponsivity = new LimitedDouble();
             Wavelength = new LimitedDouble();
 
-            // Meters whose list has no "Thermal 4Q" entry (e.g. PM100A, PM101, PM103) leave
-            // AdapterType null here, so OldAdapterType stays empty.
+            // Meters whose list has no "Thermal 4Q" entry (e.g. PM100A, PM101, PM103, or a PM102
+            // without the TLPM driver) leave AdapterType null here, so OldAdapterType stays empty.
             OldAdapterType = AdapterType?.Key ?? string.Empty;
         }
 

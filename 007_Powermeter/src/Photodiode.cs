@@ -151,7 +151,7 @@ namespace Powermeter
             // BeamArea divided by 100 is used as the area conversion; it must not be zero, or the
             // irradiance range becomes infinite.
             double beamAreaFactor = base.BeamArea / 100.0;
-            factorIrradiance = this.currentlySetResponsivity * beamAreaFactor;
+            factorIrradiance = factorPowerRange * beamAreaFactor;
             irradianceRangeValue = powerRangeRoundedLocal / beamAreaFactor;
             this.IrradianceMeasurementValue.UpperBound = irradianceRangeValue;
             // These cached ranges and factors are read later by updateMeasurementRanges and
@@ -564,7 +564,9 @@ namespace Powermeter
             bool autoOn = false;
             double autoLowerBound = double.NaN;
             double autoUpperBound = double.NaN;
+            double manualRange = double.NaN;
             base.device?.getCurrentAutorange(out autoOn, base.ChannelIndex);
+            base.device?.getCurrentRange(0, out manualRange, base.ChannelIndex);
             base.device?.getCurrentRange(1, out autoLowerBound, base.ChannelIndex);
             base.device?.getCurrentRange(2, out autoUpperBound, base.ChannelIndex);
             // Both autorange limits must be known; otherwise three fixed ranges a factor of 100
@@ -611,10 +613,14 @@ namespace Powermeter
                 rangesCurrent.Add(0.005);
             }
             // Setting a range turns autoranging off, so it is switched back on if it was on before
-            // probing.
+            // probing; otherwise the manual range read before probing is set again.
             if (autoOn)
             {
                 base.device.setCurrentAutoRange(autoOn, base.ChannelIndex);
+            }
+            else
+            {
+                base.device?.setCurrentRange(manualRange, base.ChannelIndex);
             }
             for (int j = 0; j < rangesCurrent.Count; j++)
             {

@@ -752,14 +752,15 @@ namespace Powermeter
 
         /// <summary>
         /// Finds the ranges by setting candidate voltages and reading back what the device took.
-        /// This changes the device's range. Autorange is switched back on afterwards only if it was
-        /// on before.
+        /// Afterwards autorange is switched back on if it was on before, otherwise the manual range
+        /// read before probing is set again.
         /// </summary>
         public void SetupRangesForPM16X(bool autoRangeActive, double localRange, double factor, double minRange, double maxRange)
         {
             List<double> voltageRanges = new List<double>();
 
             device.getVoltageAutorange(out bool vRangeAuto, ChannelIndex);
+            device.getVoltageRange(0, out double manualVoltageRange, ChannelIndex);
             voltageRanges.Add(minRange);
             int numberOfRangeValues = 10;
             int rangeFactor = 4;
@@ -804,10 +805,14 @@ namespace Powermeter
             // between them.
             voltageRanges.Add(maxRange);
 
-            //reset autorange mode
+            //reset autorange mode, or the manual range
             if (vRangeAuto)
             {
                 device.setVoltageAutoRange(vRangeAuto, ChannelIndex);
+            }
+            else
+            {
+                device.setVoltageRange(manualVoltageRange, ChannelIndex);
             }
 
             //done trying the right values, now set them to the list
