@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.IO.Compression;
 using System.IO;
 using System.Diagnostics;
+using System.Runtime.InteropServices;
 using Thorlabs.PMGUI.BaseDevice;
 using Thorlabs.PMGUI.Help.ViewModels;
 using Thorlabs.PMGUI.SharedResources;
@@ -116,7 +117,7 @@ namespace Thorlabs.PMGUI.Help.Views
                 string[] files = Directory.GetFiles(pathToExtract);
                 for (int i = 0; i < files.Length; i++)
                 {
-                    if (Path.GetExtension(files[i]).Equals(".exe"))
+                    if (Path.GetExtension(files[i]).Equals(".exe") && IsTrustedSigned(files[i]))
                     {
                         Process.Start(files[i]);
                         Application.Current?.MainWindow.Close();
@@ -133,7 +134,7 @@ namespace Thorlabs.PMGUI.Help.Views
                         files = Directory.GetFiles(dir);
                         foreach (string file in files)
                         {
-                            if (Path.GetExtension(file).Equals(".exe"))
+                            if (Path.GetExtension(file).Equals(".exe") && IsTrustedSigned(file))
                             {
                                 Process.Start(file);
                                 Application.Current?.MainWindow.Close();
@@ -198,6 +199,37 @@ namespace Thorlabs.PMGUI.Help.Views
             catch (Exception ex)
             {
                 logger.SaveOnLogfile(ex.ToString());
+            }
+        }
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        struct WinTrustFileInfo { public uint cbStruct; public string pcwszFilePath; public IntPtr hFile; public IntPtr pgKnownSubject; }
+
+        [StructLayout(LayoutKind.Sequential)]
+        struct WinTrustData { public uint cbStruct; public IntPtr pPolicyCallbackData, pSIPClientData; public uint dwUIChoice, fdwRevocationChecks, dwUnionChoice; public IntPtr pFile; public uint dwStateAction; public IntPtr hWVTStateData, pwszURLReference; public uint dwProvFlags, dwUIContext; public IntPtr pSignatureSettings; }
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        static extern int WinVerifyTrust(IntPtr hwnd, ref Guid pgActionID, ref WinTrustData pWVTData);
+
+        /// <summary>
+        /// True when the extracted installer carries an Authenticode signature that Windows
+        /// trusts (WINTRUST_ACTION_GENERIC_VERIFY_V2, no UI); only such a file is started.
+        /// </summary>
+        static bool IsTrustedSigned(string file)
+        {
+            WinTrustFileInfo fileInfo = new WinTrustFileInfo() { cbStruct = (uint)Marshal.SizeOf(typeof(WinTrustFileInfo)), pcwszFilePath = file };
+            IntPtr pFile = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WinTrustFileInfo)));
+            Marshal.StructureToPtr(fileInfo, pFile, false);
+            try
+            {
+                WinTrustData data = new WinTrustData() { cbStruct = (uint)Marshal.SizeOf(typeof(WinTrustData)), dwUIChoice = 2, dwUnionChoice = 1, pFile = pFile };
+                Guid verifyV2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+                return WinVerifyTrust(new IntPtr(-1), ref verifyV2, ref data) == 0;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(pFile, typeof(WinTrustFileInfo));
+                Marshal.FreeHGlobal(pFile);
             }
         }
 
