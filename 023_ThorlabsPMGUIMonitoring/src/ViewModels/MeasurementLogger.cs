@@ -474,7 +474,7 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
                     {
                         for (int i = 0; i < tableInforamtionBeforeTimer.Count(); i++)
                         {
-                            if (tableInforamtionBeforeTimer.ElementAt(i).ValueNumber != tableInformation.ElementAt(i).ValueNumber)
+                            if (i >= tableInformation.Count || tableInforamtionBeforeTimer.ElementAt(i).ValueNumber != tableInformation.ElementAt(i).ValueNumber)
                             {
                                 dataChanged = true;
                                 break;

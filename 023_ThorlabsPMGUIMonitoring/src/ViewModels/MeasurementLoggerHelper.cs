@@ -203,9 +203,9 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
 
             foreach (string[] device in deviceResult)
             {
-                // A PM5020 only gets two columns when its information array carries at least eight
-                // entries (indices 0 to 7). Otherwise it is treated as a single-channel device.
-                bool isPM5020 = device[1].Equals("PM5020") && device.Length >= 8;
+                // A PM5020 only gets two columns when its information array carries at least nine
+                // entries (indices 0 to 8). Otherwise it is treated as a single-channel device.
+                bool isPM5020 = device[1].Equals("PM5020") && device.Length >= 9;
 
                 header1 += delimiter + " " + device[0];
 
@@ -221,12 +221,12 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
                     header1 += delimiter + " " + device[0] + " - CH2";
                     header2 += delimiter + " " + device[1];
                     header3 += delimiter + " " + device[2];
-                    // For CH2 the sensor row reuses index 5, and indices 6 and 7 fill the serial
+                    // For CH2 the second sensor's entries, indices 6 to 8, fill the sensor, serial
                     // and wavelength rows. The CH1 and CH2 columns together therefore use indices
-                    // 3 to 7.
-                    header4 += delimiter + " " + device[5];
-                    header5 += delimiter + " " + device[6];
-                    header6 += delimiter + " " + device[7];
+                    // 3 to 8.
+                    header4 += delimiter + " " + device[6];
+                    header5 += delimiter + " " + device[7];
+                    header6 += delimiter + " " + device[8];
                 }
             }
             // The rows are added in this fixed order, so consumers can read HeaderData by

@@ -546,14 +546,15 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
                     if (setting.GetType() == typeof(MeasurementLoggerSettings))
                     {
                         MeasurementLoggerSettings monitoringLoggerSettings = setting as MeasurementLoggerSettings;
-                        ApplyNewSettings(monitoringLoggerSettings);
 
                         // Support for saving all data is enabled when the settings come from a
-                        // wavelength meter. It is never reset to false here.
+                        // wavelength meter, before applying, so the saved flag is kept. It is never
+                        // reset to false here.
                         if(monitoringLoggerSettings.FullClassNameWithDll.Contains("WavelengthMeter"))
                         {
                             SupportsSaveAllData = true;
                         }
+                        ApplyNewSettings(monitoringLoggerSettings);
                         break;
                     }
                 }

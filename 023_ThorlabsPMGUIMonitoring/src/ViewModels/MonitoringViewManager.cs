@@ -710,9 +710,9 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
 
             foreach (var info in deviceInfos)
             {
-                // A PM5020 with at least eight information fields gets a second header column for
+                // A PM5020 with at least nine information fields gets a second header column for
                 // its second channel.
-                bool isPM5020 = info[1].Equals("PM5020") && info.Length >= 8;
+                bool isPM5020 = info[1].Equals("PM5020") && info.Length >= 9;
 
                 nameColumn += (colSeparator.ToString() + " " + info[0]);
                 if (isPM5020)
@@ -729,9 +729,9 @@ namespace Thorlabs.PMGUI.Monitoring.ViewModels
                     nameColumn += (colSeparator.ToString() + " " + info[0] + " - CH2");
                     typeColumn += (colSeparator.ToString() + " " + info[1]);
                     serialNumberColumn += (colSeparator.ToString() + " " + info[2]);
-                    sensorColumn += (colSeparator.ToString() + " " + info[5]);
-                    sensorSNColumn += (colSeparator.ToString() + " " + info[6]);
-                    wavelengthResponsivityColumn += (colSeparator.ToString() + " " + info[7]);
+                    sensorColumn += (colSeparator.ToString() + " " + info[6]);
+                    sensorSNColumn += (colSeparator.ToString() + " " + info[7]);
+                    wavelengthResponsivityColumn += (colSeparator.ToString() + " " + info[8]);
                 }
             }
 
