@@ -1218,13 +1218,10 @@ namespace Thorlabs.PMGUI.SharedResources
 				{
 					(newSource as PMDev.PMDevice).Sensor.PulseModeChanged += this.PulseModeChange;
 
-					// Dual mode or scope mode deactivates the manager. The early
-					// return then skips both the queued DeviceChange and the base call.
+					// Dual mode or scope mode deactivates the manager. The queued DeviceChange
+					// and the base call still run, so Source is the new device when
+					// PulseModeChange makes the manager active again later.
 					this.IsActive = !(newSource as PMDev.PMDevice).IsDualMode && !((newSource as PMDev.PMDevice).Sensor.PulsedMode == PM.PM103PhotoState.Scope);
-					if (!this.IsActive)
-					{
-						return;
-					}
 				}
 			}
 			else

@@ -976,15 +976,10 @@ namespace Thorlabs.PMGUI.PassFail.ViewModels
                             pm.Sensor.PulseModeChanged += PulseModeChange;
                             pm.Sensor.AfterPulseModeChanged += AfterPulseModeChange;
                             // On these devices the view is inactive in dual mode or in
-                            // pulse-envelope mode. In that case the method returns early, so
-                            // record events are not attached, no settings are loaded and
-                            // DeviceChanged is not raised.
+                            // pulse-envelope mode. The rest of the setup still runs, so when
+                            // PulseModeChange makes the view active again later, record events
+                            // are attached and the settings are loaded.
                             this.IsActive = !pm.IsDualMode && pm.Sensor.PulsedMode != Powermeter.PM103PhotoState.Scope;
-
-                            // The pulse-mode handlers attached above stay attached, so
-                            // PulseModeChange can make the view active again later.
-                            if (this.IsActive == false)
-                                return;
                         }
                     }
                     else
@@ -1049,8 +1044,9 @@ namespace Thorlabs.PMGUI.PassFail.ViewModels
                     this.LoadLimitUnits(pm);
                     this.DisplayPassFailSettings();
                     // This records the unit that was just set up, so the first tick does not
-                    // rebuild everything again. It assumes that a sensor is present.
-                    oldUnit = pm.Sensor.MeasurementUnit;
+                    // rebuild everything again. Without a sensor it is null, so the first tick
+                    // after a sensor is attached rebuilds the units.
+                    oldUnit = pm.Sensor?.MeasurementUnit;
                 }
                 else
                 {

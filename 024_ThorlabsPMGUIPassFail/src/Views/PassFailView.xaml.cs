@@ -196,7 +196,7 @@ namespace Thorlabs.PMGUI.PassFail.Views
         private void SwitchLiveRecordView(bool isLiveView)
         {
             viewModel.IsPassFailLiveView = isLiveView;
-            viewModel.IsNotLiveAndRecording = !isLiveView && !(viewModel.Source as Powermeter.PMDevice).IsRecording;
+            viewModel.IsNotLiveAndRecording = !isLiveView && !(viewModel.Source != null && viewModel.Source is Powermeter.PMDevice && (viewModel.Source as Powermeter.PMDevice).IsRecording);
         }
 
         private void LiveViewButtonChecked(object sender, RoutedEventArgs e)

@@ -302,9 +302,9 @@ namespace Thorlabs.PMGUI.Tuning.ViewModels
                     newSource = null;
                 }
 
-                // The timer stays stopped during the switch and is started again only when the
-                // view is selected and the device is active. An early return for an inactive
-                // device leaves it stopped, and DeviceChanged is not raised in that case.
+                // The timer stays stopped during the switch and is started again when the view
+                // is selected. An inactive device still gets the full setup, so the view is ready
+                // when PulseModeChange makes it active later.
                 StopTimer();
 
                 SelectedItem = null;
@@ -322,11 +322,6 @@ namespace Thorlabs.PMGUI.Tuning.ViewModels
                             // For these devices, the view is active only outside dual mode and
                             // when the sensor is not in CW mode.
                             IsActive = !(SelectedItem.Source as PMDevice).IsDualMode && !((SelectedItem.Source as PMDevice).Sensor.PulsedMode == PM103PhotoState.CW);
-
-                            if (!IsActive)
-                            {
-                                return;
-                            }
                         }
                         else
                         {
