@@ -38,28 +38,34 @@ namespace Thorlabs.PMScriptWriter
 
             viewModel.Folder = Settings.Default.Folder;
             viewModel.FilePath = Settings.Default.FilePath;
-            // Reopens the last script only if the saved path still exists; otherwise the editor
-            // starts empty and actualFile stays empty, so the first Save asks for a file name.
+            // Reopens the last script only if the saved path still exists and can be read;
+            // otherwise actualFile stays empty, so the first Save asks for a file name.
             if (File.Exists(viewModel.FilePath))
             {
-                ClearEditor();
-
-                var file = viewModel.FilePath;
-                string line;
-                StreamReader sr = new StreamReader(file);
-                while ((line = sr.ReadLine()) != null)
+                try
                 {
-                    // Each line is ended with "\r" so GetLines counts one line per appended line.
-                    this.editor.AppendText(line + "\r");
-                }
-                sr.Close();
+                    ClearEditor();
 
-                actualFile = file;
-                ReloadLineNumbers();
+                    var file = viewModel.FilePath;
+                    string line;
+                    using (StreamReader sr = new StreamReader(file))
+                    {
+                        while ((line = sr.ReadLine()) != null)
+                        {
+                            // Each line is ended with "\r" so GetLines counts one line per appended line.
+                            this.editor.AppendText(line + "\r");
+                        }
+                    }
+
+                    actualFile = file;
+                    ReloadLineNumbers();
+                }
+                catch (Exception ex)
+                {
+                    viewModel.Message = "Could not open script: " + ex.Message;
+                }
             }
 
-            // The logger is taken only after the file load, so an exception while reading the last
-            // script leaves logger null for the connect handlers.
             logger = viewModel.GetLogger();
 
             this.Top = Settings.Default.WindowTop;
@@ -215,9 +221,10 @@ namespace Thorlabs.PMScriptWriter
                 {
                     var range = new TextRange(editor.Document.ContentStart, editor.Document.ContentEnd);
                     var text = range.Text;
-                    var sw = new StreamWriter(actualFile);
-                    sw.Write(text);
-                    sw.Close();
+                    using (var sw = new StreamWriter(actualFile))
+                    {
+                        sw.Write(text);
+                    }
                     // A transparent background on the Save button marks the editor as matching the
                     // file on disk.
                     saveBtn.Background = new SolidColorBrush(Colors.Transparent);
@@ -246,9 +253,10 @@ namespace Thorlabs.PMScriptWriter
                         var range = new TextRange(editor.Document.ContentStart, editor.Document.ContentEnd);
                         var text = range.Text;
 
-                        var sw = new StreamWriter(str);
-                        sw.Write(text);
-                        sw.Close();
+                        using (var sw = new StreamWriter(str))
+                        {
+                            sw.Write(text);
+                        }
 
                         actualFile = str;
                         // Stores the new path in the view model so that closing the window
@@ -259,8 +267,9 @@ namespace Thorlabs.PMScriptWriter
                 }
 
             }
-            catch
+            catch (Exception ex)
             {
+                viewModel.Message = "Script not saved: " + ex.Message;
             }
         }
 
@@ -282,18 +291,20 @@ namespace Thorlabs.PMScriptWriter
 
                 if (result == true)
                 {
-                    ClearEditor();
-
                     // Open document 
                     var file = dlg.FileName;
 
                     string line;
-                    StreamReader sr = new StreamReader(file);
-                    while ((line = sr.ReadLine()) != null)
+                    using (StreamReader sr = new StreamReader(file))
                     {
-                        this.editor.AppendText(line + "\r");
+                        // The editor is cleared only once the file is open, so a file that cannot
+                        // be opened leaves the current script and actualFile as they were.
+                        ClearEditor();
+                        while ((line = sr.ReadLine()) != null)
+                        {
+                            this.editor.AppendText(line + "\r");
+                        }
                     }
-                    sr.Close();
 
                     actualFile = file;
                     viewModel.FilePath = actualFile;
@@ -301,8 +312,9 @@ namespace Thorlabs.PMScriptWriter
                     saveBtn.Background = new SolidColorBrush(Colors.Transparent);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                viewModel.Message = "Could not open script: " + ex.Message;
             }
         }
 
@@ -393,8 +405,8 @@ namespace Thorlabs.PMScriptWriter
             {
                 if (!updateRichTextBoxChange)
                 {
-                    // Second key-up after a quote replacement: restores the caret saved before the
-                    // text was rewritten, then re-arms replacement for the next key.
+                    // Re-entered right after a quote replacement: restores the caret saved before
+                    // the text was rewritten, then re-arms replacement for the next key.
                     rtbox.CaretPosition = rtbox.CaretPosition.DocumentStart.GetPositionAtOffset(caretOffset);
                     updateRichTextBoxChange = true;
 
@@ -421,7 +433,9 @@ namespace Thorlabs.PMScriptWriter
                         {
                             //Here we are changing the string.
                             new TextRange(rtbox.Document.ContentStart, rtbox.Document.ContentEnd).Text = strObj;
-
+                            // Re-enters at once to restore the caret, so the next keystroke does not
+                            // land where the rewrite left it.
+                            RichTextBoxKeyUp(sender, e);
                         }
                     }
                 }
